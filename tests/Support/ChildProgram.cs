@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+namespace Tests.Support
+{
+    /// <summary>
+    /// Runs one of the project's programs as a child process under Mono on the test's X display
+    /// (the suite runs under xvfb-run) and reaches its windows through xdotool.
+    /// </summary>
+    public sealed class ChildProgram : IDisposable
+    {
+        public readonly Process Process;
+        private readonly StringBuilder output = new StringBuilder();
+
+        public ChildProgram(string exe, string arguments)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Process = Process.Start(info);
+            Process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            Process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            Process.BeginOutputReadLine();
+            Process.BeginErrorReadLine();
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        /// <summary>Waits until the output holds the text; false after the given seconds.</summary>
+        public bool WaitForOutput(string text, int seconds = 30)
+        {
+            for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < seconds; System.Threading.Thread.Sleep(100))
+                if (Output.Contains(text)) return true;
+            return false;
+        }
+
+        /// <summary>The id of the first window whose name matches, waiting for it; null when none comes.</summary>
+        public static string WaitForWindow(string name, int seconds = 30)
+        {
+            string found = Xdotool("search --sync --name \"" + name + "\"", seconds).Trim();
+            return found.Length == 0 ? null : found.Split('\n')[0];
+        }
+
+        public static string Xdotool(string arguments, int seconds = 10)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("timeout", seconds + " xdotool " + arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!Process.HasExited) Process.Kill();
+            Process.Dispose();
+        }
+    }
+}
