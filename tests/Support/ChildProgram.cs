@@ -14,15 +14,22 @@ namespace Tests.Support
         public readonly Process Process;
         private readonly StringBuilder output = new StringBuilder();
 
-        public ChildProgram(string exe, string arguments)
+        /// <summary>The repository's root folder (the tests run from tests/bin/CONFIG/net48).</summary>
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+
+        /// <summary>Starts the program at a path under the root; environment entries are NAME=value.</summary>
+        public ChildProgram(string exe, string arguments, params string[] environment)
         {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + arguments)
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, exe) + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "out/lib");
+            foreach (string entry in environment)
+                info.EnvironmentVariables[entry.Split('=')[0]] = entry.Substring(entry.IndexOf('=') + 1);
             Process = Process.Start(info);
             Process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
             Process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
