@@ -15,6 +15,7 @@
  * strings in double quotes with \ " newline CR tab escaped C-style, all other text as given (UTF-8).
  *
  * Settings (environment variables) and defaults:
+ *   (1/0 settings: empty means the default, "0" or "false" off, anything else on)
  *   SWMP_LOG                     log file the actions are appended to       standard error
  *   SWMP_LANGUAGE                GetPlatformCurrentLanguage                 en
  *   SWMP_HTML_FOLDER             download window's HTML folder              /tmp/partsupply/html
@@ -24,6 +25,9 @@
  *   SWMP_IS_CEF_BROWSER          IsSWCEFBrowser (1/0)                       1
  *   SWMP_COOKIES                 the browser's cookies: entries "host name=value", one a line
  *                                or separated by ';' (a host matches itself and its subdomains)   (none)
+ *                                GetCEFBRowserCookies(url) answers "a=1; b=2" for the url's host;
+ *                                ..._SW3DEGetPassportCASCookieFromCefBrowser(passport, tenant) answers
+ *                                the passport host's CASTGC_<tenant>=..., else CASTGC...=..., else ""
  *   SWMP_PLATFORM_HOME_URL       ..._GetPlatformHomeURL                     http://127.0.0.1:8080/
  *   SWMP_PRODUCTION_PASSPORT_URL ..._GetProductionPassportURL               http://127.0.0.1:8080/iam
  *   SWMP_PARTSUPPLY_APP_ID       ..._GetPartSupplyAppID                     X3DPSLY_AP
@@ -47,6 +51,7 @@
  */
 #define _GNU_SOURCE
 #include <fcntl.h>
+#include <locale.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -187,7 +192,10 @@ static void act(const char *name, const char *fmt, ...)
         } else if (*f == 'i') {
             fprintf(m, "%d", va_arg(ap, int));
         } else if (*f == 'd') {
+            locale_t c = newlocale(LC_NUMERIC_MASK, "C", (locale_t)0), old = uselocale(c);
             fprintf(m, "%g", va_arg(ap, double));
+            uselocale(old);
+            freelocale(c);
         }
     }
     va_end(ap);
