@@ -36,6 +36,7 @@ namespace LorviNix
                     _CEFSettings.PersistSessionCookies = true;
                     _CEFSettings.CachePath = Path.Combine(Path.GetTempPath(), "swcefcache\\LorviNix");
                     _CEFApp.InitCef(_CEFToken, _CEFSettings);
+                    SWXDesktopUpdateCASHelper.SetCookies(_CEFApp.GetSwCEFComCookieManager(_CEFToken));
 
                     _CEFBrowser = _CEFApp.GetSwCEFBrowser(_CEFToken, 7778);
                     if (_CEFBrowser != null)

@@ -23,6 +23,10 @@ namespace SolidWorks.Interop.swcefcomwrapper
 		SWCEFComSettings GetSwCEFComSettings([MarshalAs(UnmanagedType.Interface)] SWCEFComToken Token);
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		SWCEFComCookieManager GetSwCEFComCookieManager([MarshalAs(UnmanagedType.Interface)] SWCEFComToken Token);
+
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		void InitCef([MarshalAs(UnmanagedType.Interface)] SWCEFComToken Token, [MarshalAs(UnmanagedType.Interface)] SWCEFComSettings Settings);
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
