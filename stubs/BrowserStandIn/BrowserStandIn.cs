@@ -4,7 +4,9 @@
 // handler of the address change and the load end, as a page that loaded would. It implements the
 // updater's own interface types (compiled against LorviNix.exe), registers itself for the CLSID the
 // updater creates through the stand-in COM runtime (libole32.so), then runs LorviNix.exe with the same
-// arguments.
+// arguments. Its cookie manager keeps and prints the cookies it is given. Setting: the environment
+// variable BROWSER_POPUP names a URL for which the browser raises BeforePopupNotify once after the
+// first load, as a page's popup would.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -39,6 +41,8 @@ namespace BrowserStandIn
         public SWCEFComToken GetToken(string AppName, string Key) { return new Token(); }
 
         public SWCEFComSettings GetSwCEFComSettings(SWCEFComToken Token) { return new Settings(); }
+
+        public SWCEFComCookieManager GetSwCEFComCookieManager(SWCEFComToken Token) { return new CookieManager(); }
 
         public void InitCef(SWCEFComToken Token, SWCEFComSettings Settings)
         {
@@ -89,10 +93,31 @@ namespace BrowserStandIn
             if (Handler == null) return;
             Handler.AddressChangeNotify(URL);
             Handler.LoadEndNotify(200);
+            string popup = Environment.GetEnvironmentVariable("BROWSER_POPUP");
+            if (popup == null) return;
+            Environment.SetEnvironmentVariable("BROWSER_POPUP", null);
+            bool allow = true;
+            bool result = Handler.BeforePopupNotify(popup, ref allow);
+            Launcher.Print("popup " + popup + " allowed=" + allow + " returned=" + result);
         }
 
         public void ResizeBrowser(int Width, int Height) { }
 
         public void ExecuteJS(string Script) { Launcher.Print("script " + Script); }
+    }
+
+    [ComVisible(true)]
+    public class CookieManager : SWCEFComCookieManager
+    {
+        public readonly System.Collections.Generic.List<string> Cookies = new System.Collections.Generic.List<string>();
+
+        public void SetUrlCookies(string URL, string[] Cookies)
+        {
+            foreach (string cookie in Cookies)
+            {
+                this.Cookies.Add(URL + " " + cookie);
+                Launcher.Print("cookie " + URL + " " + cookie);
+            }
+        }
     }
 }
