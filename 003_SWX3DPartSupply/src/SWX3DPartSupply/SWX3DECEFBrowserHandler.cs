@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.SW3DEAddinContainer;
 using SWDSInternalLib;
-using SWX3DPartSupplyEventHandler;
 
 namespace SWX3DPartSupply {
     /// <summary>

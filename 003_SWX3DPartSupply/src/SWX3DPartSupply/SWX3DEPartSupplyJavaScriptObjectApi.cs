@@ -3,7 +3,6 @@ using SWDSInternalLib;
 using SolidWorks.Interop.sldworks;
 using System.Runtime.InteropServices;
 using SolidWorks.Interop.SW3DEAddinContainer;
-using SolidWorks.Interop.SW3DESharedUtilities;
 
 namespace SWX3DPartSupply
 {
