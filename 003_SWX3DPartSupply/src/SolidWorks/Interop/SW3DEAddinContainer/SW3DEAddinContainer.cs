@@ -21,15 +21,15 @@ namespace SolidWorks.Interop.SW3DEAddinContainer
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
-		object GetSWApp();
+		dynamic GetSWApp();
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
-		object GetPanelBrowserControl();
+		dynamic GetPanelBrowserControl();
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
-		object GetPanelMiniBrowserControl();
+		dynamic GetPanelMiniBrowserControl();
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.BStr)]

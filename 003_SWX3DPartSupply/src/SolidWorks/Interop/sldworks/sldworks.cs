@@ -185,6 +185,14 @@ namespace SolidWorks.Interop.sldworks
 			[return: MarshalAs(UnmanagedType.Interface)]
 			get;
 		}
+
+		/// <summary>
+		/// Saves the document under Name (the format follows its extension); errors and warnings
+		/// are written back.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+		[DispId(66307)]
+		bool SaveAs4([In][MarshalAs(UnmanagedType.BStr)] string Name, [In] int Version, [In] int Options, [In][Out] ref int Errors, [In][Out] ref int Warnings);
 	}
 
 	[ComImport]
