@@ -1,6 +1,6 @@
 namespace SWX3DPartSupply
 {
-    public class DrawingEventHandler : DocumentEventHandler
+    public partial class DrawingEventHandler : DocumentEventHandler
     {
         SolidWorks.Interop.sldworks.DrawingDoc doc;
 

@@ -1,6 +1,6 @@
 namespace SWX3DPartSupply
 {
-    public class PartEventHandler:DocumentEventHandler
+    public partial class PartEventHandler:DocumentEventHandler
     {
         SolidWorks.Interop.sldworks.PartDoc doc;
 
