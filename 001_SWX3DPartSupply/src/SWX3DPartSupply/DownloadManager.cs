@@ -112,7 +112,7 @@ namespace SWX3DPartSupply
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
                 DownloadFileReady();
-            } catch (NullReferenceException) {
+            } catch (Exception ex) when (ex is NullReferenceException || ex is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
                 DownloadFileReady();
