@@ -16,12 +16,12 @@ namespace SWDSInternalLib
 	public interface ISldWorksDSInternal
 	{
 		/// <summary>
-		/// A token for the named caller and its pair of identifiers.
+		/// A token for the named caller and its identifiers (an array of strings in a VARIANT).
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[DispId(1)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		Token GetToken([In][MarshalAs(UnmanagedType.BStr)] string Caller, [In][MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_BSTR)] string[] Ids);
+		Token GetToken([In][MarshalAs(UnmanagedType.BStr)] string Caller, [In][MarshalAs(UnmanagedType.Struct)] object Ids);
 
 		/// <summary>
 		/// From now on the browser's *Notify callbacks reach Handler.
