@@ -188,7 +188,7 @@ namespace SolidWorks.Interop.sldworks
 
 		/// <summary>
 		/// Saves the document under Name (the format follows its extension); errors and warnings
-		/// are written back.
+		/// are written back. Its DispId is this assembly's own, the next after Extension's.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		[DispId(66307)]
