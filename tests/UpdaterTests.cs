@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using LorviNix.lang;
+using Microsoft.Win32;
 using Tests.Support;
 using Xunit;
 
@@ -45,6 +49,60 @@ namespace Tests
                     Assert.Equal(3, output.Split(new[] { "data-id=A1]" }, System.StringSplitOptions.None).Length - 1);
                     Assert.Contains("appId: 'A1'", output);
                 }
+            }
+        }
+
+        const string InstalledKey = @"CLSID\{DD2533E5-1513-40D8-82B4-927790D0A896}";
+
+        /// <summary>A stand-in process with the given name: a copy of sleep, since Mono names a process after its executable.</summary>
+        static Process StandInProcess(string folder, string name, double seconds)
+        {
+            string path = Path.Combine(folder, name);
+            if (!File.Exists(path)) File.Copy("/bin/sleep", path);
+            return Process.Start(new ProcessStartInfo(path, seconds.ToString(System.Globalization.CultureInfo.InvariantCulture)) { UseShellExecute = false });
+        }
+
+        [Fact]
+        public void InstallerWatchAsksToRestartOnlyWhenTheInstallIsRegistered()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "u3-" + Guid.NewGuid().ToString("N"))).FullName;
+            string installed = Path.Combine(folder, "installed.dll");
+            File.WriteAllText(installed, "");
+            try
+            {
+                using (var updater = new ChildProgram(Launcher, Options))
+                {
+                    Assert.True(updater.WaitForOutput("browser: open"), updater.Output);
+                    StandInProcess(folder, "DSYInsAppliGUI", 0.3).WaitForExit();
+                    Assert.True(updater.WaitForOutput("browser: exit"), updater.Output);
+                    Assert.True(updater.Process.WaitForExit(10000));
+                    Assert.DoesNotContain("launchApp", updater.Output);
+                }
+
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(InstalledKey + @"\InprocServer32"))
+                    key.SetValue("", installed);
+                using (var cad = StandInProcess(folder, "SLDWORKS", 60))
+                using (var updater = new ChildProgram(Launcher, Options))
+                {
+                    Assert.True(updater.WaitForOutput("browser: open"), updater.Output);
+                    StandInProcess(folder, "DSYInsAppliTUI", 1).WaitForExit();
+                    Assert.Contains("spinnertext.innerText = '" + LangResourceManager.Uninstalling + "'", updater.Output);
+                    StandInProcess(folder, "DSYInsAppliGUI", 0.3).WaitForExit();
+                    string question = ChildProgram.WaitForWindow("^SOLIDWORKS$");
+                    Assert.NotNull(question);
+                    Assert.DoesNotContain("launchApp", updater.Output);
+                    ChildProgram.Xdotool("key --window " + question + " Return");
+                    Assert.True(updater.WaitForOutput("launchApp"), updater.Output);
+                    Assert.True(cad.WaitForExit(15000));
+                    Assert.False(updater.WaitForOutput("browser: exit", 2));
+                    using (StandInProcess(folder, "ENOUSWCOpen", 3))
+                        Assert.True(updater.WaitForOutput("browser: exit"), updater.Output);
+                }
+            }
+            finally
+            {
+                Registry.ClassesRoot.DeleteSubKeyTree(InstalledKey, false);
+                Directory.Delete(folder, true);
             }
         }
     }
