@@ -1,17 +1,44 @@
 // Stands in for the web services the add-ins and the updater talk to (passport login with CAS
 // tickets, the drive, the entitlement service, catalog and installer downloads, the update
-// information page). One HttpListener; runs reach it through http_proxy=http://127.0.0.1:PORT, so
-// requests keep their own host names. This file: settings, the listener loop, request log, stopping.
+// information page). A small HTTP/1.1 server on 127.0.0.1:PORT; runs reach it through
+// http_proxy=http://127.0.0.1:PORT, so requests keep their own host names. This file: settings, the
+// connection loop, the request log, stopping. (Mono's HttpListener answers 411 to a POST that has no
+// Content-Length, which is what Mono's HttpWebRequest sends for a bodiless POST; hence plain sockets.)
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Web;
 
 namespace WebStandIn
 {
+    class Request
+    {
+        public string Method, RawUrl;
+        public Uri Url;
+        public NameValueCollection Headers = new NameValueCollection(), QueryString;
+        public byte[] Body;
+        public IPEndPoint RemoteEndPoint;
+    }
+
+    class Response
+    {
+        public int StatusCode = 200;
+        public string ContentType;
+        public List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
+        public byte[] Body = new byte[0];
+
+        public void AddHeader(string name, string value)
+        {
+            Headers.Add(new KeyValuePair<string, string>(name, value));
+        }
+    }
+
     class Program
     {
         // Every setting, with its default; a settings file (key=value lines) and --key value options set them.
@@ -33,7 +60,7 @@ namespace WebStandIn
             { "parent", "" },               // pid to watch: stops when it ends
         };
 
-        static HttpListener listener;
+        static TcpListener listener;
         static int stopped;
 
         static int Main(string[] args)
@@ -61,10 +88,9 @@ namespace WebStandIn
             }
             Directory.CreateDirectory(Settings["drive"]);
 
-            listener = new HttpListener();
-            listener.Prefixes.Add("http://+:" + Settings["port"] + "/");
+            listener = new TcpListener(IPAddress.Loopback, int.Parse(Settings["port"]));
             listener.Start();
-            Console.WriteLine("WebStandIn on port " + Settings["port"] + ", user " + Settings["user"] + ", files " + Path.GetFullPath(Settings["files"]) + ", drive " + Path.GetFullPath(Settings["drive"]));
+            Console.WriteLine("WebStandIn on 127.0.0.1:" + Settings["port"] + ", user " + Settings["user"] + ", files " + Path.GetFullPath(Settings["files"]) + ", drive " + Path.GetFullPath(Settings["drive"]));
 
             if (Settings["parent"].Length > 0)
                 new Thread(() => WatchParent(int.Parse(Settings["parent"]))) { IsBackground = true }.Start();
@@ -72,10 +98,10 @@ namespace WebStandIn
 
             while (stopped == 0)
             {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
                 catch (Exception) { break; }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
             return 0;
         }
@@ -91,10 +117,51 @@ namespace WebStandIn
             return true;
         }
 
-        static void Handle(HttpListenerContext context)
+        // One connection: HTTP/1.1 requests (origin or proxy form), kept alive until the client closes.
+        static void Serve(TcpClient client)
         {
-            HttpListenerRequest request = context.Request;
-            HttpListenerResponse response = context.Response;
+            using (client)
+            using (NetworkStream stream = client.GetStream())
+            {
+                client.ReceiveTimeout = 60000;
+                try
+                {
+                    string line;
+                    while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+                    {
+                        string[] first = line.Split(' ');
+                        var request = new Request { Method = first[0], RawUrl = first[1], RemoteEndPoint = (IPEndPoint)client.Client.RemoteEndPoint };
+                        while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+                        {
+                            int colon = line.IndexOf(':');
+                            if (colon > 0) request.Headers.Add(line.Substring(0, colon).Trim(), line.Substring(colon + 1).Trim());
+                        }
+                        if ((request.Headers["Expect"] ?? "").ToLowerInvariant() == "100-continue")
+                            Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+                        request.Body = ReadBody(stream, request.Headers);
+                        request.Url = new Uri(request.RawUrl.StartsWith("/") ? "http://" + (request.Headers["Host"] ?? "127.0.0.1") + request.RawUrl : request.RawUrl);
+                        request.QueryString = HttpUtility.ParseQueryString(request.Url.Query);
+
+                        var response = new Response();
+                        bool stop = Handle(request, response);
+                        bool close = stop || first[2] == "HTTP/1.0" || (request.Headers["Connection"] ?? request.Headers["Proxy-Connection"] ?? "").ToLowerInvariant() == "close";
+                        var head = new StringBuilder("HTTP/1.1 " + response.StatusCode + " " + HttpWorkerRequest.GetStatusDescription(response.StatusCode) + "\r\n");
+                        if (response.ContentType != null) head.Append("Content-Type: " + response.ContentType + "\r\n");
+                        foreach (var header in response.Headers)
+                            head.Append(header.Key + ": " + header.Value + "\r\n");
+                        head.Append("Content-Length: " + response.Body.Length + "\r\nConnection: " + (close ? "close" : "keep-alive") + "\r\n\r\n");
+                        Write(stream, head.ToString());
+                        stream.Write(response.Body, 0, response.Body.Length);
+                        if (stop) Stop("/__stop requested");
+                        if (close) break;
+                    }
+                }
+                catch (IOException) { }
+            }
+        }
+
+        static bool Handle(Request request, Response response)
+        {
             List<KeyValuePair<string, string>> cookies = ParseCookies(request.Headers["Cookie"]);
             bool stop = request.Url.AbsolutePath == "/__stop" && IPAddress.IsLoopback(request.RemoteEndPoint.Address);
             try
@@ -107,18 +174,62 @@ namespace WebStandIn
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                try { Services.Send(response, 500, "text/plain", ex.Message + "\n"); } catch (Exception) { }
+                Services.Send(response, 500, "text/plain", ex.Message + "\n");
             }
             var names = new List<string>();
             foreach (var cookie in cookies)
                 names.Add(cookie.Key);
-            string location = response.Headers["Location"];
+            string location = response.Headers.Find(h => h.Key == "Location").Value;
             lock (listener)
-                Console.WriteLine(request.HttpMethod + " " + request.Url.Host + request.Url.AbsolutePath + " cookies=" + string.Join(",", names)
+                Console.WriteLine(request.Method + " " + request.Url.Host + request.Url.AbsolutePath + " cookies=" + string.Join(",", names)
                     + " -> " + response.StatusCode + (location != null ? " " + location : ""));
-            try { response.Close(); } catch (Exception) { }
-            if (stop)
-                Stop("/__stop requested");
+            return stop;
+        }
+
+        static string ReadLine(Stream stream)
+        {
+            var bytes = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                if (b != '\r') bytes.Add((byte)b);
+            return b < 0 && bytes.Count == 0 ? null : Encoding.UTF8.GetString(bytes.ToArray());
+        }
+
+        // The body by Content-Length or chunked; none otherwise (a bodiless POST is accepted as empty).
+        static byte[] ReadBody(Stream stream, NameValueCollection headers)
+        {
+            var body = new MemoryStream();
+            if ((headers["Transfer-Encoding"] ?? "").ToLowerInvariant().Contains("chunked"))
+            {
+                int size;
+                while ((size = Convert.ToInt32(ReadLine(stream).Split(';')[0].Trim(), 16)) > 0)
+                {
+                    ReadExactly(stream, body, size);
+                    ReadLine(stream);
+                }
+                while (!string.IsNullOrEmpty(ReadLine(stream))) { }
+            }
+            else if (headers["Content-Length"] != null)
+                ReadExactly(stream, body, long.Parse(headers["Content-Length"]));
+            return body.ToArray();
+        }
+
+        static void ReadExactly(Stream stream, MemoryStream into, long count)
+        {
+            var buffer = new byte[8192];
+            int read;
+            while (count > 0 && (read = stream.Read(buffer, 0, (int)Math.Min(buffer.Length, count))) > 0)
+            {
+                into.Write(buffer, 0, read);
+                count -= read;
+            }
+            if (count > 0) throw new IOException("connection closed inside a body");
+        }
+
+        static void Write(Stream stream, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            stream.Write(bytes, 0, bytes.Length);
         }
 
         // The Cookie header as name/value pairs, in order; "$Version"-style attributes are skipped.

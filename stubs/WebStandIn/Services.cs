@@ -40,12 +40,12 @@ namespace WebStandIn
         static string S(string key) { return Program.Settings[key]; }
         static string NewId() { return Guid.NewGuid().ToString("N"); }
 
-        public static void Dispatch(HttpListenerRequest request, HttpListenerResponse response, List<KeyValuePair<string, string>> cookies)
+        public static void Dispatch(Request request, Response response, List<KeyValuePair<string, string>> cookies)
         {
             string path = request.Url.AbsolutePath, host = request.Url.Host.ToLowerInvariant();
             string origin = "http://" + request.Headers["Host"];
             string url = request.RawUrl.StartsWith("/") ? origin + request.RawUrl : request.RawUrl;
-            bool post = request.HttpMethod == "POST";
+            bool post = request.Method == "POST";
             bool tgt = cookies.Exists(c => (c.Key == "CASTGC" || c.Key.StartsWith("CASTGC_")) && c.Value == S("tgt"));
 
             if (path.EndsWith("/cas/login"))
@@ -66,7 +66,7 @@ namespace WebStandIn
             {
                 if (request.QueryString["action"] == "get_auth_params")
                 {
-                    response.AppendCookie(new Cookie("JSESSIONID", NewId(), "/"));
+                    SetCookie(response, "JSESSIONID", NewId());
                     SendJson(response, new Dictionary<string, object> { { "lt", "LT-" + NewId() } });
                 }
                 else
@@ -100,8 +100,8 @@ namespace WebStandIn
                     fcsTickets[fcsTicket] = session;
                 }
                 response.AddHeader("X-DS-CSRFTOKEN", session.Csrf);
-                response.AppendCookie(new Cookie("JSESSIONID", session.JSessionId, "/"));
-                response.AppendCookie(new Cookie("SERVERID", session.ServerId, "/"));
+                SetCookie(response, "JSESSIONID", session.JSessionId);
+                SetCookie(response, "SERVERID", session.ServerId);
                 SendJson(response, new Dictionary<string, object> { { "ticket", fcsTicket }, { "actionurl", origin + "/fcs/servlet/fcs/checkin" }, { "jobticket", "__fcs__jobTicket" } });
             }
             else if (post && path.EndsWith("/fcs/servlet/fcs/checkin"))
@@ -166,7 +166,7 @@ namespace WebStandIn
         static string ServiceKey(Uri uri) { return uri.Host.ToLowerInvariant() + uri.AbsolutePath; }
 
         // A service ticket is good once, and only for the service (host and path) it was issued for.
-        static bool TakeServiceTicket(HttpListenerRequest request, HttpListenerResponse response)
+        static bool TakeServiceTicket(Request request, Response response)
         {
             string ticket = request.QueryString["ticket"] ?? "", service;
             lock (sync)
@@ -182,16 +182,12 @@ namespace WebStandIn
         }
 
         // The multipart form of saveFileTo3DDrive: the job-ticket field, then file_0 with the file.
-        static void CheckIn(HttpListenerRequest request, HttpListenerResponse response)
+        static void CheckIn(Request request, Response response)
         {
             var latin = Encoding.GetEncoding(28591);
-            string boundary = request.ContentType.Substring(request.ContentType.IndexOf("boundary=") + 9).Trim('"');
-            string body;
-            using (var buffer = new MemoryStream())
-            {
-                request.InputStream.CopyTo(buffer);
-                body = latin.GetString(buffer.ToArray());
-            }
+            string contentType = request.Headers["Content-Type"] ?? "";
+            string boundary = contentType.Substring(contentType.IndexOf("boundary=") + 9).Trim('"');
+            string body = latin.GetString(request.Body);
             var fields = new Dictionary<string, string>();
             string fileName = null;
             foreach (string part in body.Split(new[] { "--" + boundary }, StringSplitOptions.None))
@@ -224,9 +220,9 @@ namespace WebStandIn
         }
 
         // Turns a checked-in file into a document: the receipt, session cookies and CSRF token must belong together.
-        static void CreateDocument(HttpListenerRequest request, HttpListenerResponse response, List<KeyValuePair<string, string>> cookies)
+        static void CreateDocument(Request request, Response response, List<KeyValuePair<string, string>> cookies)
         {
-            string text = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+            string text = Encoding.UTF8.GetString(request.Body);
             var document = json.Deserialize<Dictionary<string, object>>(text);
             string receipt = document.ContainsKey("receipt") ? document["receipt"] as string : null;
             string jsessionId = cookies.Find(c => c.Key == "JSESSIONID").Value ?? "";
@@ -260,7 +256,7 @@ namespace WebStandIn
         }
 
         // Download hosts: files/<host>/<path>, else files/<path>; a host may demand a cookie or a redirect chain first.
-        static bool ServeFile(HttpListenerRequest request, HttpListenerResponse response, List<KeyValuePair<string, string>> cookies, string host, string path, string origin)
+        static bool ServeFile(Request request, Response response, List<KeyValuePair<string, string>> cookies, string host, string path, string origin)
         {
             string root = Path.GetFullPath(S("files")) + Path.DirectorySeparatorChar, relative = Uri.UnescapeDataString(path).TrimStart('/');
             string file = Path.GetFullPath(Path.Combine(root, host, relative));
@@ -299,7 +295,7 @@ namespace WebStandIn
                 {
                     string value = NewId();
                     lock (sync) hopCookies[host + "|hop" + (hop + 1)] = value;
-                    response.AppendCookie(new Cookie("hop" + (hop + 1), value, "/"));
+                    SetCookie(response, "hop" + (hop + 1), value);
                     Redirect(response, origin + path + "?hop=" + (hop + 1));
                     return true;
                 }
@@ -311,29 +307,33 @@ namespace WebStandIn
 
         static string[] List(string key) { return S(key).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries); }
 
-        static void Redirect(HttpListenerResponse response, string location)
+        // Each cookie on its own Set-Cookie line.
+        static void SetCookie(Response response, string name, string value)
         {
-            response.Redirect(location);
-            response.StatusCode = 302;
-            response.ContentLength64 = 0;
+            response.AddHeader("Set-Cookie", name + "=" + value + "; Path=/");
         }
 
-        static void SendJson(HttpListenerResponse response, object value)
+        static void Redirect(Response response, string location)
+        {
+            response.StatusCode = 302;
+            response.AddHeader("Location", location);
+        }
+
+        static void SendJson(Response response, object value)
         {
             Send(response, 200, "application/json; charset=utf-8", json.Serialize(value));
         }
 
-        public static void Send(HttpListenerResponse response, int status, string contentType, string body)
+        public static void Send(Response response, int status, string contentType, string body)
         {
             Send(response, status, contentType, Encoding.UTF8.GetBytes(body));
         }
 
-        static void Send(HttpListenerResponse response, int status, string contentType, byte[] body)
+        static void Send(Response response, int status, string contentType, byte[] body)
         {
             response.StatusCode = status;
             response.ContentType = contentType;
-            response.ContentLength64 = body.Length;
-            response.OutputStream.Write(body, 0, body.Length);
+            response.Body = body;
         }
     }
 }
