@@ -139,7 +139,7 @@ namespace WebStandIn
                         if ((request.Headers["Expect"] ?? "").ToLowerInvariant() == "100-continue")
                             Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
                         request.Body = ReadBody(stream, request.Headers);
-                        request.Url = new Uri(request.RawUrl.StartsWith("/") ? "http://" + (request.Headers["Host"] ?? "127.0.0.1") + request.RawUrl : request.RawUrl);
+                        request.Url = new Uri(request.RawUrl.StartsWith("/") ? "http://" + (request.Headers["Host"] ?? "127.0.0.1") + request.RawUrl : request.Method == "CONNECT" ? "http://" + request.RawUrl : request.RawUrl);
                         request.QueryString = HttpUtility.ParseQueryString(request.Url.Query);
 
                         var response = new Response();
@@ -157,6 +157,7 @@ namespace WebStandIn
                     }
                 }
                 catch (IOException) { }
+                catch (Exception ex) { Console.WriteLine("connection dropped: " + ex.Message); }
             }
         }
 

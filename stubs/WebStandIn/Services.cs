@@ -48,7 +48,9 @@ namespace WebStandIn
             bool post = request.Method == "POST";
             bool tgt = cookies.Exists(c => (c.Key == "CASTGC" || c.Key.StartsWith("CASTGC_")) && c.Value == S("tgt"));
 
-            if (path.EndsWith("/cas/login"))
+            if (request.Method == "CONNECT")
+                Send(response, 501, "text/plain", "no TLS here: give the runs http:// URLs\n");
+            else if (path.EndsWith("/cas/login"))
             {
                 string service = request.QueryString["service"];
                 if (string.IsNullOrEmpty(service))
