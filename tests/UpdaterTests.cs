@@ -10,18 +10,13 @@ namespace Tests
 {
     public class UpdaterTests
     {
-#if DEBUG
-        internal const string Build = "Debug";
-#else
-        internal const string Build = "Release";
-#endif
-        const string Launcher = "stubs/BrowserStandIn/bin/" + Build + "/net48/BrowserStandIn.exe";
+        const string Launcher = "stubs/BrowserStandIn/bin/" + ChildProgram.Build + "/net48/BrowserStandIn.exe";
         const string Options = "--AppName A1 --IFWeUrl http://127.0.0.1:8085/install --AppDisplay \"App One\"";
 
         [Fact]
         public void IncompleteCommandLineShowsTheMissingLauncherMessageAndEnds()
         {
-            using (var updater = new ChildProgram("004_LorviNix/bin/" + Build + "/net48/LorviNix.exe", "--AppName A1 --AppDisplay \"App One\""))
+            using (var updater = new ChildProgram("004_LorviNix/bin/" + ChildProgram.Build + "/net48/LorviNix.exe", "--AppName A1 --AppDisplay \"App One\""))
             {
                 string box = ChildProgram.WaitForWindow(LangResourceManager.Missing3DEXPERIENCELauncherTitle);
                 Assert.NotNull(box);
@@ -104,6 +99,103 @@ namespace Tests
                 Registry.ClassesRoot.DeleteSubKeyTree(InstalledKey, false);
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void PopupDownloadsTheInstallerAndStartsMsiexecAndAnEmptyAddressShowsTheError()
+        {
+            using (var web = new WebServer())
+            {
+                string home = Directory.CreateDirectory(Path.Combine(web.Folder, "home")).FullName;
+                Directory.CreateDirectory(Path.Combine(home, "Downloads"));
+                string bin = Directory.CreateDirectory(Path.Combine(web.Folder, "bin")).FullName;
+                File.WriteAllText(Path.Combine(bin, "msiexec"), "#!/bin/sh\necho \"$@\" > \"$HOME/msiexec.log\"\n");
+                Process.Start("chmod", "+x " + Path.Combine(bin, "msiexec")).WaitForExit();
+                Directory.CreateDirectory(Path.Combine(web.Files, "setup"));
+                File.WriteAllText(Path.Combine(web.Files, "setup", "App.msi"), "msi");
+                string downloaded = Path.Combine(home, "Downloads", "App.msi");
+
+                using (var updater = new ChildProgram(Launcher, Options, "HOME=" + home, "http_proxy=" + web.Proxy,
+                    "PATH=" + bin + ":" + Environment.GetEnvironmentVariable("PATH"), "BROWSER_POPUP=http://downloads.platform.test/setup/App.msi"))
+                {
+                    Assert.True(updater.WaitForOutput("browser: popup"), updater.Output);
+                    Assert.Contains("allowed=False returned=False", updater.Output);
+                    Assert.Equal("msi", File.ReadAllText(downloaded));
+                    for (int i = 0; i < 50 && !File.Exists(Path.Combine(home, "msiexec.log")); i++) System.Threading.Thread.Sleep(100);
+                    Assert.Equal("/i " + downloaded, File.ReadAllText(Path.Combine(home, "msiexec.log")).Trim());
+                }
+
+                using (var updater = new ChildProgram(Launcher, Options, "HOME=" + home, "BROWSER_POPUP="))
+                {
+                    string error = ChildProgram.WaitForWindow("^Error$");
+                    Assert.NotNull(error);
+                    ChildProgram.Xdotool("key --window " + error + " Return");
+                    Assert.True(updater.WaitForOutput("browser: popup  allowed=False returned=False"), updater.Output);
+                }
+            }
+        }
+
+        [Fact]
+        public void SavedSessionCookiesReachTheBrowserOnlyWhenThePassportAcceptsThem()
+        {
+            const string Session = @"Software\Tellenix Systemes\SolidWorksPDM\Servers\3DEXPERIENCE";
+            using (var web = new WebServer("--tgt TGT-1"))
+            {
+                Func<string> start = () =>
+                {
+                    using (var updater = new ChildProgram(Launcher, Options, "http_proxy=" + web.Proxy))
+                    {
+                        Assert.True(updater.WaitForOutput("browser: open"), updater.Output);
+                        return updater.Output;
+                    }
+                };
+                try
+                {
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Session))
+                    {
+                        key.SetValue("PassportURL", "http://r1132-eu1.platform.test:443");
+                        key.SetValue("Cas", "CASTGC=TGT-1");
+                        key.SetValue("TenantId", "R1132");
+                        key.SetValue("Tenant", "R1132");
+                        key.SetValue("Cluster", "eu1");
+                        key.SetValue("SubCluster", "a");
+                    }
+                    string output = start();
+                    Assert.Contains("browser: cookie https://platform.test {\"name\":\"CASTGC_eu1_a\",\"value\":\"TGT-1\",\"domain\":\"platform.test\"}", output);
+                    Assert.Contains("browser: cookie http://r1132-eu1.platform.test:443/ {\"name\":\"CASTGC_r1132\",\"value\":\"TGT-1\",\"domain\":\"platform.test\"}", output);
+
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Session))
+                        key.SetValue("Cas", "CASTGC=TGT-2");
+                    Assert.DoesNotContain("browser: cookie", start());
+
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Session))
+                    {
+                        key.SetValue("Cas", "CASTGC=TGT-1");
+                        key.DeleteValue("TenantId");
+                    }
+                    Assert.DoesNotContain("browser: cookie", start());
+                    Assert.Equal(2, web.Log.Split(new[] { "user/me" }, StringSplitOptions.None).Length - 1);
+                }
+                finally
+                {
+                    Registry.CurrentUser.DeleteSubKeyTree(Session, false);
+                }
+            }
+        }
+
+        [Fact]
+        public void ScriptsAreInjectedOnlyOnTheOpenedPageAndCookiesSkipMissingFields()
+        {
+            using (var updater = new ChildProgram(Launcher, Options, "BROWSER_ADDRESS=http://127.0.0.1:8085/other/?addinmode=solidworks"))
+            {
+                Assert.True(updater.WaitForOutput("browser: open"), updater.Output);
+                Assert.False(updater.WaitForOutput("browser: script", 3));
+            }
+            using (var updater = new ChildProgram(Launcher, Options, "BROWSER_ADDRESS=https://127.0.0.1:8085/install/?addinmode=solidworks&utm_medium=NATIVE_APP&lang=en"))
+                Assert.True(updater.WaitForOutput("SYLERIXDesktopUpdateInstallApp"), updater.Output);
+
+            Assert.Equal("{\"name\":\"CASTGC\",\"value\":\"v\"}", new LorviNix.Cookie("CASTGC", "v", null).ToJson());
+            Assert.Equal("{\"value\":\"v\",\"domain\":\"d.test\"}", new LorviNix.Cookie(null, "v", "d.test").ToJson());
         }
     }
 }

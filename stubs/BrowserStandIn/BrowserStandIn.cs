@@ -4,9 +4,10 @@
 // handler of the address change and the load end, as a page that loaded would. It implements the
 // updater's own interface types (compiled against LorviNix.exe), registers itself for the CLSID the
 // updater creates through the stand-in COM runtime (libole32.so), then runs LorviNix.exe with the same
-// arguments. Its cookie manager keeps and prints the cookies it is given. Setting: the environment
-// variable BROWSER_POPUP names a URL for which the browser raises BeforePopupNotify once after the
-// first load, as a page's popup would.
+// arguments. Its cookie manager keeps and prints the cookies it is given. Settings (environment):
+// BROWSER_POPUP names a URL for which the browser raises BeforePopupNotify once after the first
+// load, as a page's popup would; BROWSER_ADDRESS is the address a load ends at (as after a
+// redirect) instead of the URL it was given.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -91,7 +92,7 @@ namespace BrowserStandIn
         {
             Launcher.Print("open " + URL);
             if (Handler == null) return;
-            Handler.AddressChangeNotify(URL);
+            Handler.AddressChangeNotify(Environment.GetEnvironmentVariable("BROWSER_ADDRESS") ?? URL);
             Handler.LoadEndNotify(200);
             string popup = Environment.GetEnvironmentVariable("BROWSER_POPUP");
             if (popup == null) return;

@@ -14,6 +14,12 @@ namespace Tests.Support
         public readonly Process Process;
         private readonly StringBuilder output = new StringBuilder();
 
+#if DEBUG
+        public const string Build = "Debug";
+#else
+        public const string Build = "Release";
+#endif
+
         /// <summary>The repository's root folder (the tests run from tests/bin/CONFIG/net48).</summary>
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
 
