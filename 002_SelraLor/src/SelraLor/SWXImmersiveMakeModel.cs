@@ -81,7 +81,7 @@ namespace SelraLor
             object[] bodies = doc.GetBodies2((int)swBodyType_e.swSolidBody, true);
             if (bodies != null && bodies.Length >0 )
             {
-                material = ((Body)bodies[0]).GetMaterialIdName();
+                material = ((Body2)bodies[0]).GetMaterialIdName();
             }
             var configManager = mModel.ConfigurationManager;
             var config = configManager.ActiveConfiguration;

@@ -20,11 +20,11 @@ namespace SolidWorks.Interop.SW3DEAddinContainer {
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        object GetSWApp();
+        dynamic GetSWApp();
         
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        object GetPanelBrowserControl();
+        dynamic GetPanelBrowserControl();
         
         /// <summary>
         /// Every string here crosses as a BSTR, and the marshaller converts it to and from a

@@ -99,7 +99,7 @@ namespace SolidWorks.Interop.sldworks
         /// </summary>
         [DispId(0x102aa), MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        object GetUserUnit([In] int UnitType);
+        dynamic GetUserUnit([In] int UnitType);
 
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x102d7)]
         void ClearSelection2([In] bool All);
@@ -123,7 +123,7 @@ namespace SolidWorks.Interop.sldworks
     public interface ISldWorks
     {
         [DispId(1)]
-        object ActiveDoc { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.IDispatch)] get; }
+        dynamic ActiveDoc { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.IDispatch)] get; }
 
         [MethodImpl(MethodImplOptions.InternalCall), DispId(6)]
         void ExitApp();
