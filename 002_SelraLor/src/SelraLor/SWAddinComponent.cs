@@ -6,7 +6,6 @@ using Microsoft.Win32; // register/unregister
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Interop;
-using WpfApplication1;
 using System.IO;
 using SWX3DPartSupplyApiMP;
 using System.Web.Script.Serialization;

@@ -6,7 +6,6 @@ using SolidWorks.Interop.SW3DEAddinContainer;
 using System.Web.Script.Serialization;
 using System.Runtime.InteropServices;
 using System.Threading;
-using SWX3DPartSupplyApi;
 
 namespace SelraLor
 {
