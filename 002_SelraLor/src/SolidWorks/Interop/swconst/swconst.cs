@@ -3,9 +3,10 @@ namespace SolidWorks.Interop.swconst
     using System;
     using System.Runtime.InteropServices;
 
-    // Only the members this add-in reads. Where a value is written out it is the application's
-    // documented integer; the preference ids are this copy's own numbering, which the stand-in
-    // host reads through these same enums.
+    // Only the members this add-in reads. The document, body, open, save, destroy, unit-type and
+    // option values are the application's documented integers; the STL quality values and the
+    // preference ids are this copy's own numbering, which the stand-in host reads through these
+    // same enums.
 
     [TypeIdentifier("4687F359-55D0-4CD3-B6CF-2EB42C11F989", "SolidWorks.Interop.swconst.swDocumentTypes_e")]
     public enum swDocumentTypes_e
