@@ -6,7 +6,8 @@ namespace SWDSInternalLib
 
     /// <summary>
     /// Internal services of the application object, reached by casting it. Only the calls this
-    /// add-in makes: a token, then registering its panel browser handler with that token.
+    /// add-in makes: a token, then registering its panel browser handler with that token. The
+    /// GUIDs and DispIds in this file are this copy's own; the stand-in host implements them.
     /// </summary>
     [ComImport, Guid("64550B31-3CEE-41CB-A179-7EF6418A7011"), TypeIdentifier]
     public interface ISldWorksDSInternal

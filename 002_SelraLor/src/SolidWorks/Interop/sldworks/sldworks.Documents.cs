@@ -9,6 +9,7 @@ namespace SolidWorks.Interop.sldworks
     // events interface. Each carries its own GUID: the runtime answers a query for a GUID with the
     // first interface that has it, so a coclass interface must not repeat its base's GUID.
     // Members typed dynamic return a VARIANT, which embedded interop types hand out as dynamic.
+    // The GUIDs and DispIds here are this copy's own; the stand-in host implements these types.
 
     [ComImport, Guid("A3E45DD6-77E5-4524-B829-21E08B489BFD"), TypeIdentifier]
     public interface DSldWorksEvents_Event
