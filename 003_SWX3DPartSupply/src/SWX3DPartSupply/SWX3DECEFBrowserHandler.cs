@@ -295,18 +295,20 @@ namespace SWX3DPartSupply {
                 // If either services JSON deserializes to null, nothing is built and the method
                 // returns false, so IsPartSupplyUrl treats every URL as a non-catalog one.
                 if((myAppPubServicesData != null) && (myAppPrivateServicesData != null)) {
+                    // Arrays are counted as ICollection: Mono's serializer gives nested arrays as
+                    // ArrayList, the .NET Framework's as object[].
                     // Public platforms take indexes 0..n-1 and private platforms follow them, so a
                     // tenant id and its OnePartWrapper origin share the same index in both arrays.
-                    int totalTenant = myAppPubServicesData["platforms"].Length + myAppPrivateServicesData["platforms"].Length;
+                    int totalTenant = ((System.Collections.ICollection)myAppPubServicesData["platforms"]).Count + ((System.Collections.ICollection)myAppPrivateServicesData["platforms"]).Count;
                     mTenantArray = new string[totalTenant];
                     mOnepartwrapperUrlArray = new string[totalTenant];
                         
-                    int numPlatform = myAppPubServicesData["platforms"].Length;
+                    int numPlatform = ((System.Collections.ICollection)myAppPubServicesData["platforms"]).Count;
                     for (int pltIdx = 0; pltIdx < numPlatform; pltIdx++) {
                         dynamic myAppPubServicesPltArray = myAppPubServicesData["platforms"][(int)pltIdx]["services"];
                         mTenantArray[pltIdx] = myAppPubServicesData["platforms"][(int)pltIdx]["id"];
                         
-                        int numServices = myAppPubServicesPltArray.Length;
+                        int numServices = ((System.Collections.ICollection)myAppPubServicesPltArray).Count;
                         for (int idx = 0; idx < numServices; idx++) {
                             // Both spellings of the service id are accepted. A platform without a
                             // matching service leaves its URL slot null, and later lookups skip
@@ -320,12 +322,12 @@ namespace SWX3DPartSupply {
                     }
 
                     int numPubPlatform = numPlatform;
-                    numPlatform = myAppPrivateServicesData["platforms"].Length;
+                    numPlatform = ((System.Collections.ICollection)myAppPrivateServicesData["platforms"]).Count;
                     for (int pltIdx = 0; pltIdx < numPlatform; pltIdx++) {
                         dynamic myAppPrivateServicesPltArray = myAppPrivateServicesData["platforms"][(int)pltIdx]["services"];
                         mTenantArray[numPubPlatform + pltIdx] = myAppPrivateServicesData["platforms"][(int)pltIdx]["id"];
                         
-                        int numServices = myAppPrivateServicesPltArray.Length;
+                        int numServices = ((System.Collections.ICollection)myAppPrivateServicesPltArray).Count;
                         for (int idx = 0; idx < numServices; idx++) {
                             if (myAppPrivateServicesPltArray[idx]["id"] == "OnePartWrapper" || myAppPrivateServicesPltArray[idx]["id"] == "onepartwrapper" ) {
                                 Uri appURI = new Uri(myAppPrivateServicesPltArray[idx]["url"]);
