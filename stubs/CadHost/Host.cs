@@ -98,7 +98,7 @@ namespace CadHost
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
             {
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                Print("dialog: " + f.Text + ": " + (text != null ? text.GetValue(f) : string.Join(" | ", f.Controls.Cast<Control>().Select(c => c.Text))));
+                Print("dialog: " + (f.Text.Length > 0 ? f.Text + ": " : "") + (text != null ? text.GetValue(f) : string.Join(" | ", f.Controls.Cast<Control>().Select(c => c.Text))));
                 f.Close();
             }
         }
