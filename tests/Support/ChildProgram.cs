@@ -25,6 +25,7 @@ namespace Tests.Support
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
+                RedirectStandardInput = true,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(Root, "out/lib");
@@ -38,6 +39,15 @@ namespace Tests.Support
         }
 
         public string Output { get { lock (output) return output.ToString(); } }
+
+        /// <summary>Writes the text to the program's standard input, closes it, and gives the output once it ended.</summary>
+        public string Feed(string input, int seconds = 60)
+        {
+            Process.StandardInput.Write(input);
+            Process.StandardInput.Close();
+            if (Process.WaitForExit(seconds * 1000)) Process.WaitForExit();
+            return Output;
+        }
 
         /// <summary>Waits until the output holds the text; false after the given seconds.</summary>
         public bool WaitForOutput(string text, int seconds = 30)
