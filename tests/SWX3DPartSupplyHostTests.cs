@@ -28,8 +28,7 @@ public class SWX3DPartSupplyHostTests : IDisposable
     /// <summary>Runs a host session (DIR stands for the test's folder) and gives its output.</summary>
     string Session(string commands)
     {
-        string config = Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
-        using (var host = new ChildProgram("stubs/CadHost/bin/" + config + "/net48/CadHost.exe", "\"" + Path.Combine(dir, "settings.txt") + "\""))
+        using (var host = new ChildProgram("stubs/CadHost/bin/" + ChildProgram.Build + "/net48/CadHost.exe", "\"" + Path.Combine(dir, "settings.txt") + "\""))
             return host.Feed(("open DIR/bolt.sldprt\nopen DIR/frame.sldasm\nconnect partsupply\n" + commands + "\nquit\n").Replace("DIR", dir));
     }
 
