@@ -369,8 +369,8 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// Raises DownloadDone only on success or on eBadDownloadFileUrl. For every other error
-        /// status this method returns without raising the event.
+        /// Raises DownloadDone for every outcome: success, cancellation and each error, so the
+        /// download block is always updated.
         /// </summary>
         public void DownloadFileReady() {
             if (mDownloadStatus == DownloadStatus.eSuccess) {
@@ -456,7 +456,7 @@ namespace SWX3DPartSupply
                     DownloadDone(this, new DownloadDoneEventArgs(mDownloadFile, mDownloadStatus, iIndexNo, mDownloadErrorInfo, mOperation, mConfigName));
                 }
                 return;
-            } else if (mDownloadStatus == DownloadStatus.eError && mDownloadErrorInfo == DownloadErrorInfo.eBadDownloadFileUrl) {
+            } else {
                 if (DownloadDone != null) {
                     DownloadDone(this, new DownloadDoneEventArgs(mDownloadFile, mDownloadStatus, iIndexNo, mDownloadErrorInfo, mOperation, mConfigName));
                 }
