@@ -172,3 +172,44 @@ public class DownloadTests : IDisposable
         Assert.Contains("GET rd.test/bolt.zip cookies=sess,hop1,hop2,hop1,hop2 -> 200", log);
     }
 }
+
+// The download window's calls as the stand-in CAD host's native side makes them (stubs/CadHost,
+// DownloadCommands.cs), with its own HOME (Mono's registry) and the stand-in explorer.exe on PATH.
+public class DownloadHostTests : IDisposable
+{
+    readonly string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dlhost" + Guid.NewGuid().ToString("N"))).FullName;
+
+    public void Dispose() { Directory.Delete(home, true); }
+
+    string Session(string commands)
+    {
+        using (var host = new ChildProgram("stubs/CadHost/bin/" + ChildProgram.Build + "/net48/CadHost.exe", "", "HOME=" + home,
+            "PATH=" + Path.Combine(ChildProgram.Root, "stubs/windows") + ":" + Environment.GetEnvironmentVariable("PATH")))
+            return host.Feed(commands.Replace("HOME", home) + "\nquit\n");
+    }
+
+    [Fact]
+    public void CatalogRequestStopsAtTheFolderAccessCheckAndTheSampleInsertIsReported()
+    {
+        string o = Session("download open http://passport.test/iam {\"downloadUrl\":\"http://dl.test/a.zip\",\"fileName\":\"a.zip\",\"attributes\":{\"fileName\":\"A\"}}\n"
+            + "downloadfolder HOME\ndownload open http://passport.test/iam {\"downloadUrl\":\"http://dl.test/a.zip\",\"fileName\":\"a.zip\",\"attributes\":{\"fileName\":\"A\"}}\ntestinsert");
+        Assert.Contains("dialog: Download folder: Choose a download folder", o);
+        Assert.Contains("error: PlatformNotSupportedException", o);
+        Assert.Contains("native: SWPartSupplyDownloadManager_EvalJavaScript(\"updateDwnldBlock('123','Done','C:/Users/sampleuser/Downloads/d-5-12-8-11_part/d-5-12-8-11.SLDPRT','d-5-12-8-11.SLDPRT','part','');\\n\")", o);
+        Assert.Contains("download: C:\\Users\\sampleuser\\Downloads\\d-5-12-8-11_part\\d-5-12-8-11.SLDPRT mode eInsert index 123 configuration", o);
+    }
+
+    [Fact]
+    public void DownloadListCallsClearShowAndChooseTheFolder()
+    {
+        File.WriteAllText(Path.Combine(home, "a.sldprt"), "");
+        string o = Session("downloadfolder\ndownloadfolder HOME\ncanceldownload 5\ncleardownloads\nshowinfolder HOME/none.sldprt\nshowinfolder HOME/a.sldprt\nchoosefolder\ndownloadfolder");
+        Assert.Contains("download folder: (none)", o);
+        Assert.Equal(2, o.Split('\n').Count(l => l.StartsWith("download folder: " + home)));
+        Assert.True(File.Exists(Path.Combine(home, ".mono/registry/CurrentUser/software/solidworks/partsupply/values.xml")));
+        Assert.Contains("> cleardownloads\nnative: SWPartSupplyDownloadManager_HideWindow()\n> showinfolder", o);
+        Assert.Single(o.Split('\n').Where(l => l.StartsWith("explorer.exe ")));
+        Assert.Contains("explorer.exe /select, " + (home + "/a.sldprt").Replace('/', '\\'), o);
+        Assert.Contains("dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location", o);
+    }
+}
