@@ -208,7 +208,7 @@ public class DownloadHostTests : IDisposable
         Assert.Equal(2, o.Split('\n').Count(l => l.StartsWith("download folder: " + home)));
         Assert.True(File.Exists(Path.Combine(home, ".mono/registry/CurrentUser/software/solidworks/partsupply/values.xml")));
         Assert.Contains("> cleardownloads\nnative: SWPartSupplyDownloadManager_HideWindow()\n> showinfolder", o);
-        Assert.Single(o.Split('\n').Where(l => l.StartsWith("explorer.exe ")));
+        Assert.Single(o.Split('\n'), l => l.StartsWith("explorer.exe "));
         Assert.Contains("explorer.exe /select, " + (home + "/a.sldprt").Replace('/', '\\'), o);
         Assert.Contains("dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location", o);
     }
