@@ -129,12 +129,12 @@ namespace SelraLor
                     // The loop does not stop after the matching platform, so a later platform with
                     // the same id is still scanned, but the first "3dpassport" URL stored stays
                     // because of the length check above.
-                    for (int i=0; i<appServices["platforms"].Length; i++)
+                    for (int i=0; i<((System.Collections.ICollection)appServices["platforms"]).Count; i++)
                     {
                         if (appServices["platforms"][i]["id"] == iTenant)
                         {
                             var serviceArray = appServices["platforms"][i]["services"];
-                            for (int j = 0; j < serviceArray.Length; j++)
+                            for (int j = 0; j < ((System.Collections.ICollection)serviceArray).Count; j++)
                             {
                                 if (serviceArray[j]["id"] == "3dpassport")
                                 {
@@ -221,8 +221,8 @@ namespace SelraLor
                 // parses both lists again.
                 if(appServices["platforms"] != null && appConfig["platforms"] != null)
                 {
-                    int platformCount = appServices["platforms"].Length;
-                    int platformCount2 = appConfig["platforms"].Length;
+                    int platformCount = ((System.Collections.ICollection)appServices["platforms"]).Count;
+                    int platformCount2 = ((System.Collections.ICollection)appConfig["platforms"]).Count;
                     // Both arrays are sized for public plus private platforms; public entries take
                     // indexes 0..platformCount-1 and private ones follow. With 2 public and 1
                     // private platform, the private one sits at index 2.
@@ -233,7 +233,7 @@ namespace SelraLor
                     {
                         var serviceArray = appServices["platforms"][tenantId]["services"];
                         mTenantArray[tenantId] = appServices["platforms"][tenantId]["id"];
-                        for(int i=0; i<serviceArray.Length; i++)
+                        for(int i=0; i<((System.Collections.ICollection)serviceArray).Count; i++)
                         {
                             if (serviceArray[i]["id"] == "MPPresentation" || serviceArray[i]["id"] == "mppresentation")
                             {
@@ -248,7 +248,7 @@ namespace SelraLor
                     {
                         var serviceArray1 = appConfig["platforms"][tenantId]["services"];
                         mTenantArray[platformCount + tenantId] = appConfig["platforms"][tenantId]["id"];
-                        for (int i = 0; i < serviceArray1.Length; i++)
+                        for (int i = 0; i < ((System.Collections.ICollection)serviceArray1).Count; i++)
                         {
                             if (serviceArray1[i]["id"] == "MPPresentation" || serviceArray1[i]["id"] == "mppresentation")
                             {

@@ -122,7 +122,7 @@ namespace SelraLor
                {
                     JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                     dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
-                    for (int i = 0; i < mInitEvals["platforms"].Length; i++)
+                    for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                     {
                          string mPlatformId = mInitEvals["platforms"][i]["id"];
                                    
@@ -238,7 +238,7 @@ namespace SelraLor
                               {
                                    JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                                    dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
-                                   for (int i = 0; i < mInitEvals["platforms"].Length; i++)
+                                   for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                                    {
                                         string mPlatformId = mInitEvals["platforms"][i]["id"];
                                                        
@@ -324,7 +324,7 @@ namespace SelraLor
                JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
                dynamic mPlatformServices = mInitEvals["platforms"][0]["services"];
-               for (int i = 0; i < mInitEvals["platforms"].Length; i++)
+               for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                {
                     string mPlatformId = mInitEvals["platforms"][i]["id"];
                     if (mPlatformId == iTenant)
@@ -386,7 +386,7 @@ namespace SelraLor
 
                // Find the 3DDrive service URL
                String mDriveURL = "";
-               for (int mIndex = 0; mIndex < mPlatformServices.Length; mIndex++)
+               for (int mIndex = 0; mIndex < ((System.Collections.ICollection)mPlatformServices).Count; mIndex++)
                {
                     if (mPlatformServices[mIndex]["id"] == "3DDrive" || mPlatformServices[mIndex]["id"] == "drive")
                     {
@@ -586,7 +586,7 @@ namespace SelraLor
 
                     // Get the 3DPassport base URL to build the workspace url
                     String basUrl = "";
-                    for (int i = 0; i < mPlatformServices.Length; i++)
+                    for (int i = 0; i < ((System.Collections.ICollection)mPlatformServices).Count; i++)
                     {
                          if (mPlatformServices[i]["id"] == "mppresentation")
                          {
