@@ -84,6 +84,14 @@ namespace CadHost
             }
         }
 
+        /// <summary>The page changes its address without a load (in-page navigation): only AddressChange.</summary>
+        public void ChangeAddress(string url)
+        {
+            Url = url;
+            Print("address " + url);
+            if (Handler != null) Handler.AddressChange(url);
+        }
+
         /// <summary>The page opens a popup; the handler may keep it from opening.</summary>
         public void Popup(string url)
         {

@@ -22,6 +22,7 @@ namespace CadHost
         void RegisterContainerCommands()
         {
             Add("navigate", "navigate [mini] URL       loads a URL in the panel (or the mini panel) as a page link would", a => BrowserOf(ref a).Navigate(a));
+            Add("address", "address [mini] URL        the page changes its address without a load (in-page navigation)", a => BrowserOf(ref a).ChangeAddress(a));
             Add("popup", "popup [mini] URL          the page opens a popup window", a => BrowserOf(ref a).Popup(a));
             Add("redirect", "redirect [mini] OLD NEW   a resource of the page is redirected", a =>
             {

@@ -4,7 +4,8 @@
 // followed: "cad:" the document model, "panel:"/"mini:" the browsers, "container:" the add-in
 // container, "native:" the calls the add-ins made into the native helper library stand-in (read from
 // its SWMP_LOG file; the host points SWMP_LOG at a file of its own when it is unset), "dialog:" the
-// text of a modal message box, which the host then closes (only with a display, DISPLAY set).
+// text of a modal message box, which the host then closes, or answers with the button named by an
+// "answer" command given before (only with a display, DISPLAY set).
 //   mono CadHost.exe [SETTINGS-FILE]     (settings: see Container.cs; documents: see Model.cs)
 // Each file adds its commands in a Register* method of this partial class (found by reflection), so
 // files add commands without touching this one. "help" lists them.
@@ -22,6 +23,8 @@ namespace CadHost
     {
         public Func<bool> Connect, Disconnect;
         public bool Connected;
+        /// <summary>Set by Connect/Disconnect when the add-in's own method failed and the host stood in.</summary>
+        public bool Failed;
     }
 
     public partial class Host
@@ -34,6 +37,7 @@ namespace CadHost
         string nativeLog;
         long nativeLogRead;
         bool quit;
+        readonly Queue<string> answers = new Queue<string>();
 
         public static int Main(string[] args)
         {
@@ -72,9 +76,12 @@ namespace CadHost
 
         public void Print(string line)
         {
-            PrintNativeLog();
-            output.WriteLine(line);
-            output.Flush();
+            lock (commands)
+            {
+                PrintNativeLog();
+                output.WriteLine(line);
+                output.Flush();
+            }
         }
 
         void PrintNativeLog()
@@ -99,7 +106,10 @@ namespace CadHost
             {
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 Print("dialog: " + (f.Text.Length > 0 ? f.Text + ": " : "") + (text != null ? text.GetValue(f) : string.Join(" | ", f.Controls.Cast<Control>().Select(c => c.Text))));
-                f.Close();
+                string answer = answers.Count > 0 ? answers.Dequeue() : null;
+                Button button = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == answer);
+                if (answer != null) Print("dialog: " + (button != null ? "clicked " + answer : "no button " + answer));
+                if (button != null) button.PerformClick(); else f.Close();
             }
         }
 
@@ -158,6 +168,8 @@ namespace CadHost
                 else Environment.SetEnvironmentVariable(w[0], w.Length > 1 ? w[1] : null);
                 Print("set " + w[0] + "=" + (w.Length > 1 ? w[1] : ""));
             });
+            Add("answer", "answer BUTTON             the next dialog is answered with this button (e.g. Yes, No, OK)", a => answers.Enqueue(a));
+            Add("wait", "wait SECONDS              waits (an add-in's timers may run meanwhile)", a => System.Threading.Thread.Sleep((int)(double.Parse(a, System.Globalization.CultureInfo.InvariantCulture) * 1000)));
             Add("connect", "connect ADDIN             loads an add-in by name and connects it", a => Connect(a, true));
             Add("disconnect", "disconnect ADDIN          disconnects an add-in", a => Connect(a, false));
         }
@@ -167,9 +179,10 @@ namespace CadHost
             Addin addin;
             if (!Addins.TryGetValue(name, out addin)) { Print("no add-in " + name + " (" + string.Join(", ", Addins.Keys) + ")"); return; }
             if (addin.Connected == connect) { Print(name + " is " + (connect ? "already connected" : "not connected")); return; }
+            addin.Failed = false;
             bool ok = connect ? addin.Connect() : addin.Disconnect();
             addin.Connected = connect;
-            Print(name + ": " + (connect ? "ConnectToAddin" : "DisconnectFromAddin") + " returned " + ok);
+            Print(name + ": " + (connect ? "ConnectToAddin" : "DisconnectFromAddin") + (addin.Failed ? " failed; the host stood in for it" : " returned " + ok));
         }
     }
 }

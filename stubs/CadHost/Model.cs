@@ -17,6 +17,8 @@
 //                                (default 1000 and 0,0); a drop at pixel (x,y) lands at ((x-X)/S, (y-Y)/S, 0)
 // The type follows the extension: .sldprt part, .sldasm assembly, .slddrw drawing; any other file
 // (e.g. .step) loads as a part named after the file, and may hold none of these entries.
+// Saving as .step/.stp or .stl exports the bodies instead: a STEP-like text with one entry a body,
+// or an ASCII STL of each body's box. A document changed since it was saved is Dirty.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,7 +54,8 @@ namespace CadHost
         public void Repaint() { if (Repainted != null) Repainted(0); }
     }
 
-    /// <summary>One selected entity: its type (component, face, edge, vertex, body) and name.</summary>
+    /// <summary>One selected entity: its type (component, face, edge, vertex, feature, body) and name; in an
+    /// assembly "COMPONENT/NAME" names an entity of that component (a component's name is FILE-N).</summary>
     public class Selected
     {
         public string Type, Name;
@@ -76,7 +79,9 @@ namespace CadHost
         public List<Component> Components = new List<Component>();
         public List<Selected> Selection = new List<Selected>();
         public View View;
-        public bool Visible = true;
+        public bool Visible = true, Dirty;
+        /// <summary>The document's own settings (user preferences) by name.</summary>
+        public Dictionary<string, string> Preferences = new Dictionary<string, string>();
         public event Action Destroyed, SelectionChanged, Rebuilt;
 
         public static DocType TypeOf(string path)
@@ -95,35 +100,41 @@ namespace CadHost
             doc.View = new View { Document = doc };
             bool native = System.IO.Path.GetExtension(path).StartsWith(".sld", StringComparison.OrdinalIgnoreCase);
             foreach (string raw in native ? File.ReadAllLines(path) : new string[0])
-            {
-                string[] w = raw.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (w.Length < 2) continue;
-                var o = w.Skip(2).Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : "");
-                Func<string, string, string> opt = (k, d) => o.ContainsKey(k) ? o[k] : d;
-                switch (w[0])
-                {
-                    case "unit": doc.Unit = w[1]; break;
-                    case "material": doc.Material = w[1]; break;
-                    case "configuration": doc.Configurations.Add(w[1]); break;
-                    case "body":
-                        doc.Bodies.Add(new Body { Name = w[1], Volume = Num(opt("volume", "0")), Area = Num(opt("area", "0")),
-                            Box = Nums(opt("box", "0,0,0,0,0,0")), Material = opt("material", null), Mesh = opt("mesh", "0") == "1" });
-                        break;
-                    case "component":
-                        doc.Components.Add(new Component { File = w[1], Name = System.IO.Path.GetFileNameWithoutExtension(w[1]) + "-" + (doc.Components.Count + 1),
-                            Config = opt("config", "Default"), Position = Nums(opt("at", "0,0,0")) });
-                        break;
-                    case "view":
-                        doc.View.Scale = Num(opt("scale", "1000"));
-                        double[] origin = Nums(opt("origin", "0,0"));
-                        doc.View.OriginX = origin[0];
-                        doc.View.OriginY = origin[1];
-                        break;
-                }
-            }
+                doc.Apply(raw);
             if (doc.Configurations.Count == 0) doc.Configurations.Add("Default");
             doc.ActiveConfiguration = doc.Configurations[0];
             return doc;
+        }
+
+        /// <summary>Takes one entry of the format above; a body replaces the one of its name.</summary>
+        public void Apply(string raw)
+        {
+            var doc = this;
+            string[] w = raw.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length < 2) return;
+            var o = w.Skip(2).Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : "");
+            Func<string, string, string> opt = (k, d) => o.ContainsKey(k) ? o[k] : d;
+            switch (w[0])
+            {
+                case "unit": doc.Unit = w[1]; break;
+                case "material": doc.Material = w[1]; break;
+                case "configuration": doc.Configurations.Add(w[1]); break;
+                case "body":
+                    doc.Bodies.RemoveAll(b => b.Name == w[1]);
+                    doc.Bodies.Add(new Body { Name = w[1], Volume = Num(opt("volume", "0")), Area = Num(opt("area", "0")),
+                        Box = Nums(opt("box", "0,0,0,0,0,0")), Material = opt("material", null), Mesh = opt("mesh", "0") == "1" });
+                    break;
+                case "component":
+                    doc.Components.Add(new Component { File = w[1], Name = System.IO.Path.GetFileNameWithoutExtension(w[1]) + "-" + (doc.Components.Count + 1),
+                        Config = opt("config", "Default"), Position = Nums(opt("at", "0,0,0")) });
+                    break;
+                case "view":
+                    doc.View.Scale = Num(opt("scale", "1000"));
+                    double[] origin = Nums(opt("origin", "0,0"));
+                    doc.View.OriginX = origin[0];
+                    doc.View.OriginY = origin[1];
+                    break;
+            }
         }
 
         static double Num(string s) { return double.Parse(s, CultureInfo.InvariantCulture); }
@@ -133,6 +144,8 @@ namespace CadHost
         /// <summary>Writes the document in the format above.</summary>
         public void Save(string path)
         {
+            string ext = System.IO.Path.GetExtension(path).ToLowerInvariant();
+            if (ext == ".step" || ext == ".stp" || ext == ".stl") { File.WriteAllLines(path, Export(ext == ".stl")); return; }
             var w = new List<string> { "unit " + Unit };
             if (Material.Length > 0) w.Add("material " + Material);
             w.AddRange(Configurations.Select(c => "configuration " + c));
@@ -141,6 +154,23 @@ namespace CadHost
             w.AddRange(Components.Select(c => "component " + c.File + " config=" + c.Config + " at=" + Text(c.Position)));
             w.Add("view scale=" + Text(new[] { View.Scale }) + " origin=" + Text(new[] { View.OriginX, View.OriginY }));
             File.WriteAllLines(path, w);
+        }
+
+        IEnumerable<string> Export(bool stl)
+        {
+            var quads = new[] { 0, 2, 3, 1, 4, 5, 7, 6, 0, 1, 5, 4, 2, 6, 7, 3, 0, 4, 6, 2, 1, 3, 7, 5 };
+            yield return stl ? "solid " + Title : "ISO-10303-21;\nHEADER;\nFILE_NAME('" + Title + "');\nENDSEC;\nDATA;";
+            int n = 0;
+            foreach (Body b in Bodies)
+            {
+                Func<int, string> corner = i => Text(new[] { b.Box[(i & 1) * 3], b.Box[1 + (i & 2) / 2 * 3], b.Box[2 + (i & 4) / 4 * 3] }).Replace(',', ' ');
+                if (!stl) yield return "#" + ++n + "=BODY('" + b.Name + "'," + Text(new[] { b.Volume, b.Area }) + ",(" + Text(b.Box) + "));";
+                else
+                    for (int q = 0; q < 24; q += 4)
+                        foreach (int[] t in new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 3 } })
+                            yield return "facet normal 0 0 0\nouter loop\n" + string.Join("\n", t.Select(i => "vertex " + corner(quads[q + i]))) + "\nendloop\nendfacet";
+            }
+            yield return stl ? "endsolid " + Title : "ENDSEC;\nEND-ISO-10303-21;";
         }
 
         public void Select(List<Selected> selection)
@@ -157,7 +187,7 @@ namespace CadHost
     {
         /// <summary>The selection type codes the host's popup menus are keyed by.</summary>
         public static readonly Dictionary<string, int> SelectTypes = new Dictionary<string, int>
-            { { "edge", 1 }, { "face", 2 }, { "vertex", 3 }, { "component", 20 }, { "body", 76 } };
+            { { "edge", 1 }, { "face", 2 }, { "vertex", 3 }, { "component", 20 }, { "feature", 22 }, { "body", 76 } };
 
         public List<Document> Documents = new List<Document>();
         public Document Active;
@@ -235,6 +265,19 @@ namespace CadHost
         }
 
         public void Rebuild(Document doc) { Print("rebuilt " + doc.Title); doc.Rebuild(); }
+
+        /// <summary>The document of an assembly's component: the open one of its file, else loaded hidden (as the application loads components).</summary>
+        public Document ComponentDoc(Document assembly, Component c)
+        {
+            string path = Path.Combine(Path.GetDirectoryName(assembly.Path), c.File);
+            Document d = Documents.FirstOrDefault(x => string.Equals(x.Path, Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase));
+            if (d != null || !File.Exists(path)) return d;
+            d = Document.Load(path);
+            d.Visible = false;
+            Documents.Add(d);
+            Print("loaded " + d.Title + " for " + assembly.Title + " (hidden)");
+            return d;
+        }
 
         public void RaiseIdle() { if (Idle != null) Idle(); }
     }

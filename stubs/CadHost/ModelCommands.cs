@@ -35,6 +35,17 @@ namespace CadHost
                 Model.Active.Select(selection);
                 Print("cad: selected in " + Model.Active.Title + ": " + (selection.Count == 0 ? "nothing" : string.Join(", ", selection.Select(s => s.Type + " " + s.Name))));
             });
+            Add("edit", "edit LINE                 changes the active document by one line of its file format (a body replaces the one of its name)", a =>
+            {
+                if (Model.Active == null) { Print("cad: no document"); return; }
+                Model.Active.Apply(a);
+                Model.Active.Dirty = true;
+                Print("cad: " + Model.Active.Title + " changed: " + a);
+            });
+            Add("rebuild", "rebuild                   rebuilds the active document", a =>
+            {
+                if (Model.Active == null) Print("cad: no document"); else Model.Rebuild(Model.Active);
+            });
             Add("docs", "docs                      lists the open documents (* active) and their components", a =>
             {
                 foreach (Document d in Model.Documents)
