@@ -453,6 +453,12 @@ namespace SelraLor
         /// </summary>
         public WindowWrapper(IntPtr handle) { Handle = handle; }
         public IntPtr Handle { get; }
+
+        /// <summary>
+        /// The owner for a dialog, or null for a zero handle, which Windows also takes as no owner
+        /// (Mono, whose process main window handle is always zero, fails on an owner it does not know).
+        /// </summary>
+        public static WindowWrapper Of(IntPtr handle) { return handle == IntPtr.Zero ? null : new WindowWrapper(handle); }
     }
 
 }

@@ -105,7 +105,7 @@ namespace SelraLor
 
                 string iMessage = LangResourceManager.Instance.GetString("DocumentNeedsToBeSaved");
                 // The box is owned by the host process main window, so it stays in front of it.
-                dlgResult = MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), iMessage, iTitle, MessageBoxButtons.YesNo, MessageBoxIcon.None);
+                dlgResult = MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), iMessage, iTitle, MessageBoxButtons.YesNo, MessageBoxIcon.None);
 
                 if ((modelDoc != null && dlgResult.Equals(DialogResult.Yes)))
                 {
@@ -277,7 +277,7 @@ namespace SelraLor
                 else
                     lMessage = LangResourceManager.Instance.GetString("NoOpenDocument");
 
-                MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
                 return lSuccess;
             }
 
@@ -290,7 +290,7 @@ namespace SelraLor
                 else
                     lMessage = LangResourceManager.Instance.GetString("NoOpenDocument");
 
-                MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
                 return lSuccess;
             }
             else if (((SolidWorks.Interop.sldworks.IModelDoc2)lModelDoc).GetType() == (int)SolidWorks.Interop.swconst.swDocumentTypes_e.swDocASSEMBLY)
@@ -312,7 +312,7 @@ namespace SelraLor
                     {
                         lMessage = LangResourceManager.Instance.GetString("NoSelectedPartComponents");
                     }
-                    MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                    MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
                 }
                 // Assemblies return here, so the save and body checks below only apply to parts.
                 return lSuccess;
@@ -332,7 +332,7 @@ namespace SelraLor
                     else
                         lMessage = LangResourceManager.Instance.GetString("DocumentNotSaved");
 
-                    MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                    MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
                     return lSuccess;
                 }
 
@@ -344,7 +344,7 @@ namespace SelraLor
             if (hasBody(lModelDoc) == false && hasOnlyGraphicBody(lModelDoc) == false)
             {
                 string lMessage = LangResourceManager.Instance.GetString("NoSolidBody");
-                MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
                 return lSuccess;
             }
 
@@ -357,7 +357,7 @@ namespace SelraLor
             else
             {
                 string lMessage = LangResourceManager.Instance.GetString("PartAlreadyAdded");
-                MessageBox.Show(new WindowWrapper(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
+                MessageBox.Show(WindowWrapper.Of(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle), lMessage);
             }
 
             return lSuccess;
