@@ -42,7 +42,7 @@ namespace SelraLor
         }
         /// <summary>
         /// Matches on path name, not object identity. The entry stays in the list with a null model
-        /// doc, and uploads skip it.
+        /// doc, and the upload reopens the document silently.
         /// </summary>
         public void OnDestroyPart(SolidWorks.Interop.sldworks.PartDoc iPartDoc)
         {
@@ -554,7 +554,7 @@ namespace SelraLor
                 SolidWorks.Interop.sldworks.ModelDoc2 lOldDoc = (SolidWorks.Interop.sldworks.ModelDoc2)mSwApp.ActiveDoc;
                 foreach (SWXImmersiveMakeModel lMod in mSelections)
                 {
-                    if (lMod.GetModelDoc() == null)
+                    if (OpenClosedModel(lMod) == false)
                         continue;
 
                     if (IsOldWorkFlow() == false)
@@ -563,11 +563,6 @@ namespace SelraLor
                             lExt = "STEP";
                         else if( hasOnlyGraphicBody(lMod.GetModelDoc()))
                             lExt = "STL";
-                    }
-                    
-                    if (OpenClosedModel(lMod) == false)
-                    {                        
-                        continue;
                     }
 
                     string lDriveId = lApi.uploadProductImmersive(mSwApp, lMod.GetModelDoc(), lMod.configuration, SldWorksEventHandlerGlobal.GetMyAppsURLs(), iPassport, iCasCookie, iTenant, lExt);
