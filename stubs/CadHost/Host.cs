@@ -41,6 +41,9 @@ namespace CadHost
 
         public static int Main(string[] args)
         {
+            // Mono keeps a connection for each response the add-ins never close; two per proxy
+            // would soon make a request wait until it times out.
+            System.Net.ServicePointManager.DefaultConnectionLimit = 64;
             return new Host(args.Length > 0 ? args[0] : null).Run(Console.In, Console.Out);
         }
 

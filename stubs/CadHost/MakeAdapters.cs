@@ -234,9 +234,15 @@ namespace CadHost
 
         public bool SaveAs(string Name, int Version, int Options, object ExportData, ref int Errors, ref int Warnings)
         {
-            doc.Document.Save(Name);
-            doc.Note(" saved as " + Name);
             Errors = Warnings = 0;
+            try { doc.Document.Save(Name); }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+            {
+                doc.Note(" not saved as " + Name + ": " + e.Message);
+                Errors = 1;
+                return false;
+            }
+            doc.Note(" saved as " + Name);
             return true;
         }
 
