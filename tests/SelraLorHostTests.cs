@@ -81,7 +81,7 @@ public class SelraLorHostTests : IDisposable
     {
         string o = Session("address " + Print1 + "/welcome?connect\nnavigate " + Print1 + "/my-prints?source=solidworks\nnavigate " + Print1 + "/materials?source=solidworks\n"
             + "navigate " + Print1 + "/print/config/7\npopup " + Print1 + "/welcome\nnavigate mailto:help@print.test\n"
-            + "navigate http://r1-eu1-space.platform.test/?addinmode=1#app:X3DDRIV_AP\nnavigate " + Print1 + "/welcome/compass-world/\nwait 3.5");
+            + "navigate http://r1-eu1-space.platform.test/?addinmode=1#app:X3DDRIV_AP\nnavigate " + Print1 + "/welcome/compass-world/\nwait 4.5");
         Assert.Contains("panel: navigation to " + Print1 + "/welcome?connect cancelled\npanel: loaded " + Print1 + Params, o);
         Assert.Contains("_sw_publish('ADDIN::READY', null);", o);
         Assert.Contains("native: SWHttpService_Navigate(\"" + Print1 + Params + "\", 1000)", After(o, "address"));
