@@ -753,6 +753,8 @@ namespace SelraLor
                                              updateRequired = true;
                                              break;
                                         }
+                                        else if (Int32.Parse(arr1[i]) < Int32.Parse(arr[i]))
+                                             break; // the installed version is newer at this component
                                    }
                               }
                          }
