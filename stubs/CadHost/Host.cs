@@ -34,6 +34,8 @@ namespace CadHost
         string nativeLog;
         long nativeLogRead;
         bool quit;
+        /// <summary>Set by a command file: drives the open dialog one step; false lets the host close it.</summary>
+        public Func<bool> DriveDialog = () => false;
 
         public static int Main(string[] args)
         {
@@ -95,6 +97,7 @@ namespace CadHost
         /// <summary>Prints and closes each modal dialog (run while a dialog's loop runs).</summary>
         void CloseDialogs()
         {
+            if (DriveDialog()) return;
             foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
             {
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
