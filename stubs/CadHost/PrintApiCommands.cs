@@ -20,8 +20,6 @@ namespace CadHost
 
         void RegisterPrintApiCommands()
         {
-            // Stand-in setting: the add-in leaves responses open, which would hold Mono's two connections per proxy.
-            System.Net.ServicePointManager.DefaultConnectionLimit = 64;
             DriveDialog = DialogStep;
             Add("printapi", "printapi update VERSION | ignored | ignore VERSION | setignore | lang NAME   calls SWX3DPrintApi as the native side does", a =>
             {
