@@ -439,7 +439,11 @@ namespace SelraLor
 		}	
 
 		private void buttonReset_Click(object sender, System.EventArgs e)
-		{ // reinitialize
+		{ // reinitialize; init subscribes these again, and twice they would snap a typed value to the slider
+			trackBarDeviation.ValueChanged -= new System.EventHandler(this.trackBarDeviation_ValueChanged);
+			textBoxDeviation.TextChanged -= new System.EventHandler(this.textBoxDeviation_TextChanged);
+			trackBarAngle.ValueChanged -= new System.EventHandler(this.trackBarAngle_ValueChanged);
+			textBoxAngle.TextChanged -= new System.EventHandler(this.textBoxAngle_TextChanged);
 		    init();
 		}
 		
