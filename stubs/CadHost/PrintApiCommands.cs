@@ -21,12 +21,18 @@ namespace CadHost
         void RegisterPrintApiCommands()
         {
             DriveDialog = DialogStep;
-            Add("printapi", "printapi update VERSION | ignored | ignore VERSION | setignore | lang NAME   calls SWX3DPrintApi as the native side does", a =>
+            Add("printapi", "printapi upload | update VERSION | updatemp | ignored | ignore VERSION | setignore | lang NAME   calls SWX3DPrintApi as the native side does (upload, updatemp: after connect make)", a =>
             {
                 string[] w = Split(a);
                 string arg = w.Length > 1 ? w[1] : null;
+                var c = Container.Settings;
+                if ((w[0] == "upload" || w[0] == "updatemp") && slManager == null) { Print("printapi: connect make first"); return; }
                 switch (w[0])
                 {
+                    case "upload":
+                        Print("printapi: uploadProduct returned " + printApi.uploadProduct(slManager.GetSWApp(), c["public_services"], c["passport_url"], c["cas_cookie"], c["language"], c["tenant"]));
+                        break;
+                    case "updatemp": printApi.updateMP(slManager.GetSWApp()); Print("printapi: updateMP returned"); break;
                     case "update": Print("printapi: updateMarketPlaceAddin returned " + printApi.updateMarketPlaceAddin(arg)); break;
                     case "ignored": Print("printapi: getIgnoreUpdateVersion returned " + SL::SelraLor.SWX3DPrintApi.getIgnoreUpdateVersion()); break;
                     case "ignore": Print("printapi: ignoreUpdateVersion returned " + printApi.ignoreUpdateVersion(arg)); break;
@@ -34,6 +40,12 @@ namespace CadHost
                     case "lang": Print("printapi: getLangString returned " + (printApi.getLangString(arg) ?? "null")); break;
                     default: Print("printapi: no call " + w[0]); break;
                 }
+            });
+            Add("pref", "pref NAME VALUE           sets a user preference of the application (by its enum name, e.g. swSTLDeviation 0.0001)", a =>
+            {
+                string[] w = Split(a);
+                Model.Preferences[w[0]] = w[1];
+                Print("cad: preference " + w[0] + " = " + w[1]);
             });
             Add("dialog", "dialog show | click NAME|TEXT | set NAME VALUE | shot FILE.png   queues a step for the next dialogs", a => dialogSteps.Enqueue(Split(a)));
         }
@@ -94,7 +106,7 @@ namespace CadHost
                 else if (c is Button) parts.Add(off + "[" + c.Text + "]");
             }
             foreach (FieldInfo field in f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.FieldType == typeof(ErrorProvider)))
-                foreach (Control c in Controls(f))
+                foreach (Control c in Controls(f).OfType<TextBox>().ToList()) // Mono's GetError adds an icon control
                 {
                     string error = ((ErrorProvider)field.GetValue(f)).GetError(c);
                     if (error.Length > 0) parts.Add("error " + c.Name + ": " + error);
