@@ -1,6 +1,6 @@
 // Stand-in for the print add-in's installer (Setup.exe in the installer zip the update downloads):
 // a managed program, so that Mono starts it from the extracted folder (which keeps no executable
-// bit). It prints that it ran, from where and with which arguments, on the standard output it
+// bit). It prints that it ran, as which path and with which arguments, on the standard output it
 // inherits from its starter.
 using System;
 
@@ -8,6 +8,6 @@ class Setup
 {
     static void Main(string[] args)
     {
-        Console.WriteLine("setup: " + AppDomain.CurrentDomain.FriendlyName + " started from " + AppDomain.CurrentDomain.BaseDirectory + " with arguments (" + string.Join(" ", args) + ")");
+        Console.WriteLine("setup: started as " + Environment.GetCommandLineArgs()[0] + " with arguments (" + string.Join(" ", args) + ")");
     }
 }
