@@ -1,8 +1,9 @@
 // Stand-in CAD host: what the CAD application's native side calls on the print add-in's
 // SWX3DPrintApi (SelraLor.dll, extern alias SL): the classic upload, the update check and install,
-// the ignored update version, the language strings. And "dialog" steps that drive the modal dialogs
-// the add-ins open: the host's dialog timer runs one queued step a tick inside the dialog's loop, on
-// the topmost dialog; with no step queued the host prints and closes the dialog as before.
+// the ignored update version, the language strings; new (never saved) parts and the application's
+// preferences. And "dialog" steps that drive the modal dialogs the add-ins open: the host's dialog
+// timer runs one queued step a tick inside the dialog's loop, on the topmost dialog; with no step
+// queued the host prints and closes (or answers) the dialog as before.
 extern alias SL;
 using System;
 using System.Collections.Generic;
@@ -40,6 +41,14 @@ namespace CadHost
                     case "lang": Print("printapi: getLangString returned " + (printApi.getLangString(arg) ?? "null")); break;
                     default: Print("printapi: no call " + w[0]); break;
                 }
+            });
+            Add("new", "new TITLE                 a new part document that was never saved (no path)", a =>
+            {
+                var d = new Document { Path = "", Title = a, Type = DocType.Part, Configurations = { "Default" }, ActiveConfiguration = "Default" };
+                d.View = new View { Document = d };
+                Model.Documents.Add(d);
+                Print("cad: new part " + a);
+                Model.Activate(d);
             });
             Add("pref", "pref NAME VALUE           sets a user preference of the application (by its enum name, e.g. swSTLDeviation 0.0001)", a =>
             {
