@@ -102,4 +102,77 @@ public class PrintApiTests : IDisposable
             Assert.DoesNotContain("cad: preference", again);
         }
     }
+
+    [Fact]
+    public void UpdateCheckAndUpdateMPInstallTheNewVersion()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(AddinValues));
+        File.WriteAllText(AddinValues, "<values>\n<value name=\"FreshInstallofMarketplace\" type=\"string\">1</value>\n<value name=\"IgnoreMarketplaceWelcomePage\" type=\"string\">1</value>\n</values>\n");
+        using (var web = new WebServer(UpdateAnswer))
+        {
+            string zip = Path.Combine(web.Files, "downloads.cadvendor.test/MP/MarketplaceAddin.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            using (ZipArchive archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+            using (Stream entry = archive.CreateEntry("Setup.exe").Open())
+            using (Stream setup = File.OpenRead(Path.Combine(ChildProgram.Root, "stubs/Setup/bin/" + ChildProgram.Build + "/net48/Setup.exe")))
+                setup.CopyTo(entry);
+
+            string o = Run(web, "open DIR/bolt.sldprt\nprintapi update 2.4.0.9\nprintapi update 2.5.0.3\nset SWMarketplaceAddinUpdateMandatory 1\nprintapi update 2.4.0.9\n"
+                + "printapi setignore\nprintapi ignored\nprintapi update 2.4.0.9\nedit material Brass\nanswer OK\nanswer Cancel\nprintapi updatemp\nanswer OK\nanswer OK\nprintapi updatemp");
+            Assert.Contains("> printapi update 2.4.0.9\nprintapi: updateMarketPlaceAddin returned updateRequired=True&mandatory=False&newVersion=2.5.3\n", o);
+            Assert.Contains("> printapi update 2.5.0.3\nprintapi: updateMarketPlaceAddin returned updateRequired=False\n", o);
+            Assert.Contains("printapi: updateMarketPlaceAddin returned updateRequired=True&mandatory=True&newVersion=2.5.3\n", o);
+            Assert.Contains("> printapi ignored\nprintapi: getIgnoreUpdateVersion returned 2.5.3\n> printapi update 2.4.0.9\nprintapi: updateMarketPlaceAddin returned updateRequired=False\n", o);
+
+            // An open document with unsaved changes asks again; Cancel there stops the update.
+            string prompts = "dialog: SOLIDWORKS: A required update of the add-in is available. Click OK to download and install it; the application then closes.\ndialog: clicked OK\n"
+                + "dialog: SOLIDWORKS: Some open documents have unsaved changes. Click OK to update without saving them, or Cancel to stop.\n";
+            Assert.Contains(prompts + "dialog: clicked Cancel\nprintapi: updateMP returned\n", o);
+            Assert.Contains(prompts + "dialog: clicked OK\ncad: asked to exit\nprintapi: updateMP returned\n", o);
+            Assert.Equal(1, Regex.Matches(web.Log, "GET downloads.cadvendor.test/MP/MarketplaceAddin.zip .*-> 200").Count);
+            Assert.True(File.Exists(Path.Combine(dir, "installer/MarketplaceAddin/Setup.exe")));
+            Assert.Contains("setup: started as " + Path.Combine(dir, "installer") + "\\MarketplaceAddin\\Setup.exe with arguments ()", o);
+            Assert.Equal("<values>\n<value name=\"IgnoreUpdate\"\ntype=\"string\">2.5.3</value>\n</values>", File.ReadAllText(AddinValues).Trim());
+        }
+    }
+
+    [Fact]
+    public void PagePassThroughsReachTheNativeLibraryAndLanguageStringsFallBackToEnglish()
+    {
+        using (var web = new WebServer())
+        {
+            string o = Run(web, "call sw3DPrintConnector SWLogin\nnavigate http://r1-eu1-space.platform.test/welcome\ncall sw3DPrintConnector WelcomePageNotify DIR/welcome.sldprt\n"
+                + "call sw3DPrintConnector DoVersionUpdate 2.5.3\nset SWMP_WELCOME_JSON_fr {\"title\":\"Bienvenue\"}\ncall sw3DPrintConnector GetWelcomeResoruceByLanguage fr\n"
+                + "call sw3DPrintConnector GetWelcomeResoruceByLanguage de\nset SWMP_LANGUAGE_MAPPING {\"fr\":\"french\"}\nset SWMP_SW_LANGUAGE_MAPPING {\"french\":\"fr\"}\n"
+                + "call sw3DPrintConnector GetSWLanguageMapping false\ncall sw3DPrintConnector GetSWLanguageMapping true\ncall swAddinContainerHelper SWLogin\n"
+                + "printapi lang FileTypeDlg\nprintapi lang NoSuchString\nset SWMP_LANGUAGE ja\nprintapi lang Ok");
+            Assert.Contains("> call sw3DPrintConnector SWLogin\nno script object sw3DPrintConnector\n", o);
+            Assert.Contains("native: SW3DCompassPanelTaskPaneManager_WelcomePageNotify(\"" + dir + "/welcome.sldprt\")", o);
+            Assert.Contains("native: SW3DCompassPanelTaskPaneManager_DoVersionUpdate(\"2.5.3\")", o);
+            Assert.Contains("panel: sw3DPrintConnector.GetWelcomeResoruceByLanguage returned {\"title\":\"Bienvenue\"}\n", o);
+            Assert.Contains("> call sw3DPrintConnector GetWelcomeResoruceByLanguage de\npanel: sw3DPrintConnector.GetWelcomeResoruceByLanguage returned {}\n", o);
+            Assert.Contains("panel: sw3DPrintConnector.GetSWLanguageMapping returned {\"fr\":\"french\"}\n", o);
+            Assert.Contains("panel: sw3DPrintConnector.GetSWLanguageMapping returned {\"french\":\"fr\"}\n", o);
+            Assert.Contains("> call swAddinContainerHelper SWLogin\nnative: SW3DCompassPanelResourceManager_SWLogin()\n", o);
+            Assert.Contains("printapi: getLangString returned Choose a file type\n", o);
+            Assert.Contains("printapi: getLangString returned null\n", o);
+            // Only the English strings ship: Japanese falls back to them.
+            Assert.Contains("> printapi lang Ok\nprintapi: getLangString returned OK\n", o);
+        }
+    }
+
+    [Fact]
+    public void UpdateCheckComparesTheVersionsComponentByComponent()
+    {
+        using (var web = new WebServer(UpdateAnswer))
+        {
+            string[] versions = { "1.9.0.9", "2.4.0.9", "2.5.0.2", "2.5.0.3", "2.5.0.4", "2.6.0.0", "3.0.0.0", "3.1.0.0", "6.26.0.8" };
+            string o = Run(web, string.Join("\n", versions.Select(v => "printapi update " + v)) + "\nset SWMarketplaceAddinUpdateVersion 2.4.0.9\nprintapi update 3.1.0.0");
+            string[] results = Regex.Matches(o, "updateMarketPlaceAddin returned updateRequired=(\\w+)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            // Older installed versions get the update; the same or a newer one (at the first component that differs) does not.
+            Assert.Equal(new[] { "True", "True", "True", "False", "False", "False", "False", "False", "False", "True" }, results);
+            // The version the update check leaves alone asks nothing; the test setting replaces the installed version.
+            Assert.Equal(versions.Length, Regex.Matches(web.Log, "GET updates.cadvendor.example/plugins/download-information.cfc").Count);
+        }
+    }
 }
