@@ -37,8 +37,9 @@ public class PrintApiTests : IDisposable
         string[] env = { "HOME=" + Path.Combine(dir, "home"), "MONO_REGISTRY_PATH=" + Path.Combine(dir, "machine"), "LANG=en_US.UTF-8",
             "SWMP_INSTALLER_FOLDER=" + Path.Combine(dir, "installer"), "http_proxy=" + web.Proxy };
         using (var host = new ChildProgram("stubs/CadHost/bin/" + ChildProgram.Build + "/net48/CadHost.exe", "\"" + Path.Combine(dir, "settings.txt") + "\"", env))
-            // Gtk's two-line warning that the C library lacks the locale may come between any lines.
-            return Regex.Replace(host.Feed(("connect make\n" + commands + "\nquit\n").Replace("DIR", dir), 120), @"^\(process:\d+\): Gtk-WARNING .*\n\t.*\n", "", RegexOptions.Multiline);
+            // Gtk's two-line warning that the C library lacks the locale, and the empty line that ends
+            // standard error, may come between any lines.
+            return Regex.Replace(host.Feed(("connect make\n" + commands + "\nquit\n").Replace("DIR", dir), 120), @"^(\(process:\d+\): Gtk-WARNING .*\n\t.*)?\n", "", RegexOptions.Multiline);
     }
 
     static string After(string output, string command) { return output.Substring(output.IndexOf("> " + command)); }
