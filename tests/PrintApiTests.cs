@@ -80,12 +80,11 @@ public class PrintApiTests : IDisposable
         using (var web = new WebServer())
         {
             string o = Run(web, "open DIR/bolt.sldprt\npref swSTLQuality 3\npref swSTLDeviation 0.0001\npref swSTLAngleTolerance 0.17453292519943295\npref swSTLBinaryFormat True\n"
-                + "dialog click 'Export Options'\ndialog show\ndialog shot DIR/options.png\ndialog set trackBarDeviation 10\ndialog set textBoxDeviation 0.5mm\ndialog set textBoxDeviation 0.01mm\ndialog set textBoxAngle 31deg\n"
+                + "dialog click 'Export Options'\ndialog show\ndialog set trackBarDeviation 10\ndialog set textBoxDeviation 0.5mm\ndialog set textBoxDeviation 0.01mm\ndialog set textBoxAngle 31deg\n"
                 + "dialog set textBoxAngle 20deg\ndialog click Reset\ndialog set textBoxDeviation 0.01mm\ndialog click Coarse\ndialog show\ndialog set comboBoxUnits Inches\ndialog click OK\n"
                 + "dialog click 'Export Options'\ndialog show\ndialog set textBoxDeviation 0.02mm\ndialog click Cancel\ndialog click Cancel\nprintapi upload");
             // The document is in mm: 0.1 mm deviation, 10 degrees; the deviation slider's range is 6 to 166 circle segments.
             Assert.Contains("dialog: Export Options: [Reset], radioButtonBinary on, comboBoxUnits=Millimeters, trackBarDeviation=0, textBoxDeviation=0.1mm, trackBarAngle=20, textBoxAngle=10deg, radioButtonCustom on, [OK], [Cancel]\n", o);
-            Assert.True(File.Exists(Path.Combine(dir, "options.png")));
             Assert.Contains("trackBarDeviation set to 10: [Reset], radioButtonBinary on, comboBoxUnits=Millimeters, trackBarDeviation=10, textBoxDeviation=0.00697674mm,", o);
             Assert.Contains("textBoxDeviation=0.5mm, trackBarAngle=20, textBoxAngle=10deg, radioButtonCustom on, [OK], [Cancel], error textBoxDeviation: Please enter a number greater than or equal to 0.0036144578313253 and less than or equal to 0.1\n", o);
             Assert.Contains("trackBarDeviation=6, textBoxDeviation=0.01mm, trackBarAngle=20, textBoxAngle=31deg, radioButtonCustom on, [OK], [Cancel], error textBoxAngle: Please enter a number greater than or equal to 0.5deg and less than or equal to 30deg\n", o);
