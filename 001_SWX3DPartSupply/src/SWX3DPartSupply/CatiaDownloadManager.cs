@@ -5,8 +5,8 @@ namespace SWX3DPartSupply
     using System.Linq;
 
     /// <summary>
-    /// Takes over a finished download whose extracted folder holds CATIA files: the owner then
-    /// reports the CATIA product (or, failing one, the part) as its downloaded file.
+    /// Takes over a finished download whose extracted folder holds .CATProduct or .CATPart files:
+    /// the owner then reports the product (or, failing one, the part) as its downloaded file.
     /// </summary>
     public class CatiaDownloadManager
     {
