@@ -1,6 +1,6 @@
 /*
  * Stand-in for the host's native helper library SW3DCompassAddin.dll, from which the part-supply
- * add-in imports one query through DllImport. Built by stubs/native/Native.proj into
+ * add-in imports one query through DllImport. Built by stubs/native/Native.csproj into
  * out/lib/libSW3DCompassAddin.so; Mono finds it on LD_LIBRARY_PATH.
  *
  * Marshalling under Mono: a BSTR argument points at UTF-16 text with its byte length in the 4 bytes

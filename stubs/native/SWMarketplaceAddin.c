@@ -1,7 +1,7 @@
 /*
  * Stand-in for the host's native helper library SWMarketplaceAddin.dll, which the add-ins call
  * through DllImport to drive the host's panel, download window and browsers and to ask about the
- * platform. Built by stubs/native/Native.proj into out/lib/libSWMarketplaceAddin.so; Mono finds it
+ * platform. Built by stubs/native/Native.csproj into out/lib/libSWMarketplaceAddin.so; Mono finds it
  * on LD_LIBRARY_PATH.
  *
  * Marshalling (as the add-ins declare it, under Mono): a BSTR argument points at UTF-16 text with
