@@ -153,8 +153,19 @@ public class DownloadTests : IDisposable
     [Fact]
     public void CancelReportsACancelledDownload()
     {
-        DownloadDoneEventArgs e = Run(Manager(Json("http://dl.test/bracket.zip")), cancel: true).Single();
-        Assert.Equal(DownloadStatus.eCancelled, e.DownloadStatus);
+        // A server that takes the request and never answers, so the cancel always comes first.
+        var silent = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            string url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/bracket.zip";
+            DownloadDoneEventArgs e = Run(Manager(Json(url)), cancel: true).Single();
+            Assert.Equal(DownloadStatus.eCancelled, e.DownloadStatus);
+        }
+        finally
+        {
+            silent.Stop();
+        }
     }
 
     [Fact]
