@@ -19,7 +19,7 @@ namespace Tests
             using (var updater = new ChildProgram("004_LorviNix/bin/" + ChildProgram.Build + "/net48/LorviNix.exe", "--AppName A1 --AppDisplay \"App One\""))
             {
                 string box = ChildProgram.WaitForWindow(LangResourceManager.Missing3DEXPERIENCELauncherTitle);
-                Assert.NotNull(box);
+                Assert.True(box != null, updater.Output);
                 Assert.False(updater.Process.HasExited);
                 ChildProgram.Xdotool("key --window " + box + " Return");
                 Assert.True(updater.Process.WaitForExit(20000), updater.Output);
@@ -36,7 +36,7 @@ namespace Tests
             {
                 using (var updater = new ChildProgram(Launcher, Options, "LANG=" + culture[0], "LC_ALL=" + culture[0]))
                 {
-                    Assert.True(updater.WaitForOutput("function SYLERIXDesktopUpdateInstallApp"), updater.Output);
+                    Assert.True(updater.WaitForOutput("setTimeout(SYLERIXDesktopUpdateInstallApp, 200);"), updater.Output);
                     string output = updater.Output;
                     Assert.Contains("browser: init locale=" + culture[1] + " ", output);
                     Assert.Contains("browser: open http://127.0.0.1:8085/install/?addinmode=solidworks&utm_medium=NATIVE_APP", output);
@@ -84,7 +84,7 @@ namespace Tests
                     Assert.Contains("spinnertext.innerText = '" + LangResourceManager.Uninstalling + "'", updater.Output);
                     StandInProcess(folder, "DSYInsAppliGUI", 0.3).WaitForExit();
                     string question = ChildProgram.WaitForWindow("^SOLIDWORKS$");
-                    Assert.NotNull(question);
+                    Assert.True(question != null, updater.Output);
                     Assert.DoesNotContain("launchApp", updater.Output);
                     ChildProgram.Xdotool("key --window " + question + " Return");
                     Assert.True(updater.WaitForOutput("launchApp"), updater.Output);
@@ -128,7 +128,7 @@ namespace Tests
                 using (var updater = new ChildProgram(Launcher, Options, "HOME=" + home, "BROWSER_POPUP="))
                 {
                     string error = ChildProgram.WaitForWindow("^Error$");
-                    Assert.NotNull(error);
+                    Assert.True(error != null, updater.Output);
                     ChildProgram.Xdotool("key --window " + error + " Return");
                     Assert.True(updater.WaitForOutput("browser: popup  allowed=False returned=False"), updater.Output);
                 }

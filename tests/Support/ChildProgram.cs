@@ -66,8 +66,13 @@ namespace Tests.Support
         /// <summary>The id of the first window whose name matches, waiting for it; null when none comes.</summary>
         public static string WaitForWindow(string name, int seconds = 30)
         {
-            string found = Xdotool("search --sync --name \"" + name + "\"", seconds).Trim();
-            return found.Length == 0 ? null : found.Split('\n')[0];
+            // A plain search again and again: one that meets a window closing at that moment fails.
+            for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < seconds; System.Threading.Thread.Sleep(200))
+            {
+                string found = Xdotool("search --name \"" + name + "\"").Trim();
+                if (found.Length > 0) return found.Split('\n')[0];
+            }
+            return null;
         }
 
         public static string Xdotool(string arguments, int seconds = 10)
