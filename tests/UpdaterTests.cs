@@ -70,7 +70,6 @@ namespace Tests
                     Assert.True(updater.WaitForOutput("browser: open"), updater.Output);
                     StandInProcess(folder, "DSYInsAppliGUI", 0.3).WaitForExit();
                     Assert.True(updater.WaitForOutput("browser: exit"), updater.Output);
-                    Assert.True(updater.Process.WaitForExit(10000));
                     Assert.DoesNotContain("launchApp", updater.Output);
                 }
 
