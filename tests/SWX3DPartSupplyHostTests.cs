@@ -20,7 +20,7 @@ public class SWX3DPartSupplyHostTests : IDisposable
             + "tenant = R1132100968447\npublic_services = {\"platforms\":[{\"id\":\"R1132100968447\",\"services\":[{\"id\":\"OnePartWrapper\",\"url\":\"" + Catalog + "/api\"}]}]}\n"
             + "private_services = {\"platforms\":[{\"id\":\"OnPrem1\",\"services\":[{\"id\":\"onepartwrapper\",\"url\":\"https://parts.corp.example/onepart\"}]}]}\n");
         File.WriteAllText(Path.Combine(dir, "bolt.sldprt"), "configuration M8x20\nconfiguration M8x30\n");
-        File.WriteAllText(Path.Combine(dir, "frame.sldasm"), "component bolt.sldprt config=M8x20\n");
+        File.WriteAllText(Path.Combine(dir, "frame.sldasm"), "component bolt.sldprt config=M8x20\nview scale=2000 origin=100,50\n");
     }
 
     public void Dispose() { Directory.Delete(dir, true); }
@@ -140,12 +140,12 @@ public class SWX3DPartSupplyHostTests : IDisposable
         string o = Session("dragenter view 10,10 {\"protocol\":\"SWDownloadManager\"}\ndragover view 12,10 " + Item("{}", "X3DPSCR_AP") + "\n"
             + "dragenter panel 1,1 " + Item("{}", "X3DPSCM_AP") + "\ndragenter view 1,1 " + Item("{}", "OTHER_AP") + "\n"
             + "drop view 120,80 {\"protocol\":\"SWDownloadManager\",\"data\":{\"items\":[{\"filepath\":\"/tmp/dl/nut.sldprt\",\"opApi\":{\"label\":\"Nut\",\"attributes\":{\"partNumber\":\"Std/M8\"}}}]}}\n"
-            + "drop view 120,80 " + Item(vault) + "\ndrop panel 0,0 " + Item(vault) + "\n"
+            + "drop view 300,250 " + Item(vault) + "\ndrop panel 0,0 " + Item(vault) + "\n"
             + "drop view 5,5 " + Item("{\"id\":\"ps://abc\",\"label\":\"Washer\",\"attributes\":{\"partNumber\":\"n/a\",\"downloadUrls\":{\"SOLIDWORKS\":\"https://dl.example/get?format3D=SOLIDWORKS&id=1\"}}}") + "\n"
             + "drop view 5,5 " + Item("{\"label\":\"Washer\"}") + "\ndragenter view 1,1 {not json");
         Assert.Equal(new[] { "1 cookie 1", "1", "1 cookie 1", "0 cookie 0" }, Regex.Matches(o, "drag effect (.*)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
         Assert.Contains("native: ProcessPartsupplyDownLoadManagerDrop(\"SWDownloadManager\", \"/tmp/dl/nut.sldprt\", true, 120, 80, \"M8\")", o);
-        Assert.Contains("cad: inserted bolt.sldprt into frame.sldasm as bolt-2 configuration M8x30 at 0.12,0.08,0\ncad: rebuilt frame.sldasm", o);
+        Assert.Contains("cad: inserted bolt.sldprt into frame.sldasm as bolt-2 configuration M8x30 at 0.1,0.1,0\ncad: rebuilt frame.sldasm", o);
         Assert.Contains("> drop panel 0,0 " + Item(vault).Replace("DIR", dir) + "\ncad: active document bolt.sldprt\ncad: bolt.sldprt shows configuration M8x30\ncad: bolt.sldprt shown\n", o);
         Assert.Contains("native: ProcessPartsupplyDownLoadManagerDrop(\"PartSupply\", \"{\\\"id\\\":\\\"ps://abc\\\",\\\"downloadUrl\\\":\\\"https://dl.example/get?format3D=SOLIDWORKS,STEP,SOLIDWORKS_Drawing&id=1\\\",\\\"fileName\\\":\\\"abc.depricated\\\",\\\"configName\\\":\\\"n/a\\\",\\\"displayPreview\\\":\\\"p.png\\\"", o);
         Assert.Contains("dialog: Unable to open Washer", o);

@@ -112,7 +112,7 @@ namespace CadHost
             var doc = this;
             string[] w = raw.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             if (w.Length < 2) return;
-            var o = w.Skip(2).Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : "");
+            var o = w.Skip(w[0] == "view" ? 1 : 2).Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : "");
             Func<string, string, string> opt = (k, d) => o.ContainsKey(k) ? o[k] : d;
             switch (w[0])
             {
