@@ -91,6 +91,9 @@ namespace Tests
                     Assert.False(updater.WaitForOutput("browser: exit", 2));
                     using (StandInProcess(folder, "ENOUSWCOpen", 3))
                         Assert.True(updater.WaitForOutput("browser: exit"), updater.Output);
+                    // Rarely, Mono's shutdown waits for a parked thread-pool worker (5 to 60 s) before the process ends.
+                    Assert.True(updater.Process.WaitForExit(70000), updater.Output);
+                    Assert.Equal(0, updater.Process.ExitCode);
                 }
             }
             finally

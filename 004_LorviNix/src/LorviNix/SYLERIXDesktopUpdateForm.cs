@@ -160,7 +160,7 @@ namespace LorviNix
                     System.Threading.Thread.Sleep(500);
                 }
 
-                Application.Exit();
+                Invoke(new Action(Close));
             }
 
             Application.Exit();
