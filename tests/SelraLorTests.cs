@@ -8,7 +8,8 @@ using SelraLor;
 using Xunit;
 
 // The print add-in's rules that need no host: the update check with the version the user chose
-// to ignore (kept in the registry, Mono's own under Mono) and the immersive Make setting.
+// to ignore (kept in the registry, Mono's own under Mono), the COM registration's key and the
+// immersive Make setting.
 public class SelraLorTests
 {
     const string AddinKey = @"SOFTWARE\SolidWorks\3DEXPERIENCEMarketplaceAddin";
@@ -79,6 +80,27 @@ public class SelraLorTests
                 else
                     key.DeleteValue("IgnoreUpdate", false);
             }
+        }
+    }
+
+    [Fact]
+    public void ComRegistrationWritesTheComponentKeyAndUnregistrationRemovesIt()
+    {
+        const string ComponentKey = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{9FE4EE52-15F2-4888-8C80-882B113FBF7C}";
+        try
+        {
+            // A failure shows a message box, which would wait for a click.
+            Task registration = Task.Run(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent)));
+            Assert.True(registration.Wait(10000));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ComponentKey))
+                Assert.Equal("3DEXPERIENCE Make addin component", key.GetValue("Title"));
+            Task unregistration = Task.Run(() => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent)));
+            Assert.True(unregistration.Wait(10000));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(ComponentKey));
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(ComponentKey, false);
         }
     }
 

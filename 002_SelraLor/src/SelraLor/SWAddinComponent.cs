@@ -96,10 +96,9 @@ namespace SelraLor
                 RegistryKey rk = Registry.LocalMachine;
                 RegistryKey rk2 = Registry.CurrentUser;
 
-                // This removes a key under SW3DEAddinContainer\Addins, while registration writes
-                // under SW3DEAddinComponents; DeleteSubKey throws if the key is missing, and the
-                // exception is shown in a message box.
-                sKeyname = @"SOFTWARE\SolidWorks\SW3DEAddinContainer\Addins\{" + clsidKey + @"}";
+                // This removes the key registration writes under SW3DEAddinComponents; DeleteSubKey
+                // throws if the key is missing, and the exception is shown in a message box.
+                sKeyname = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + clsidKey + @"}";
                 rk.DeleteSubKey(sKeyname);
             }
             catch (System.NullReferenceException nl)
