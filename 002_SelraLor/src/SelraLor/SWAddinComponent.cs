@@ -62,12 +62,14 @@ namespace SelraLor
                 RegistryKey rk2 = Registry.CurrentUser;
 
                 // Create a new subkey (folder)
-                RegistryKey addinkeyswcomp1 = rk.CreateSubKey(@"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + sKeyname + @"}");
-                // Setting the value name to null writes the key's default value.
-                addinkeyswcomp1.SetValue(null, 0);
+                using (RegistryKey addinkeyswcomp1 = rk.CreateSubKey(@"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + sKeyname + @"}"))
+                {
+                    // Setting the value name to null writes the key's default value.
+                    addinkeyswcomp1.SetValue(null, 0);
 
-                addinkeyswcomp1.SetValue("Description", "3DEXPERIENCE Make addin component");
-                addinkeyswcomp1.SetValue("Title", "3DEXPERIENCE Make addin component");
+                    addinkeyswcomp1.SetValue("Description", "3DEXPERIENCE Make addin component");
+                    addinkeyswcomp1.SetValue("Title", "3DEXPERIENCE Make addin component");
+                }
             }
             catch (System.NullReferenceException nl)
             {
