@@ -219,6 +219,8 @@ public class SelraLorHostTests : IDisposable
         string test = Run("popup http://print.test.example/welcome\npopup " + Print2 + "/welcome", "SW3DEXPERIENCEAddin_MakeTestUrl=http://print.test.example");
         Assert.Contains("panel: popup http://print.test.example/welcome not opened", test);
         Assert.Equal(2, Count(test, "panel: set url http://print.test.example" + Params));
+        // Services without platforms match no URL: the popup opens.
+        Assert.Contains("panel: popup window opened at " + Print2 + "/welcome", Run("set private_services {}\npopup " + Print2 + "/welcome"));
     }
 
     [Fact]

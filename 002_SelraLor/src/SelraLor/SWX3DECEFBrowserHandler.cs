@@ -217,9 +217,9 @@ namespace SelraLor
                 JavaScriptSerializer js2 = new JavaScriptSerializer();
                 var appConfig = js2.Deserialize<dynamic>(myAppConfigStr);
                 
-                // If either service list lacks "platforms", the arrays stay null and the next call
-                // parses both lists again.
-                if(appServices["platforms"] != null && appConfig["platforms"] != null)
+                // If either service list lacks "platforms", no URL matches, the arrays stay null
+                // and the next call parses both lists again.
+                if(appServices.ContainsKey("platforms") && appConfig.ContainsKey("platforms") && appServices["platforms"] != null && appConfig["platforms"] != null)
                 {
                     int platformCount = ((System.Collections.ICollection)appServices["platforms"]).Count;
                     int platformCount2 = ((System.Collections.ICollection)appConfig["platforms"]).Count;
