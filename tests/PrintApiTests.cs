@@ -71,6 +71,9 @@ public class PrintApiTests : IDisposable
             string cancelled = After(o, "dialog click Cancel");
             Assert.Contains("dialog: Choose a file type: click Cancel", cancelled);
             Assert.DoesNotContain("opened externally", cancelled);
+
+            // Services without platforms name no drive: nothing is uploaded or opened.
+            Assert.Contains("printapi: uploadProduct returned \n", Run(web, "set public_services {}\nopen DIR/bolt.sldprt\ndialog click OK\nprintapi upload"));
         }
     }
 

@@ -122,7 +122,7 @@ namespace SelraLor
                {
                     JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                     dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
-                    for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
+                    for (int i = 0; mInitEvals.ContainsKey("platforms") && i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                     {
                          string mPlatformId = mInitEvals["platforms"][i]["id"];
                                    
@@ -238,7 +238,7 @@ namespace SelraLor
                               {
                                    JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                                    dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
-                                   for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
+                                   for (int i = 0; mInitEvals.ContainsKey("platforms") && i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                                    {
                                         string mPlatformId = mInitEvals["platforms"][i]["id"];
                                                        
@@ -323,8 +323,8 @@ namespace SelraLor
 
                JavaScriptSerializer mJsonEvaluator = new JavaScriptSerializer();
                dynamic mInitEvals = mJsonEvaluator.Deserialize<object>(strWebServices);
-               dynamic mPlatformServices = mInitEvals["platforms"][0]["services"];
-               for (int i = 0; i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
+               dynamic mPlatformServices = mInitEvals.ContainsKey("platforms") ? mInitEvals["platforms"][0]["services"] : new object[0];
+               for (int i = 0; mInitEvals.ContainsKey("platforms") && i < ((System.Collections.ICollection)mInitEvals["platforms"]).Count; i++)
                {
                     string mPlatformId = mInitEvals["platforms"][i]["id"];
                     if (mPlatformId == iTenant)
