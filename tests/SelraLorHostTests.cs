@@ -214,8 +214,22 @@ public class SelraLorHostTests : IDisposable
         Assert.Contains("native: SWHttpService_NavigateExternal(\"" + Print2 + "/shop\", 2000)\nnative: SWHttpService_Navigate(\"" + Print2 + Params + "\", 1000)", o);
         Assert.Contains("panel: popup window opened at http://r3-eu1-3dprint.platform.test/welcome", o);
         Assert.Contains("panel: popup window opened at " + Print2 + "/welcome/compass-world/", o);
-        // Known to no service: the production tenant; a test URL setting overrides every tenant.
-        Assert.Contains("panel: set url https://tenant-eu1-3dprint.platform.example" + Params + "\n", Run("popup https://tenant-eu1-3dprint.platform.example/welcome"));
+        // A matched tenant holds through later notifications (the page's upload asks for its ticket): the second
+        // tenant through a popup elsewhere; the production tenant, known to no service, through its page's loads.
+        string upload = "\nopen DIR/bolt.sldprt\ndialog click OK\ncall sw3DPrintConnector uploadProduct";
+        using (var web = new WebServer())
+        {
+            Run("navigate " + Print2 + "/welcome?connect\npopup http://help.platform.test/faq" + upload, "http_proxy=" + web.Proxy);
+            Assert.Contains("ticket?tenant=R2", web.Log);
+            Assert.DoesNotContain("ticket?tenant=R1", web.Log);
+        }
+        using (var web = new WebServer())
+        {
+            string production = Run("popup https://tenant-eu1-3dprint.platform.example/welcome" + upload, "http_proxy=" + web.Proxy);
+            Assert.Contains("panel: set url https://tenant-eu1-3dprint.platform.example" + Params + "\n", production);
+            Assert.Contains("ticket?tenant=TENANT_ID_PLACEHOLDER", web.Log);
+        }
+        // A test URL setting overrides every tenant.
         string test = Run("popup http://print.test.example/welcome\npopup " + Print2 + "/welcome", "SW3DEXPERIENCEAddin_MakeTestUrl=http://print.test.example");
         Assert.Contains("panel: popup http://print.test.example/welcome not opened", test);
         Assert.Equal(2, Count(test, "panel: set url http://print.test.example" + Params));

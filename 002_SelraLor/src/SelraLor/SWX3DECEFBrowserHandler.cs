@@ -311,9 +311,9 @@ namespace SelraLor
             if (iURL.Contains(welcomeURL))
                 return isMakeUrl;
 
-            // Until a URL matches a specific tenant, the first tenant in the list is the default,
-            // so mTenant changes on every call even when nothing matches.
-            if (mTenantArray.Length != 0)
+            // Until a URL matches a specific tenant, the first tenant in the list is the default;
+            // once one matched, calls that match nothing keep its tenant.
+            if (mTenantArray.Length != 0 && mMakeUrl.Length == 0)
                 mTenant = mTenantArray[0];
             string matchURL = "/welcome";
             for (int i=0; i < mMppresentationURLArray.Length; i++)
