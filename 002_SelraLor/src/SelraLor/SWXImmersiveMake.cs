@@ -512,8 +512,9 @@ namespace SelraLor
             return lDriveIds;
         }
         /// <summary>
-        /// Returns an empty string if the user stops at the prompt or anything throws. Otherwise it
-        /// returns a JSON array of ext, id and driveId, which is "[]" when nothing uploaded.
+        /// Returns an empty string if the user stops at the prompt. Otherwise it returns a JSON array
+        /// of ext, id and driveId, which is "[]" when nothing uploaded; when anything throws, it holds
+        /// the uploads finished before.
         /// </summary>
         public String UploadProducts(String iPassport, String iTenant, String iCasCookie, object iSupportedTypes)
         {
@@ -590,12 +591,12 @@ namespace SelraLor
                 }
 
                 JavaScriptSerializer lSerializer = new JavaScriptSerializer();
-                // Serialising only after the loop means an exception anywhere returns an empty
-                // string, dropping ids of uploads that already finished.
                 lDriveIds = lSerializer.Serialize(lUpload);
             }
             catch
             {
+                // The ids of uploads that already finished are kept.
+                lDriveIds = new JavaScriptSerializer().Serialize(lUpload);
             }
 
             System.Windows.Forms.Cursor.Current = lCurCursor;
