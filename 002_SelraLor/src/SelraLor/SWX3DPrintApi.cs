@@ -746,7 +746,7 @@ namespace SelraLor
                               else
                               {
                                    // New Verision available
-                                   for (int i = 0; i < arr.Length; i++)
+                                   for (int i = 0; i < arr.Length && i < arr1.Length; i++)
                                    {
                                         if (Int32.Parse(arr1[i]) > Int32.Parse(arr[i]))
                                         {
