@@ -378,6 +378,7 @@ namespace SelraLor
                               }
                          }
                     }
+                    myWebResponse.Close();
                }
                catch
                {
@@ -487,16 +488,17 @@ namespace SelraLor
                     requestStream.Write(binaryHeaderBytes, 0, binaryHeaderBytes.Length);
 
 
-                    FileStream fileStream = new FileStream(sFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    byte[] buffer = new byte[4096];
-                    int bytesRead = 0;
-                    int count = 0;
-                    while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+                    using (FileStream fileStream = new FileStream(sFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                         requestStream.Write(buffer, 0, bytesRead);
-                         count++;
+                         byte[] buffer = new byte[4096];
+                         int bytesRead = 0;
+                         int count = 0;
+                         while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
+                         {
+                              requestStream.Write(buffer, 0, bytesRead);
+                              count++;
+                         }
                     }
-                    fileStream.Close();
 
                     requestStream.Write(boundarybytes, 0, boundarybytes.Length);
 
@@ -525,6 +527,7 @@ namespace SelraLor
 
                     XmlDocument mResultDoc = new XmlDocument();
                     string str = responseStreamReader.ReadToEnd();
+                    mResponse.Close();
                     int istart = str.IndexOf("__fcs__jobReceipt");
                     string str1 = str.Substring(istart + 20);
                     int idend1 = str1.IndexOf("'");
@@ -580,6 +583,7 @@ namespace SelraLor
 
                     JavaScriptSerializer mJsonEvaluatorResponse = new JavaScriptSerializer();
                     string mResp = readerRespStream.ReadToEnd();
+                    myWebResponse.Close();
                     dynamic initEvalsResp = mJsonEvaluatorResponse.Deserialize<object>(mResp);
 
                     string id = initEvalsResp["id"];
@@ -616,6 +620,8 @@ namespace SelraLor
                }
                finally
                {
+                    if (myWResp1 != null)
+                         myWResp1.Close();
                     myWResp1 = null;
                }
                return returnValue;
