@@ -720,6 +720,8 @@ namespace SelraLor
 
 
                          string updateResult = responseStreamReaderUpdate.ReadToEnd();
+                         responseStreamReaderUpdate.Close();
+                         myWebResponseUpdate.Close();
                          string[] arrUpdate = updateResult.Split(',');
 
                          foreach (string s in arrUpdate)
