@@ -442,9 +442,17 @@ namespace SelraLor
 		{ // reinitialize; init subscribes these again, and twice they would snap a typed value to the slider
 			trackBarDeviation.ValueChanged -= new System.EventHandler(this.trackBarDeviation_ValueChanged);
 			textBoxDeviation.TextChanged -= new System.EventHandler(this.textBoxDeviation_TextChanged);
+			textBoxDeviation.Validating -= new System.ComponentModel.CancelEventHandler(this.textBoxDeviation_Validating);
+			textBoxDeviation.Validated -= new System.EventHandler(this.textBoxDeviation_Validated);
 			trackBarAngle.ValueChanged -= new System.EventHandler(this.trackBarAngle_ValueChanged);
 			textBoxAngle.TextChanged -= new System.EventHandler(this.textBoxAngle_TextChanged);
+			textBoxAngle.Validating -= new System.ComponentModel.CancelEventHandler(this.textBoxAngle_Validating);
+			textBoxAngle.Validated -= new System.EventHandler(this.textBoxAngle_Validated);
 		    init();
+			// the radio buttons' handlers stay while init checks one (Custom enables the groups); drop the copy init added
+			radioButtonCustom.CheckedChanged -= new System.EventHandler(this.radioButtonCustom_CheckedChanged);
+			radioButtonFine.CheckedChanged -= new System.EventHandler(this.radioButtonFine_CheckedChanged);
+			radioButtonCoarse.CheckedChanged -= new System.EventHandler(this.radioButtonCoarse_CheckedChanged);
 		}
 		
 		/// <summary>
