@@ -99,7 +99,7 @@ public class SelraLorHostTests : IDisposable
         Assert.DoesNotContain("SWHttpService_Navigate", wall);
         // The three tab clicks come once, 3 seconds after the last load.
         foreach (string tab in new[] { "swWorldClickInterval", "swBusinessModelClickInterval", "swTradingClickInterval" })
-            Assert.Equal(1, Count(After(o, "wait"), "script var " + tab));
+            Assert.Equal(1, Count(After(o, "wait"), "script (function(){var " + tab));
         Assert.DoesNotContain("ClickInterval", o.Substring(0, o.IndexOf("> wait")));
     }
 

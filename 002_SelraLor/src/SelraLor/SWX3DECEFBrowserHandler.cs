@@ -464,8 +464,9 @@ namespace SelraLor
             // This polls every second until the page's publish/subscribe helper exists. It then
             // subscribes once and announces readiness. The swImmersiveEventRegistered global keeps
             // repeated injections on the same page from subscribing twice; a later injection sees
-            // it and stops its own timer at once.
-            jsToExecute += "var swRegisterInterval = setInterval(function(){";
+            // it and stops its own timer at once. Each injection keeps its timer's handle in its own
+            // function scope, so each clears its own timer.
+            jsToExecute += "(function(){var swRegisterInterval = setInterval(function(){";
             jsToExecute += "if (typeof swImmersiveEventRegistered === 'undefined'){";
             jsToExecute += "if (typeof _sw_subscribe !== 'undefined') {";
             jsToExecute += "swImmersiveEventRegistered = true;";
@@ -486,15 +487,16 @@ namespace SelraLor
             jsToExecute += "else {";
             jsToExecute += "clearInterval(swRegisterInterval);";
             jsToExecute += "}";
-            jsToExecute += "}, 1000);";
+            jsToExecute += "}, 1000);})();";
             mAddinManager.ExecuteJSOnBrowser(jsToExecute);
         }
         private void ShowTradingExeriences()
         {
             string jsToExecute = "";
             // Each tab clicker polls every second until its element appears. A page-global flag
-            // makes later injections on the same page stop without clicking again.
-            jsToExecute  = "var swTradingClickInterval = setInterval(function() {";
+            // makes later injections on the same page stop without clicking again; each injection
+            // keeps its timer's handle in its own function scope, so each clears its own timer.
+            jsToExecute  = "(function(){var swTradingClickInterval = setInterval(function() {";
             jsToExecute += "    if (typeof swTradingClickProcessed !== 'undefined')";
             jsToExecute += "    {";
             jsToExecute += "        clearInterval(swTradingClickInterval);";
@@ -508,14 +510,14 @@ namespace SelraLor
             jsToExecute += "        clearInterval(swTradingClickInterval);";
             jsToExecute += "        swTradingClickProcessed = true;";
             jsToExecute += "    }";
-            jsToExecute += "}, 1000);";
+            jsToExecute += "}, 1000);})();";
             mAddinManager.ExecuteJSOnBrowser(jsToExecute);
         }
 
         private void ShowWorldTab()
         {
             string jsToExecute = "";
-            jsToExecute = "var swWorldClickInterval = setInterval(function() {";
+            jsToExecute = "(function(){var swWorldClickInterval = setInterval(function() {";
             jsToExecute += "    if (typeof swWorldClickProcessed !== 'undefined') {";
             jsToExecute += "        clearInterval(swWorldClickInterval);";
             jsToExecute += "        return;";
@@ -527,14 +529,14 @@ namespace SelraLor
             jsToExecute += "        swWorldClickProcessed = true;";
             jsToExecute += "        clearInterval(swWorldClickInterval);";
             jsToExecute += "    }";
-            jsToExecute += "}, 1000);";
+            jsToExecute += "}, 1000);})();";
             mAddinManager.ExecuteJSOnBrowser(jsToExecute);
         }
 
         private void ShowBusinessModel()
         {
             string jsToExecute = "";
-            jsToExecute = "var swBusinessModelClickInterval = setInterval(function() {";
+            jsToExecute = "(function(){var swBusinessModelClickInterval = setInterval(function() {";
             jsToExecute += "    if (typeof swBusinessModelClickProcessed !== 'undefined') {";
             jsToExecute += "        clearInterval(swBusinessModelClickInterval);";
             jsToExecute += "        return;";
@@ -545,7 +547,7 @@ namespace SelraLor
             jsToExecute += "        swBusinessModelClickProcessed = true;";
             jsToExecute += "        clearInterval(swBusinessModelClickInterval);";
             jsToExecute += "    }";
-            jsToExecute += "}, 1000);";
+            jsToExecute += "}, 1000);})();";
             mAddinManager.ExecuteJSOnBrowser(jsToExecute);
         }
 
