@@ -37,7 +37,7 @@ public class SWX3DPartSupplyHostTests : IDisposable
     [Fact]
     public void ConnectRegistersTheAddinAndDisconnectUndoesIt()
     {
-        string o = Session("navigate " + Platform + "#app:ENOWSES_AP\nnavigate mini /tmp/partsupply/html/loadmanager.html\ndisconnect partsupply");
+        string o = Session("navigate " + Platform + "#app:ENOWSES_AP\nnavigate mini file:///tmp/partsupply/html/loadmanager.html\ndisconnect partsupply");
         Assert.Contains("cad: token for PartSupplyAddin (325D0B92-545E-42D6-AD3B-1B76407E2543, 9CD2BDE4-3F75-4672-B682-10636A32E298)", o);
         Assert.Contains("cad: token for PartSupplyAddin (6836656F-BA68-46D7-BE54-3EF4F2AC3FE1, 281EE3DF-A42D-4399-AEDC-2487244D1AF7)", o);
         Assert.Contains("container: panel callbacks go to SWX3DECEFBrowserHandler of add-in 7", o);
@@ -108,15 +108,16 @@ public class SWX3DPartSupplyHostTests : IDisposable
     [Fact]
     public void DownloadManagerMiniPanel()
     {
-        string o = Session("navigate mini /tmp/partsupply/html/other.html\ncall PartSupplyDownloadEventHandler SWLogin\n"
-            + "navigate mini /tmp/partsupply/html/loadmanager.html\ncall PartSupplyDownloadEventHandler SetDocumentHeight 240\n"
+        string o = Session("navigate mini file:///tmp/partsupply/html/other.html\ncall PartSupplyDownloadEventHandler SWLogin\n"
+            + "navigate mini http://pages.test/x?p=/tmp/partsupply/html/loadmanager.html\ncall PartSupplyDownloadEventHandler SWLogin\n"
+            + "navigate mini file:///tmp/partsupply/html/loadmanager.html\ncall PartSupplyDownloadEventHandler SetDocumentHeight 240\n"
             + "call PartSupplyDownloadEventHandler openExt /tmp/dl/bolt.sldprt\ncall PartSupplyDownloadEventHandler removedownload 3\n"
             + "call PartSupplyDownloadEventHandler PartSupplyClearDownloads\nset SWMP_WELCOME_JSON_fr {\"title\":\"Bienvenue\"}\n"
             + "call PartSupplyDownloadEventHandler GetWelcomeResoruceByLanguage fr\nset SWMP_SW_LANGUAGE_MAPPING {\"french\":\"fr\"}\n"
             + "call PartSupplyDownloadEventHandler GetSWLanguageMapping true\ncall PartSupplyDownloadEventHandler GetSWLanguageMapping false\n"
             + "call PartSupplyDownloadEventHandler SWLogin");
-        Assert.Contains("> call PartSupplyDownloadEventHandler SWLogin\nno script object PartSupplyDownloadEventHandler", o);
-        Assert.Contains("mini: loaded /tmp/partsupply/html/loadmanager.html\nmini: script object PartSupplyDownloadEventHandler registered\n"
+        Assert.Equal(2, Count(o, "> call PartSupplyDownloadEventHandler SWLogin\nno script object PartSupplyDownloadEventHandler"));
+        Assert.Contains("mini: loaded file:///tmp/partsupply/html/loadmanager.html\nmini: script object PartSupplyDownloadEventHandler registered\n"
             + "mini: script if (typeof PartSupplyDownloadEventHandler !== 'undefined') {PartSupplyDownloadEventHandler.SetDocumentHeight(document.body.scrollHeight); }", o);
         Assert.Contains("container: mini panel height 240", o);
         Assert.Contains("native: ProcessPartsupplyDownLoadManagerOpenExt(\"/tmp/dl/bolt.sldprt\")", o);

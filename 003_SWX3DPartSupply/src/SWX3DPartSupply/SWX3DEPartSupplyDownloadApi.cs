@@ -156,16 +156,19 @@ namespace SWX3DPartSupply
         public void AddressChangeNotify(string NewAddress)
         {
             String newLayoutFile = GetPartSupplyLoadManagerHtmlFile();
-            // Backslashes become forward slashes so the native file paths can match the
-            // slash-separated address.
+            // Backslashes become forward slashes so the native file paths can match the address's
+            // path, which gets the same treatment below.
             newLayoutFile = newLayoutFile.Replace(@"\", "/");
 
             String sw3DCompassLoginFile = SW3DCompassPanelResourceManager_GetSWLoginHtml();
             sw3DCompassLoginFile = sw3DCompassLoginFile.Replace(@"\", "/");
 
-            // Plain substring test: any address containing either path counts as one of these
-            // pages.
-            if (NewAddress.Contains(newLayoutFile) || NewAddress.Contains(sw3DCompassLoginFile))
+            // Only a file address whose path is one of these two files counts as one of these pages.
+            Uri address;
+            String addressPath = Uri.TryCreate(NewAddress, UriKind.Absolute, out address) && address.IsFile
+                ? address.LocalPath.Replace(@"\", "/") : null;
+            if (String.Equals(addressPath, newLayoutFile, StringComparison.OrdinalIgnoreCase)
+                || String.Equals(addressPath, sw3DCompassLoginFile, StringComparison.OrdinalIgnoreCase))
             {
                 // Clearing the flag first makes RegisterJavaScriptObject add the handler again on
                 // every such navigation, even if an earlier page already had it.
