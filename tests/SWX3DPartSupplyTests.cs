@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using Microsoft.Win32;
 using SWX3DPartSupply;
 using Xunit;
 
-// The catalog add-in's download rules, through its own classes (no host needed).
+// The catalog add-in's download rules and COM registration, through its own classes (no host needed).
 // Run with MONO_IOMAP=all: the code joins paths with '\'.
 public class SWX3DPartSupplyTests : IDisposable
 {
@@ -46,6 +48,30 @@ public class SWX3DPartSupplyTests : IDisposable
         Assert.Equal("1", File.ReadAllText(Path.Combine(dir, "f1.sldprt")));
         Assert.Equal("2", File.ReadAllText(Path.Combine(dir, "f2.sldprt")));
         Assert.Empty(Directory.GetFiles(Path.Combine(dir, "x"), "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void UnregisteringRemovesTheKeyRegistrationMade()
+    {
+        const string Key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{6E2F72E9-D0F2-4728-98ED-F8019D317A28}";
+        try
+        {
+            // a failure shows a message box that waits for a click, so each call gets 10 s
+            Assert.True(Task.Run(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent))).Wait(10000));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
+                Assert.Equal("3DEXPERIENCE Make addin component", key.GetValue("Title"));
+            Assert.True(Task.Run(() => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent))).Wait(10000));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
+                Assert.Null(key);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(Key, false);
+            foreach (string parent in new[] { @"SOFTWARE\SolidWorks\SW3DEAddinComponents", @"SOFTWARE\SolidWorks", "SOFTWARE" })
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(parent))
+                    if (key != null && key.SubKeyCount + key.ValueCount == 0)
+                        Registry.LocalMachine.DeleteSubKey(parent); // left empty by the test
+        }
     }
 
     DownloadManager Manager(string json)

@@ -103,8 +103,8 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// Called by COM unregistration. DeleteSubKey throws if the key is missing, and that error
-        /// is caught and shown in a message box.
+        /// Called by COM unregistration; removes the key RegisterFunction created. DeleteSubKey
+        /// throws if the key is missing, and that error is caught and shown in a message box.
         /// </summary>
         [ComUnregisterFunction()]
         public static void UnregisterFunction(Type t)
@@ -115,7 +115,7 @@ namespace SWX3DPartSupply
                 swAttrVal = swguid;
                 Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
                 Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-                string key = @"SOFTWARE\SolidWorks\SW3DEAddinContainer\Addins\{" + swAttrVal + "}";
+                string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swAttrVal + "}";
                 hklm.DeleteSubKey(key);
             }
             catch (NullReferenceException nl)
