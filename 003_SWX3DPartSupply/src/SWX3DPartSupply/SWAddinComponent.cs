@@ -84,11 +84,13 @@ namespace SWX3DPartSupply
                 Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
                 Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
                 string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swAttrVal + "}";
-                Microsoft.Win32.RegistryKey addinkey = hklm.CreateSubKey(key);
-                // Passing null sets the key's default value, here to 0.
-                addinkey.SetValue(null, 0);
-                addinkey.SetValue("Description", "3DEXPERIENCE Make addin component");
-                addinkey.SetValue("Title", "3DEXPERIENCE Make addin component");
+                using (Microsoft.Win32.RegistryKey addinkey = hklm.CreateSubKey(key))
+                {
+                    // Passing null sets the key's default value, here to 0.
+                    addinkey.SetValue(null, 0);
+                    addinkey.SetValue("Description", "3DEXPERIENCE Make addin component");
+                    addinkey.SetValue("Title", "3DEXPERIENCE Make addin component");
+                }
             }
             catch (NullReferenceException nl)
             {
