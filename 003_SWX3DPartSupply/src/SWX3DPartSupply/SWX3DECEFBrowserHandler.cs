@@ -677,9 +677,8 @@ namespace SWX3DPartSupply {
             }
             else if (IsPartSupplyUrl(RequestURL) && !RequestURL.Contains("addinmode=") && !RequestURL.Contains("embeddedProfileId=")) {
                 cancelNavigation = true;
-                // Assumes RequestURL already has a query string, since the parameters are appended
-                // with "&".
-                string destUrl = RequestURL + "&embeddedProfileId=SW2016&utm_medium=NATIVE_APP";
+                // The parameters start the query string when RequestURL has none, else join it.
+                string destUrl = RequestURL + (RequestURL.Contains("?") ? "&" : "?") + "embeddedProfileId=SW2016&utm_medium=NATIVE_APP";
                 mAddinManager.SetPanelBrowserURL(destUrl);
             }
         }
