@@ -467,13 +467,13 @@ namespace SWX3DPartSupply {
         */
         private void LoadPolyfill()
         {
-            // Adds replaceAll only when the engine lacks it. A string argument is compiled as a
-            // regex, so special characters in it are not matched literally.
+            // Adds replaceAll only when the engine lacks it. A string argument has its regex
+            // special characters escaped, so it is matched literally as the native one does.
             string execTextRunIt = "if(!String.prototype.replaceAll) {";
             execTextRunIt += "String.prototype.replaceAll = function(str, newStr){";
             execTextRunIt += "if (Object.prototype.toString.call(str).toLowerCase() === '[object regexp]') {";
             execTextRunIt += "return this.replace(str, newStr); }";
-            execTextRunIt += "return this.replace(new RegExp(str, 'g'), newStr); };";
+            execTextRunIt += "return this.replace(new RegExp(String(str).replace(/[.*+?^${}()|[\\]\\\\]/g, '\\\\$&'), 'g'), newStr); };";
             execTextRunIt += "}";
             mAddinManager.ExecuteJSOnBrowser(execTextRunIt);
         }
