@@ -362,9 +362,9 @@ namespace SWX3DPartSupply {
          */ 
         public static string getPartSupplyUrl() {
             // Uses the tenant URL matched last by IsPartSupplyUrl, otherwise the first platform's
-            // entry; mOnepartwrapperUrlArray must already be filled, and that entry can be null
-            // when the first platform lists no OnePartWrapper service.
-            string url = (mOnepartwrapperUrl != null && mOnepartwrapperUrl.Length>0) ? mOnepartwrapperUrl : mOnepartwrapperUrlArray[0];
+            // entry; mOnepartwrapperUrlArray must already be filled. When the first platform lists
+            // no OnePartWrapper service, the production tenant URL stands in for that entry.
+            string url = (mOnepartwrapperUrl != null && mOnepartwrapperUrl.Length>0) ? mOnepartwrapperUrl : mOnepartwrapperUrlArray[0] ?? getPartSupplyTenantUrlProduction();
             // A non-empty SW3DEXPERIENCEAddin_PartSupplyTestUrl replaces the tenant URL before the
             // page parameters are appended.
             string tUrl = getPartSupplyTestUrl();
