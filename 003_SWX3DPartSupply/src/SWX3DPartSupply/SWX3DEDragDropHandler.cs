@@ -80,10 +80,12 @@ namespace SWX3DPartSupply
         /// <returns> drop type</returns>
         public dropDataType CheckDropTypeFromDataObject(string dataString)
         {
-            // These fields are reset on every call, but mProtocol, mFilePath and mSource are not.
-            // If parsing throws before an assignment, the value left by the previous drag or drop
-            // stays in place and is what gets tested below.
+            // These fields are reset on every call, so a key missing from this drop data leaves its
+            // field null rather than the value of the previous drag or drop.
             mIs3DSpace = false;
+            mProtocol = null;
+            mFilePath = null;
+            mSource = null;
             dropDataType retType = dropDataType.none;
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
             // Deserialize throws on malformed JSON, and it sits outside the try blocks. The
