@@ -251,8 +251,8 @@ namespace SWXHTTPUtils
             string strAuth = "";
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
                 SWHttpService_Printf("C# SWXHTTPService.GetUserID  ContentType=" + WebResponse.ContentType + " strAuth=" + strAuth);
@@ -317,8 +317,8 @@ namespace SWXHTTPUtils
             string strAuth = "";
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
                 SWHttpService_Printf("C# SWXHTTPService.GetUserLanguage  ContentType=" + WebResponse.ContentType + " strAuth=" + strAuth);
@@ -366,8 +366,8 @@ namespace SWXHTTPUtils
             try
             {
                 
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 string strAuth = sr.ReadToEnd();
             }
@@ -391,8 +391,8 @@ namespace SWXHTTPUtils
 
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
             }
@@ -416,8 +416,8 @@ namespace SWXHTTPUtils
 
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
             }
@@ -439,8 +439,8 @@ namespace SWXHTTPUtils
 
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 string htmlString = sr.ReadToEnd();
                 // Takes the text between the first two single quotes after "dsVersion", e.g.
                 // dsVersion = 'abc' gives "abc". A match at index 0 is skipped.
@@ -506,8 +506,8 @@ namespace SWXHTTPUtils
             SetCasCookieToContainer(httpReq.CookieContainer, iPassportUrl, iCasCookie);
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 var serializer = new JavaScriptSerializer();
                 szResult = sr.ReadToEnd();
                 var jsResponse = serializer.Deserialize<dynamic>(szResult);   
@@ -546,8 +546,8 @@ namespace SWXHTTPUtils
             SetCasCookieToContainer(httpReq.CookieContainer, iPassportUrl, iCasCookie);
             try
             {
-                var WebResponse = httpReq.GetResponse();
-                var sr = new StreamReader(WebResponse.GetResponseStream());
+                using var WebResponse = httpReq.GetResponse();
+                using var sr = new StreamReader(WebResponse.GetResponseStream());
                 szEntitlement = sr.ReadToEnd();
             }
             catch
