@@ -362,9 +362,9 @@ namespace SWX3DPartSupply {
          */ 
         public static string getPartSupplyUrl() {
             // Uses the tenant URL matched last by IsPartSupplyUrl, otherwise the first platform's
-            // entry; mOnepartwrapperUrlArray must already be filled, and that entry can be null
-            // when the first platform lists no OnePartWrapper service.
-            string url = (mOnepartwrapperUrl != null && mOnepartwrapperUrl.Length>0) ? mOnepartwrapperUrl : mOnepartwrapperUrlArray[0];
+            // entry; mOnepartwrapperUrlArray must already be filled. When the first platform lists
+            // no OnePartWrapper service, the production tenant URL stands in for that entry.
+            string url = (mOnepartwrapperUrl != null && mOnepartwrapperUrl.Length>0) ? mOnepartwrapperUrl : mOnepartwrapperUrlArray[0] ?? getPartSupplyTenantUrlProduction();
             // A non-empty SW3DEXPERIENCEAddin_PartSupplyTestUrl replaces the tenant URL before the
             // page parameters are appended.
             string tUrl = getPartSupplyTestUrl();
@@ -467,13 +467,13 @@ namespace SWX3DPartSupply {
         */
         private void LoadPolyfill()
         {
-            // Adds replaceAll only when the engine lacks it. A string argument is compiled as a
-            // regex, so special characters in it are not matched literally.
+            // Adds replaceAll only when the engine lacks it. A string argument has its regex
+            // special characters escaped, so it is matched literally as the native one does.
             string execTextRunIt = "if(!String.prototype.replaceAll) {";
             execTextRunIt += "String.prototype.replaceAll = function(str, newStr){";
             execTextRunIt += "if (Object.prototype.toString.call(str).toLowerCase() === '[object regexp]') {";
             execTextRunIt += "return this.replace(str, newStr); }";
-            execTextRunIt += "return this.replace(new RegExp(str, 'g'), newStr); };";
+            execTextRunIt += "return this.replace(new RegExp(String(str).replace(/[.*+?^${}()|[\\]\\\\]/g, '\\\\$&'), 'g'), newStr); };";
             execTextRunIt += "}";
             mAddinManager.ExecuteJSOnBrowser(execTextRunIt);
         }
@@ -677,9 +677,8 @@ namespace SWX3DPartSupply {
             }
             else if (IsPartSupplyUrl(RequestURL) && !RequestURL.Contains("addinmode=") && !RequestURL.Contains("embeddedProfileId=")) {
                 cancelNavigation = true;
-                // Assumes RequestURL already has a query string, since the parameters are appended
-                // with "&".
-                string destUrl = RequestURL + "&embeddedProfileId=SW2016&utm_medium=NATIVE_APP";
+                // The parameters start the query string when RequestURL has none, else join it.
+                string destUrl = RequestURL + (RequestURL.Contains("?") ? "&" : "?") + "embeddedProfileId=SW2016&utm_medium=NATIVE_APP";
                 mAddinManager.SetPanelBrowserURL(destUrl);
             }
         }
