@@ -58,6 +58,7 @@ public class SWX3DPartSupplyTests : IDisposable
     public void ConstructorRecordsBadOrIncompleteJson()
     {
         Assert.Equal(DownloadErrorInfo.eBadDownloadUrl, Manager("not json").mDownloadErrorInfo);
+        Assert.Equal(DownloadErrorInfo.eBadDownloadUrl, Manager("{\"fileName\":\"a.zip\",\"attributes\":{\"fileName\":\"a\"}}").mDownloadErrorInfo);
         Assert.Equal(DownloadErrorInfo.eBadDownloadUrl, Manager("{\"downloadUrl\":\"https://dl.invalid/a.zip\"}").mDownloadErrorInfo);
         Assert.Equal(DownloadErrorInfo.eBadDownloadUrl, Manager("{\"downloadUrl\":\"https://dl.invalid/a.zip\",\"fileName\":\"a.zip\"}").mDownloadErrorInfo);
         Assert.Equal(DownloadErrorInfo.eBadDownloadUrl, Manager("{\"downloadUrl\":\"https://dl.invalid/a.zip\",\"fileName\":\"a.zip\",\"attributes\":{}}").mDownloadErrorInfo);

@@ -80,6 +80,10 @@ namespace SWX3DPartSupply
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
                 DownloadFileReady();
+            } catch (KeyNotFoundException) {
+                mDownloadStatus = DownloadStatus.eError;
+                mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
+                DownloadFileReady();
             } catch (System.ArgumentException) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
