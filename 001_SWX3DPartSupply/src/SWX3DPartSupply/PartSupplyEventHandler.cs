@@ -946,6 +946,14 @@ namespace SWX3DPartSupply
                 // The download is registered before it starts, so the completion handlers can look
                 // it up by id to build the preview.
                 currentDownloads.Add(dwnldmgr.iIndexNo, dwnldmgr);
+                // A request the manager already refused (bad JSON, no output file) is shown as
+                // failed in its block and not started: without a download URL, GetDownloadDomain
+                // below would throw.
+                if (dwnldmgr.mDownloadErrorInfo != DownloadErrorInfo.eNoErrorInformation)
+                {
+                    dwnldmgr.DownloadFileReady();
+                    return;
+                }
                 string cookieStr;
 
                 string passCookies = PartSupplyEventHandler.getCookieStr(passUrl);
