@@ -111,6 +111,10 @@ public class DownloadTests : IDisposable
         Assert.True(File.Exists(Path.Combine(dir, "cart_assembly", "axle.sldprt")));
         // a second download of the same package gets the next free folder name
         Assert.Equal("bo_part(1)/B.step", Rel(Run(Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B"))).Single().DownloadFile));
+        // two downloads of it started together each get their own zip file
+        var (first, second) = (Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B")), Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B")));
+        Assert.Equal(("bolt.zip", "bolt.zip(1)"), (Rel(first.DownloadFile), Rel(second.DownloadFile)));
+        Assert.Equal(("bo_part(2)/B.step", "bo_part(3)/B.step"), (Rel(Run(first).Single().DownloadFile), Rel(Run(second).Single().DownloadFile)));
     }
 
     [Fact]
@@ -146,7 +150,7 @@ public class DownloadTests : IDisposable
         Assert.Equal(DownloadErrorInfo.eUnableToCreateOutFile, Manager(Json("http://dl.test/bolt.zip"), Path.Combine(dir, "missing")).mDownloadErrorInfo);
         string gone = Directory.CreateDirectory(Path.Combine(dir, "gone")).FullName;
         var unwritable = Manager(Json("http://dl.test/bolt.zip"), gone);
-        Directory.Delete(gone);
+        Directory.Delete(gone, true); // with the zip file the manager made there
         Assert.Equal(DownloadErrorInfo.eServerError, Run(unwritable).Single().ErrorInfo);
     }
 

@@ -147,8 +147,17 @@ namespace SWX3DPartSupply
             downloader = new WebClient();
 
             // A null result means the working folder could not be listed, so no output file can be
-            // chosen.
-            fileName = getUniqueFname(workingFolder, fileName);
+            // chosen. The empty file made under the same lock takes the name, so a parallel download
+            // picks the next one; the download overwrites it.
+            lock (uniqueFnameLock) {
+                fileName = getUniqueFname(workingFolder, fileName);
+                try {
+                    if (fileName != null && mDownloadStatus != DownloadStatus.eError)
+                        File.Create(Path.Combine(workingFolder, fileName)).Close();
+                } catch (Exception) {
+                    fileName = null;
+                }
+            }
             if (fileName == null) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eUnableToCreateOutFile;
@@ -166,8 +175,8 @@ namespace SWX3DPartSupply
 
         private static object uniqueFnameLock = new object();
         /// <summary>
-        /// The lock serializes name selection across parallel downloads so two managers in one
-        /// process do not pick the same number.
+        /// The lock serializes name selection across parallel downloads; a name counts as taken only
+        /// once its file exists, so the constructor makes its zip file under the same lock.
         /// </summary>
         public static string getUniqueFname(string path, string fname) { lock (uniqueFnameLock) { return getUniqueFnameW(path, fname); } }
         /// <summary>
