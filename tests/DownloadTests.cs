@@ -176,7 +176,8 @@ public class DownloadTests : IDisposable
     public void CookiesOfStartDownloadAndOfRedirectsAreSentOn()
     {
         // startDownload sends its text as the Cookie header, and keeps the plain name=value pairs
-        // for the manual redirection, which adds the cookie each redirect sets.
+        // for the manual redirection, which adds the cookie each redirect sets (its expiry date's
+        // comma is no cookie boundary).
         var m = Manager(Json("http://rd.test/bolt.zip"));
         Run(m, "sess=abc;tok=a=b;=x;y=");
         string body = m.webRequestManualRedirection("http://rd.test/bolt.zip");

@@ -297,7 +297,8 @@ namespace WebStandIn
                 {
                     string value = NewId();
                     lock (sync) hopCookies[host + "|hop" + (hop + 1)] = value;
-                    SetCookie(response, "hop" + (hop + 1), value);
+                    // with an expiry date, whose comma is inside the cookie, as real servers send it
+                    response.AddHeader("Set-Cookie", "hop" + (hop + 1) + "=" + value + "; Expires=Fri, 01 Jan 2038 00:00:00 GMT; Path=/; HttpOnly");
                     Redirect(response, origin + path + "?hop=" + (hop + 1));
                     return true;
                 }

@@ -246,10 +246,10 @@ namespace SWX3DPartSupply
         private void SaveCookiesFromResponse(HttpWebResponse response, string domain) {
             string setCookie = response.Headers["Set-Cookie"];
             if (setCookie != null) {
-                // Set-Cookie values are split on commas, and only the leading name=value ending in
-                // ';' is kept. A cookie with no attributes after its value does not match and is
-                // dropped.
-                foreach (string entry in setCookie.Split(new char[] { ',' })) {
+                // Set-Cookie values are split at the commas that start a new cookie (not the one
+                // of an expiry date), and only the leading name=value ending in ';' is kept. A
+                // cookie with no attributes after its value does not match and is dropped.
+                foreach (string entry in Regex.Split(setCookie, ",(?=[^;,]*=)")) {
                     var match = Regex.Match(entry, @"(.+?)=(.+?);");
                     if (match.Captures.Count > 0) {
                         BrowserCookies.Add(new Cookie(match.Groups[1].ToString(), match.Groups[2].ToString(), "/", domain));
