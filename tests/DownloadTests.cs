@@ -219,13 +219,14 @@ public class DownloadHostTests : IDisposable
     public void DownloadListCallsClearShowAndChooseTheFolder()
     {
         File.WriteAllText(Path.Combine(home, "a.sldprt"), "");
-        string o = Session("downloadfolder\ndownloadfolder HOME\ncanceldownload 5\ncleardownloads\nshowinfolder HOME/none.sldprt\nshowinfolder HOME/a.sldprt\nchoosefolder\ndownloadfolder");
+        string o = Session("downloadfolder\ndownloadfolder HOME\ncanceldownload 5\ncleardownloads\nshowinfolder HOME/none.sldprt\nshowinfolder HOME/a.sldprt\nchoosefolder\ndownloadfolder\ndownloadfolder /\nchoosefolder");
         Assert.Contains("download folder: (none)", o);
         Assert.Equal(2, o.Split('\n').Count(l => l.StartsWith("download folder: " + home)));
         Assert.True(File.Exists(Path.Combine(home, ".mono/registry/CurrentUser/software/solidworks/partsupply/values.xml")));
         Assert.Contains("> cleardownloads\nnative: SWPartSupplyDownloadManager_HideWindow()\n> showinfolder", o);
         Assert.Single(o.Split('\n'), l => l.StartsWith("explorer.exe "));
         Assert.Contains("explorer.exe /select, " + (home + "/a.sldprt").Replace('/', '\\'), o);
-        Assert.Contains("dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location", o);
+        // also when the stored folder is a root, which has no parent
+        Assert.Equal(2, o.Split('\n').Count(l => l == "dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location"));
     }
 }

@@ -319,8 +319,8 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// The dialog opens in the parent of dir with dir's own name filled in. Returns null when
-        /// the dialog is cancelled.
+        /// The dialog opens in the parent of dir with dir's own name filled in (a drive root, which
+        /// has no parent, in itself). Returns null when the dialog is cancelled.
         /// </summary>
         public string selectDownloadFolder(string dir = null)
         {
@@ -335,7 +335,7 @@ namespace SWX3DPartSupply
 
             if (selectPath != null)
             {
-                DirectoryInfo dInfo = Directory.GetParent(selectPath);
+                DirectoryInfo dInfo = Directory.GetParent(selectPath) ?? new DirectoryInfo(selectPath);
                 fsd.InitialDirectory = dInfo.FullName;
                 fsd.FileName = new DirectoryInfo(selectPath).Name;
             }
