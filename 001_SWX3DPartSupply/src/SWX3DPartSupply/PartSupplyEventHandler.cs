@@ -388,7 +388,7 @@ namespace SWX3DPartSupply
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedCont"),
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedInstr"),
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedCap"),
-                                                                                   ManagedTaskDialog.TaskDialogButtons.Cancel,
+                                                                                   ManagedTaskDialog.TaskDialogButtons.OKCancel,
                                                                                    ManagedTaskDialog.TaskDialogIcon.Warning);
                         if ((downloadPathDeniedWindow != null) && (downloadPathDeniedWindow.buttonClicked != ManagedTaskDialog.TaskDialogResponse.Cancel))
                         {
@@ -407,7 +407,7 @@ namespace SWX3DPartSupply
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCont"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathInstr"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCap"),
-                            ManagedTaskDialog.TaskDialogButtons.Cancel,
+                            ManagedTaskDialog.TaskDialogButtons.OKCancel,
                             ManagedTaskDialog.TaskDialogIcon.Warning);
                         if ((tarminateWindow == null) || (tarminateWindow.buttonClicked == ManagedTaskDialog.TaskDialogResponse.Cancel))
                         {
