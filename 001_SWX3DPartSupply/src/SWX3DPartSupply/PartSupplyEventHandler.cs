@@ -234,10 +234,10 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// Returns eInvalid only when the directory does not exist. The ACL must hold at least one
-        /// Allow rule that grants every Write bit, and no Deny rule that covers them. Even then a
-        /// real file is written, because ACL rules alone do not prove the current user can write
-        /// there.
+        /// Returns eInvalid only when the directory does not exist or its path is malformed, and
+        /// eDenied when its ACL cannot be read. Otherwise the ACL must hold at least one Allow rule
+        /// that grants every Write bit, and no Deny rule that covers them. Even then a real file is
+        /// written, because ACL rules alone do not prove the current user can write there.
         /// </summary>
         folderAccess getFolderAccessRights(string dir)
         {
@@ -251,6 +251,14 @@ namespace SWX3DPartSupply
                 dirSecurity = Directory.GetAccessControl(dir);
             }
             catch (DirectoryNotFoundException)
+            {
+                return folderAccess.eInvalid;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return folderAccess.eDenied;
+            }
+            catch (ArgumentException)
             {
                 return folderAccess.eInvalid;
             }
