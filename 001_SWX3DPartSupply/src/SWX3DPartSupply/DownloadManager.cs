@@ -301,11 +301,13 @@ namespace SWX3DPartSupply
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadCookie;
                 DownloadFileReady();
+                return;
             } catch (InvalidOperationException) {
                 MessageBox.Show(msg_cookie_fail);
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadCookie;
                 DownloadFileReady();
+                return;
             }
             // will raise an exception if the url is bad!
             try {
