@@ -238,6 +238,8 @@ namespace SWX3DPartSupply
                             return new StreamReader(stream).ReadToEnd();
                         }
                     }
+                    // A relative Location is resolved against the address that answered.
+                    newUrl = new Uri(httpWebResponse.ResponseUri, newUrl).AbsoluteUri;
                 }
             } while (newUrl != null);
 
