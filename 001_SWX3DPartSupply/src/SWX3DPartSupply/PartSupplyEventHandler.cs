@@ -870,8 +870,10 @@ namespace SWX3DPartSupply
                         stdole.IPictureDisp displayDib = iSwApp.GetPreviewBitmap(downloadedFileLocation, "Default");
                         if (displayDib != null)
                         {
-                            System.Drawing.Image img = IPictureDispHost.GetPictureFromIPicture(displayDib);
-                            img.Save(downloadImage);
+                            using (System.Drawing.Image img = IPictureDispHost.GetPictureFromIPicture(displayDib))
+                            {
+                                img.Save(downloadImage);
+                            }
 
                             previewPath = downloadImage;
                         }
