@@ -111,6 +111,10 @@ public class DownloadTests : IDisposable
         Assert.True(File.Exists(Path.Combine(dir, "cart_assembly", "axle.sldprt")));
         // a second download of the same package gets the next free folder name
         Assert.Equal("bo_part(1)/B.step", Rel(Run(Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B"))).Single().DownloadFile));
+        // two downloads of it started together each get their own zip file
+        var (first, second) = (Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B")), Manager(Json("http://dl.test/bolt.zip", "bolt.zip", "B")));
+        Assert.Equal(("bolt.zip", "bolt.zip(1)"), (Rel(first.DownloadFile), Rel(second.DownloadFile)));
+        Assert.Equal(("bo_part(2)/B.step", "bo_part(3)/B.step"), (Rel(Run(first).Single().DownloadFile), Rel(Run(second).Single().DownloadFile)));
     }
 
     [Fact]
@@ -146,7 +150,7 @@ public class DownloadTests : IDisposable
         Assert.Equal(DownloadErrorInfo.eUnableToCreateOutFile, Manager(Json("http://dl.test/bolt.zip"), Path.Combine(dir, "missing")).mDownloadErrorInfo);
         string gone = Directory.CreateDirectory(Path.Combine(dir, "gone")).FullName;
         var unwritable = Manager(Json("http://dl.test/bolt.zip"), gone);
-        Directory.Delete(gone);
+        Directory.Delete(gone, true); // with the zip file the manager made there
         Assert.Equal(DownloadErrorInfo.eServerError, Run(unwritable).Single().ErrorInfo);
     }
 
@@ -172,7 +176,8 @@ public class DownloadTests : IDisposable
     public void CookiesOfStartDownloadAndOfRedirectsAreSentOn()
     {
         // startDownload sends its text as the Cookie header, and keeps the plain name=value pairs
-        // for the manual redirection, which adds the cookie each redirect sets.
+        // for the manual redirection, which adds the cookie each redirect sets (its expiry date's
+        // comma is no cookie boundary).
         var m = Manager(Json("http://rd.test/bolt.zip"));
         Run(m, "sess=abc;tok=a=b;=x;y=");
         string body = m.webRequestManualRedirection("http://rd.test/bolt.zip");
@@ -214,13 +219,14 @@ public class DownloadHostTests : IDisposable
     public void DownloadListCallsClearShowAndChooseTheFolder()
     {
         File.WriteAllText(Path.Combine(home, "a.sldprt"), "");
-        string o = Session("downloadfolder\ndownloadfolder HOME\ncanceldownload 5\ncleardownloads\nshowinfolder HOME/none.sldprt\nshowinfolder HOME/a.sldprt\nchoosefolder\ndownloadfolder");
+        string o = Session("downloadfolder\ndownloadfolder HOME\ncanceldownload 5\ncleardownloads\nshowinfolder HOME/none.sldprt\nshowinfolder HOME/a.sldprt\nchoosefolder\ndownloadfolder\ndownloadfolder /\nchoosefolder");
         Assert.Contains("download folder: (none)", o);
         Assert.Equal(2, o.Split('\n').Count(l => l.StartsWith("download folder: " + home)));
         Assert.True(File.Exists(Path.Combine(home, ".mono/registry/CurrentUser/software/solidworks/partsupply/values.xml")));
         Assert.Contains("> cleardownloads\nnative: SWPartSupplyDownloadManager_HideWindow()\n> showinfolder", o);
         Assert.Single(o.Split('\n'), l => l.StartsWith("explorer.exe "));
         Assert.Contains("explorer.exe /select, " + (home + "/a.sldprt").Replace('/', '\\'), o);
-        Assert.Contains("dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location", o);
+        // also when the stored folder is a root, which has no parent
+        Assert.Equal(2, o.Split('\n').Count(l => l == "dialog: Browse For Folder: Cancel | OK | Make New Folder |  | Please choose a download location"));
     }
 }

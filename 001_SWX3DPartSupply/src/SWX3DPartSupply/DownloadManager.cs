@@ -80,6 +80,10 @@ namespace SWX3DPartSupply
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
                 DownloadFileReady();
+            } catch (KeyNotFoundException) {
+                mDownloadStatus = DownloadStatus.eError;
+                mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
+                DownloadFileReady();
             } catch (System.ArgumentException) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
@@ -143,8 +147,17 @@ namespace SWX3DPartSupply
             downloader = new WebClient();
 
             // A null result means the working folder could not be listed, so no output file can be
-            // chosen.
-            fileName = getUniqueFname(workingFolder, fileName);
+            // chosen. The empty file made under the same lock takes the name, so a parallel download
+            // picks the next one; the download overwrites it.
+            lock (uniqueFnameLock) {
+                fileName = getUniqueFname(workingFolder, fileName);
+                try {
+                    if (fileName != null && mDownloadStatus != DownloadStatus.eError)
+                        File.Create(Path.Combine(workingFolder, fileName)).Close();
+                } catch (Exception) {
+                    fileName = null;
+                }
+            }
             if (fileName == null) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eUnableToCreateOutFile;
@@ -162,8 +175,8 @@ namespace SWX3DPartSupply
 
         private static object uniqueFnameLock = new object();
         /// <summary>
-        /// The lock serializes name selection across parallel downloads so two managers in one
-        /// process do not pick the same number.
+        /// The lock serializes name selection across parallel downloads; a name counts as taken only
+        /// once its file exists, so the constructor makes its zip file under the same lock.
         /// </summary>
         public static string getUniqueFname(string path, string fname) { lock (uniqueFnameLock) { return getUniqueFnameW(path, fname); } }
         /// <summary>
@@ -225,6 +238,8 @@ namespace SWX3DPartSupply
                             return new StreamReader(stream).ReadToEnd();
                         }
                     }
+                    // A relative Location is resolved against the address that answered.
+                    newUrl = new Uri(httpWebResponse.ResponseUri, newUrl).AbsoluteUri;
                 }
             } while (newUrl != null);
 
@@ -233,10 +248,10 @@ namespace SWX3DPartSupply
         private void SaveCookiesFromResponse(HttpWebResponse response, string domain) {
             string setCookie = response.Headers["Set-Cookie"];
             if (setCookie != null) {
-                // Set-Cookie values are split on commas, and only the leading name=value ending in
-                // ';' is kept. A cookie with no attributes after its value does not match and is
-                // dropped.
-                foreach (string entry in setCookie.Split(new char[] { ',' })) {
+                // Set-Cookie values are split at the commas that start a new cookie (not the one
+                // of an expiry date), and only the leading name=value ending in ';' is kept. A
+                // cookie with no attributes after its value does not match and is dropped.
+                foreach (string entry in Regex.Split(setCookie, ",(?=[^;,]*=)")) {
                     var match = Regex.Match(entry, @"(.+?)=(.+?);");
                     if (match.Captures.Count > 0) {
                         BrowserCookies.Add(new Cookie(match.Groups[1].ToString(), match.Groups[2].ToString(), "/", domain));
@@ -288,11 +303,13 @@ namespace SWX3DPartSupply
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadCookie;
                 DownloadFileReady();
+                return;
             } catch (InvalidOperationException) {
                 MessageBox.Show(msg_cookie_fail);
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadCookie;
                 DownloadFileReady();
+                return;
             }
             // will raise an exception if the url is bad!
             try {

@@ -234,10 +234,10 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// Returns eInvalid only when the directory does not exist. The ACL must hold at least one
-        /// Allow rule that grants every Write bit, and no Deny rule that covers them. Even then a
-        /// real file is written, because ACL rules alone do not prove the current user can write
-        /// there.
+        /// Returns eInvalid only when the directory does not exist or its path is malformed, and
+        /// eDenied when its ACL cannot be read. Otherwise the ACL must hold at least one Allow rule
+        /// that grants every Write bit, and no Deny rule that covers them. Even then a real file is
+        /// written, because ACL rules alone do not prove the current user can write there.
         /// </summary>
         folderAccess getFolderAccessRights(string dir)
         {
@@ -251,6 +251,14 @@ namespace SWX3DPartSupply
                 dirSecurity = Directory.GetAccessControl(dir);
             }
             catch (DirectoryNotFoundException)
+            {
+                return folderAccess.eInvalid;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return folderAccess.eDenied;
+            }
+            catch (ArgumentException)
             {
                 return folderAccess.eInvalid;
             }
@@ -319,8 +327,8 @@ namespace SWX3DPartSupply
         }
 
         /// <summary>
-        /// The dialog opens in the parent of dir with dir's own name filled in. Returns null when
-        /// the dialog is cancelled.
+        /// The dialog opens in the parent of dir with dir's own name filled in (a drive root, which
+        /// has no parent, in itself). Returns null when the dialog is cancelled.
         /// </summary>
         public string selectDownloadFolder(string dir = null)
         {
@@ -335,7 +343,7 @@ namespace SWX3DPartSupply
 
             if (selectPath != null)
             {
-                DirectoryInfo dInfo = Directory.GetParent(selectPath);
+                DirectoryInfo dInfo = Directory.GetParent(selectPath) ?? new DirectoryInfo(selectPath);
                 fsd.InitialDirectory = dInfo.FullName;
                 fsd.FileName = new DirectoryInfo(selectPath).Name;
             }
@@ -388,7 +396,7 @@ namespace SWX3DPartSupply
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedCont"),
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedInstr"),
                                                                                    iLocalizedResMgr.GetString("msgDownloadPathAccessDeniedCap"),
-                                                                                   ManagedTaskDialog.TaskDialogButtons.Cancel,
+                                                                                   ManagedTaskDialog.TaskDialogButtons.OKCancel,
                                                                                    ManagedTaskDialog.TaskDialogIcon.Warning);
                         if ((downloadPathDeniedWindow != null) && (downloadPathDeniedWindow.buttonClicked != ManagedTaskDialog.TaskDialogResponse.Cancel))
                         {
@@ -407,7 +415,7 @@ namespace SWX3DPartSupply
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCont"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathInstr"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCap"),
-                            ManagedTaskDialog.TaskDialogButtons.Cancel,
+                            ManagedTaskDialog.TaskDialogButtons.OKCancel,
                             ManagedTaskDialog.TaskDialogIcon.Warning);
                         if ((tarminateWindow == null) || (tarminateWindow.buttonClicked == ManagedTaskDialog.TaskDialogResponse.Cancel))
                         {
@@ -862,8 +870,10 @@ namespace SWX3DPartSupply
                         stdole.IPictureDisp displayDib = iSwApp.GetPreviewBitmap(downloadedFileLocation, "Default");
                         if (displayDib != null)
                         {
-                            System.Drawing.Image img = IPictureDispHost.GetPictureFromIPicture(displayDib);
-                            img.Save(downloadImage);
+                            using (System.Drawing.Image img = IPictureDispHost.GetPictureFromIPicture(displayDib))
+                            {
+                                img.Save(downloadImage);
+                            }
 
                             previewPath = downloadImage;
                         }
@@ -946,6 +956,14 @@ namespace SWX3DPartSupply
                 // The download is registered before it starts, so the completion handlers can look
                 // it up by id to build the preview.
                 currentDownloads.Add(dwnldmgr.iIndexNo, dwnldmgr);
+                // A request the manager already refused (bad JSON, no output file) is shown as
+                // failed in its block and not started: without a download URL, GetDownloadDomain
+                // below would throw.
+                if (dwnldmgr.mDownloadErrorInfo != DownloadErrorInfo.eNoErrorInformation)
+                {
+                    dwnldmgr.DownloadFileReady();
+                    return;
+                }
                 string cookieStr;
 
                 string passCookies = PartSupplyEventHandler.getCookieStr(passUrl);
