@@ -116,15 +116,31 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(web.Files, "setup"));
                 File.WriteAllText(Path.Combine(web.Files, "setup", "App.msi"), "msi");
                 string downloaded = Path.Combine(home, "Downloads", "App.msi");
+                string log = Path.Combine(home, "msiexec.log");
+                // The page on a test host name: Mono sends no request for 127.0.0.1 through the proxy.
+                string options = "--AppName A1 --IFWeUrl http://downloads.platform.test/install --AppDisplay \"App One\"";
 
-                using (var updater = new ChildProgram(Launcher, Options, "HOME=" + home, "http_proxy=" + web.Proxy,
+                using (var updater = new ChildProgram(Launcher, options, "HOME=" + home, "http_proxy=" + web.Proxy,
                     "PATH=" + bin + ":" + Environment.GetEnvironmentVariable("PATH"), "BROWSER_POPUP=http://downloads.platform.test/setup/App.msi"))
                 {
                     Assert.True(updater.WaitForOutput("browser: popup"), updater.Output);
                     Assert.Contains("allowed=False returned=False", updater.Output);
                     Assert.Equal("msi", File.ReadAllText(downloaded));
-                    for (int i = 0; i < 50 && !File.Exists(Path.Combine(home, "msiexec.log")); i++) System.Threading.Thread.Sleep(100);
-                    Assert.Equal("/i " + downloaded, File.ReadAllText(Path.Combine(home, "msiexec.log")).Trim());
+                    for (int i = 0; i < 50 && !File.Exists(log); i++) System.Threading.Thread.Sleep(100);
+                    Assert.Equal("/i " + downloaded, File.ReadAllText(log).Trim());
+                }
+
+                File.Delete(downloaded);
+                File.Delete(log);
+                using (var updater = new ChildProgram(Launcher, options, "HOME=" + home, "http_proxy=" + web.Proxy,
+                    "PATH=" + bin + ":" + Environment.GetEnvironmentVariable("PATH"), "BROWSER_POPUP=http://other.platform.test/setup/App.msi"))
+                {
+                    string error = ChildProgram.WaitForWindow("^Error$");
+                    Assert.True(error != null, updater.Output);
+                    ChildProgram.Xdotool("key --window " + error + " Return");
+                    Assert.True(updater.WaitForOutput("browser: popup http://other.platform.test/setup/App.msi allowed=False returned=False"), updater.Output);
+                    Assert.DoesNotContain("other.platform.test", web.Log);
+                    Assert.False(File.Exists(downloaded) || File.Exists(log));
                 }
 
                 using (var updater = new ChildProgram(Launcher, Options, "HOME=" + home, "BROWSER_POPUP="))

@@ -35,6 +35,10 @@ namespace LorviNix
                 string fileName = Path.GetFileName(new Uri(URL).LocalPath);
                 string destinationPath = Path.Combine(downloadsPath, fileName);
 
+                // Only an .msi file on the server of the page the updater opened
+                if (new Uri(URL).Host != SYLERIXDesktopUpdateCEF.GetUri().Host || !fileName.EndsWith(".msi", StringComparison.OrdinalIgnoreCase))
+                    throw new ArgumentException("Download URL is not an .msi file on the page's server.");
+
                 // Download the file using WebClient
                 using (var client = new WebClient())
                 {
