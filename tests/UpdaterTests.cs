@@ -189,10 +189,17 @@ namespace Tests
                     using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Session))
                     {
                         key.SetValue("Cas", "CASTGC=TGT-1");
+                        key.DeleteValue("Tenant");
+                    }
+                    Assert.Contains("browser: cookie http://r1132-eu1.platform.test:443/ {\"name\":\"CASTGC\",\"value\":\"TGT-1\",\"domain\":\"platform.test\"}", start());
+
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Session))
+                    {
+                        key.SetValue("Cas", "CASTGC=TGT-1");
                         key.DeleteValue("TenantId");
                     }
                     Assert.DoesNotContain("browser: cookie", start());
-                    Assert.Equal(2, web.Log.Split(new[] { "user/me" }, StringSplitOptions.None).Length - 1);
+                    Assert.Equal(3, web.Log.Split(new[] { "user/me" }, StringSplitOptions.None).Length - 1);
                 }
                 finally
                 {

@@ -135,7 +135,7 @@ public class SWXDesktopUpdateCASHelper {
     }
 
     private static string GetCPLMTenant() {
-        return GetRegistryValue(PdmServerRegistryKey, "Tenant");
+        return GetRegistryValue(PdmServerRegistryKey, "Tenant") ?? "";
     }
 
     private static string GetCluster() {
