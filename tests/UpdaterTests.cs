@@ -38,7 +38,7 @@ namespace Tests
                 {
                     Assert.True(updater.WaitForOutput("setTimeout(SYLERIXDesktopUpdateInstallApp, 200);"), updater.Output);
                     string output = updater.Output;
-                    Assert.Contains("browser: init locale=" + culture[1] + " ", output);
+                    Assert.Contains("browser: init locale=" + culture[1] + " debugport=0 ", output);
                     Assert.Contains("browser: open http://127.0.0.1:8085/install/?addinmode=solidworks&utm_medium=NATIVE_APP", output);
                     Assert.Equal(4, output.Split(new[] { "browser: script " }, System.StringSplitOptions.None).Length - 1);
                     Assert.Equal(3, output.Split(new[] { "data-id=A1]" }, System.StringSplitOptions.None).Length - 1);

@@ -47,7 +47,7 @@ namespace BrowserStandIn
 
         public void InitCef(SWCEFComToken Token, SWCEFComSettings Settings)
         {
-            Launcher.Print("init locale=" + Settings.Locale + " cache=" + Settings.CachePath);
+            Launcher.Print("init locale=" + Settings.Locale + " debugport=" + Settings.RemoteDebuggingPort + " cache=" + Settings.CachePath);
         }
 
         public SWCEFComBrowser GetSwCEFBrowser(SWCEFComToken Token, int BrowserId) { return new Browser(); }

@@ -31,7 +31,7 @@ namespace LorviNix
                 if (_CEFSettings != null)
                 {
                     _CEFSettings.MultiThreadedMessageLoop = true;
-                    _CEFSettings.RemoteDebuggingPort = 8080;
+                    _CEFSettings.RemoteDebuggingPort = 0;
                     _CEFSettings.Locale = lang.LangResourceManager.GetLocale();
                     _CEFSettings.PersistSessionCookies = true;
                     _CEFSettings.CachePath = Path.Combine(Path.GetTempPath(), "swcefcache\\LorviNix");
