@@ -149,8 +149,9 @@ namespace LorviNix
                 System.Threading.Thread.Sleep(500);
                 CloseSolidWorks(result);
 
-                // @note: Wait for the launched app process to start
-                while (!launchedAppEXP)
+                // @note: Wait up to 60 s for the launched app process to start
+                int waited = 0;
+                while (!launchedAppEXP && waited++ < 120)
                 {
                     Process[] processByName1 = Process.GetProcessesByName("ENOUSWCOpen");
                     if (processByName1.Length > 0)
