@@ -93,9 +93,10 @@ public class SWXDesktopUpdateCASHelper {
                 request.CookieContainer = new System.Net.CookieContainer();
                 request.CookieContainer.Add(userUri, casCookie1.ToSystemNetCookie());
                 request.CookieContainer.Add(userUri, casCookie2.ToSystemNetCookie());
-                System.Net.WebResponse response = request.GetResponse();
-                if (response.ResponseUri == userUri && response.ContentType.Contains("json")) {
-                    valid = true;
+                using (System.Net.WebResponse response = request.GetResponse()) {
+                    if (response.ResponseUri == userUri && response.ContentType.Contains("json")) {
+                        valid = true;
+                    }
                 }
             } catch (Exception) {
             }
