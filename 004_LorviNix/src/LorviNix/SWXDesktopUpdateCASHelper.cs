@@ -33,8 +33,8 @@ public class SWXDesktopUpdateCASHelper {
         string tenantCookieName = "CASTGC_" + tenantId.ToLower();
         // Cas must contain '=' for the index 1 lookups below. The cookie value is the text after
         // the first '='.
-        string[] casParts = cas.Split(new char[] { '=' });
-        string[] tenantCasParts = cas.Split(new char[] { '=' });
+        string[] casParts = cas.Split(new char[] { '=' }, 2);
+        string[] tenantCasParts = cas.Split(new char[] { '=' }, 2);
 
         string host = passportUrl;
         bool multiTenant = IsMultiTenantPassport(passportUrl, "");
