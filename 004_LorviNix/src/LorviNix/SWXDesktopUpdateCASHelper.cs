@@ -36,7 +36,7 @@ public class SWXDesktopUpdateCASHelper {
         string[] casParts = cas.Split(new char[] { '=' }, 2);
         string[] tenantCasParts = cas.Split(new char[] { '=' }, 2);
 
-        string host = passportUrl;
+        string host = new Uri(passportUrl).Host;
         bool multiTenant = IsMultiTenantPassport(passportUrl, "");
         if (host.Contains("443")) {
             host = host.Replace(":443", "");
