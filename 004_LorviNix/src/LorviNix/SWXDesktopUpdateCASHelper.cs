@@ -33,10 +33,10 @@ public class SWXDesktopUpdateCASHelper {
         string tenantCookieName = "CASTGC_" + tenantId.ToLower();
         // Cas must contain '=' for the index 1 lookups below. The cookie value is the text after
         // the first '='.
-        string[] casParts = cas.Split(new char[] { '=' });
-        string[] tenantCasParts = cas.Split(new char[] { '=' });
+        string[] casParts = cas.Split(new char[] { '=' }, 2);
+        string[] tenantCasParts = cas.Split(new char[] { '=' }, 2);
 
-        string host = passportUrl;
+        string host = new Uri(passportUrl).Host;
         bool multiTenant = IsMultiTenantPassport(passportUrl, "");
         if (host.Contains("443")) {
             host = host.Replace(":443", "");
@@ -93,9 +93,10 @@ public class SWXDesktopUpdateCASHelper {
                 request.CookieContainer = new System.Net.CookieContainer();
                 request.CookieContainer.Add(userUri, casCookie1.ToSystemNetCookie());
                 request.CookieContainer.Add(userUri, casCookie2.ToSystemNetCookie());
-                System.Net.WebResponse response = request.GetResponse();
-                if (response.ResponseUri == userUri && response.ContentType.Contains("json")) {
-                    valid = true;
+                using (System.Net.WebResponse response = request.GetResponse()) {
+                    if (response.ResponseUri == userUri && response.ContentType.Contains("json")) {
+                        valid = true;
+                    }
                 }
             } catch (Exception) {
             }
@@ -135,7 +136,7 @@ public class SWXDesktopUpdateCASHelper {
     }
 
     private static string GetCPLMTenant() {
-        return GetRegistryValue(PdmServerRegistryKey, "Tenant");
+        return GetRegistryValue(PdmServerRegistryKey, "Tenant") ?? "";
     }
 
     private static string GetCluster() {
