@@ -21,7 +21,8 @@ public sealed class WebFixture : IDisposable
     public WebFixture()
     {
         WebRequest.DefaultWebProxy = new WebProxy(Web.Proxy);
-        // Mono keeps a connection busy while a response is unclosed (SWXHTTPService closes none).
+        // Mono keeps a connection busy while a response is unclosed (SWXHTTPService leaves the
+        // response of an error status, carried by its WebException, unclosed).
         ServicePointManager.DefaultConnectionLimit = 100;
         Zip("dl.test/bracket.zip", "pkg/sub/bracket.sldprt", "pkg/readme.txt");
         Zip("dl.test/bolt.zip", "bolt.step");
