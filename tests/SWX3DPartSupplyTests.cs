@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Threading.Tasks;
-using Microsoft.Win32;
 using SWX3DPartSupply;
 using Xunit;
 
@@ -53,25 +51,9 @@ public class SWX3DPartSupplyTests : IDisposable
     [Fact]
     public void UnregisteringRemovesTheKeyRegistrationMade()
     {
-        const string Key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{6E2F72E9-D0F2-4728-98ED-F8019D317A28}";
-        try
-        {
-            // a failure shows a message box that waits for a click, so each call gets 10 s
-            Assert.True(Task.Run(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent))).Wait(10000));
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
-                Assert.Equal("3DEXPERIENCE Make addin component", key.GetValue("Title"));
-            Assert.True(Task.Run(() => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent))).Wait(10000));
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Key))
-                Assert.Null(key);
-        }
-        finally
-        {
-            Registry.LocalMachine.DeleteSubKeyTree(Key, false);
-            foreach (string parent in new[] { @"SOFTWARE\SolidWorks\SW3DEAddinComponents", @"SOFTWARE\SolidWorks", "SOFTWARE" })
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(parent))
-                    if (key != null && key.SubKeyCount + key.ValueCount == 0)
-                        Registry.LocalMachine.DeleteSubKey(parent); // left empty by the test
-        }
+        Tests.Support.ComRegistration.RoundTrip(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent)),
+            () => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent)),
+            @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{6E2F72E9-D0F2-4728-98ED-F8019D317A28}", "3DEXPERIENCE Make addin component");
     }
 
     DownloadManager Manager(string json)

@@ -222,9 +222,6 @@ public class SelraLorHostTests : IDisposable
             Run("navigate " + Print2 + "/welcome?connect\npopup http://help.platform.test/faq" + upload, "http_proxy=" + web.Proxy);
             Assert.Contains("ticket?tenant=R2", web.Log);
             Assert.DoesNotContain("ticket?tenant=R1", web.Log);
-        }
-        using (var web = new WebServer())
-        {
             string production = Run("popup https://tenant-eu1-3dprint.platform.example/welcome" + upload, "http_proxy=" + web.Proxy);
             Assert.Contains("panel: set url https://tenant-eu1-3dprint.platform.example" + Params + "\n", production);
             Assert.Contains("ticket?tenant=TENANT_ID_PLACEHOLDER", web.Log);

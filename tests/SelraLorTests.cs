@@ -86,22 +86,9 @@ public class SelraLorTests
     [Fact]
     public void ComRegistrationWritesTheComponentKeyAndUnregistrationRemovesIt()
     {
-        const string ComponentKey = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{9FE4EE52-15F2-4888-8C80-882B113FBF7C}";
-        try
-        {
-            // A failure shows a message box, which would wait for a click.
-            Task registration = Task.Run(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent)));
-            Assert.True(registration.Wait(10000));
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ComponentKey))
-                Assert.Equal("3DEXPERIENCE Make addin component", key.GetValue("Title"));
-            Task unregistration = Task.Run(() => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent)));
-            Assert.True(unregistration.Wait(10000));
-            Assert.Null(Registry.LocalMachine.OpenSubKey(ComponentKey));
-        }
-        finally
-        {
-            Registry.LocalMachine.DeleteSubKeyTree(ComponentKey, false);
-        }
+        Tests.Support.ComRegistration.RoundTrip(() => SWAddinComponent.RegisterFunction(typeof(SWAddinComponent)),
+            () => SWAddinComponent.UnregisterFunction(typeof(SWAddinComponent)),
+            @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{9FE4EE52-15F2-4888-8C80-882B113FBF7C}", "3DEXPERIENCE Make addin component");
     }
 
     [Fact]
