@@ -28,7 +28,7 @@ namespace LorviNix
             this.Name = "SYLERIXDesktopUpdateForm";
             this.Text = "3DEXPERIENCE";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SYLERIXDesktopUpdateForm_FormClosing);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.SYLERIXDesktopUpdateForm_Load);
             this.SizeChanged += new System.EventHandler(this.SYLERIXDesktopUpdateForm_SizeChanged);
             this.ResumeLayout(false);
         }

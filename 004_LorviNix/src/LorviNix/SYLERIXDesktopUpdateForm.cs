@@ -20,7 +20,7 @@ namespace LorviNix
             _BackgroundWorker.RunWorkerAsync();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void SYLERIXDesktopUpdateForm_Load(object sender, EventArgs e)
         {
             {
                 string uri = SYLERIXDesktopUpdateCmdLine.GetValue(SYLERIXDesktopUpdateCmdLine.Names.IFWeUrl);
@@ -153,8 +153,8 @@ namespace LorviNix
                 int waited = 0;
                 while (!launchedAppEXP && waited++ < 120)
                 {
-                    Process[] processByName1 = Process.GetProcessesByName("ENOUSWCOpen");
-                    if (processByName1.Length > 0)
+                    Process[] processByNameApp = Process.GetProcessesByName("ENOUSWCOpen");
+                    if (processByNameApp.Length > 0)
                     {
                         launchedAppEXP = true;
                     }
