@@ -34,7 +34,6 @@ public class SWXDesktopUpdateCASHelper {
         // Cas must contain '=' for the index 1 lookups below. The cookie value is the text after
         // the first '='.
         string[] casParts = cas.Split(new char[] { '=' }, 2);
-        string[] tenantCasParts = cas.Split(new char[] { '=' }, 2);
 
         string host = new Uri(passportUrl).Host;
         bool multiTenant = IsMultiTenantPassport(passportUrl, "");
@@ -60,7 +59,7 @@ public class SWXDesktopUpdateCASHelper {
             tenantCookie = new Cookie(GetCASTGCKey(multiTenant, tenant), RemoveCasCookieKey(casCookieKey), domain);
         } else if (cas != "") {
             clusterCookie = new Cookie("CASTGC", casParts[1], host);
-            tenantCookie = new Cookie(tenantCookieName, tenantCasParts[1], host);
+            tenantCookie = new Cookie(tenantCookieName, casParts[1], host);
         }
 
         // The tenant cookie goes to the passport URL with a trailing slash. The cluster cookie
@@ -83,16 +82,16 @@ public class SWXDesktopUpdateCASHelper {
     /// different ResponseUri means a redirect. Any exception, including an HTTP error status, gives
     /// false.
     /// </summary>
-    private static bool IsCASValid(Cookie casCookie1, Cookie casCookie2) {
+    private static bool IsCASValid(Cookie clusterCookie, Cookie tenantCookie) {
         bool valid = false;
         string passportUrl = ReadPassportUrlFromRegistry();
-        if (!string.IsNullOrEmpty(passportUrl) && casCookie1 != null && casCookie2 != null) {
+        if (!string.IsNullOrEmpty(passportUrl) && clusterCookie != null && tenantCookie != null) {
             try {
                 Uri userUri = new Uri(passportUrl + "/api/authenticated/user/me");
                 System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(userUri);
                 request.CookieContainer = new System.Net.CookieContainer();
-                request.CookieContainer.Add(userUri, casCookie1.ToSystemNetCookie());
-                request.CookieContainer.Add(userUri, casCookie2.ToSystemNetCookie());
+                request.CookieContainer.Add(userUri, clusterCookie.ToSystemNetCookie());
+                request.CookieContainer.Add(userUri, tenantCookie.ToSystemNetCookie());
                 using (System.Net.WebResponse response = request.GetResponse()) {
                     if (response.ResponseUri == userUri && response.ContentType.Contains("json")) {
                         valid = true;
@@ -107,12 +106,12 @@ public class SWXDesktopUpdateCASHelper {
     /// <summary>
     /// Returns null when the key or value is absent or the read throws.
     /// </summary>
-    private static string GetRegistryValue(string registrMainyKey, string registrykey) {
+    private static string GetRegistryValue(string registryKey, string valueName) {
         string value = null;
         try {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(registrMainyKey)) {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(registryKey)) {
                 if (key != null) {
-                    object raw = key.GetValue(registrykey);
+                    object raw = key.GetValue(valueName);
                     if (raw != null) {
                         value = raw.ToString();
                     }
