@@ -130,11 +130,11 @@ namespace LorviNix.lang
             try
             {
                 Type type = Type.GetType(typeName);
-                if ((Type)null != type)
+                if (type != null)
                 {
                     PropertyInfo property = type.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                    if ((PropertyInfo)null != property)
-                        resourceManager = (ResourceManager)property.GetValue((object)null, (object[])null);
+                    if (property != null)
+                        resourceManager = (ResourceManager)property.GetValue(null, null);
                 }
             }
             catch
