@@ -90,7 +90,7 @@ namespace SWX3DPartSupply {
         private ISldWorks mSwApp;
         private ISW3DEAddinManager mAddinManager;
     
-        private bool      mIsJSReigstered;
+        private bool      mIsJSRegistered;
         private SWX3DEPartSupplyJavaScriptObjectApi mJSApiObject;
     
         private ISwCEFBrowser mCefBrowser;
@@ -102,7 +102,7 @@ namespace SWX3DPartSupply {
         public static string[] mOnepartwrapperUrlArray;
         public static string mOnepartwrapperUrl;
         
-        private static bool cahcesDeleted = false;
+        private static bool cachesDeleted = false;
 
         public SWX3DECEFBrowserHandler(object addinMgr) {
             mAddinManager = (ISW3DEAddinManager)addinMgr;   
@@ -118,9 +118,9 @@ namespace SWX3DPartSupply {
         public void UnregisterJavaScriptObject() {
             // Removes the handler only if this instance registered it, so calling twice does
             // nothing.
-            if (mIsJSReigstered) {
+            if (mIsJSRegistered) {
                 mCefBrowser.RemoveJSHandler("swxPartSupplyEvent", mJSApiObject);
-                mIsJSReigstered = false;
+                mIsJSRegistered = false;
             }
         }
 
@@ -129,7 +129,7 @@ namespace SWX3DPartSupply {
          */ 
         private void RegisterJavaScriptObject() {            
             mAddinManager.AddJSHandlerToPanelBrowser("swxPartSupplyEvent", mJSApiObject);
-            mIsJSReigstered = true;
+            mIsJSRegistered = true;
         }
 
         /**
@@ -305,8 +305,8 @@ namespace SWX3DPartSupply {
                         
                     int numPlatform = ((System.Collections.ICollection)myAppPubServicesData["platforms"]).Count;
                     for (int pltIdx = 0; pltIdx < numPlatform; pltIdx++) {
-                        dynamic myAppPubServicesPltArray = myAppPubServicesData["platforms"][(int)pltIdx]["services"];
-                        mTenantArray[pltIdx] = myAppPubServicesData["platforms"][(int)pltIdx]["id"];
+                        dynamic myAppPubServicesPltArray = myAppPubServicesData["platforms"][pltIdx]["services"];
+                        mTenantArray[pltIdx] = myAppPubServicesData["platforms"][pltIdx]["id"];
                         
                         int numServices = ((System.Collections.ICollection)myAppPubServicesPltArray).Count;
                         for (int idx = 0; idx < numServices; idx++) {
@@ -324,8 +324,8 @@ namespace SWX3DPartSupply {
                     int numPubPlatform = numPlatform;
                     numPlatform = ((System.Collections.ICollection)myAppPrivateServicesData["platforms"]).Count;
                     for (int pltIdx = 0; pltIdx < numPlatform; pltIdx++) {
-                        dynamic myAppPrivateServicesPltArray = myAppPrivateServicesData["platforms"][(int)pltIdx]["services"];
-                        mTenantArray[numPubPlatform + pltIdx] = myAppPrivateServicesData["platforms"][(int)pltIdx]["id"];
+                        dynamic myAppPrivateServicesPltArray = myAppPrivateServicesData["platforms"][pltIdx]["services"];
+                        mTenantArray[numPubPlatform + pltIdx] = myAppPrivateServicesData["platforms"][pltIdx]["id"];
                         
                         int numServices = ((System.Collections.ICollection)myAppPrivateServicesPltArray).Count;
                         for (int idx = 0; idx < numServices; idx++) {
@@ -486,9 +486,9 @@ namespace SWX3DPartSupply {
         {
             // Runs at most once per process (static flag), and only when the native side reports a
             // changed browser library version.
-            if (cahcesDeleted == false && SW3DCompassPanelResourceManager_HasSWlibcefVersionChanged() == true)
+            if (cachesDeleted == false && SW3DCompassPanelResourceManager_HasSWlibcefVersionChanged() == true)
             {
-                cahcesDeleted = true;
+                cachesDeleted = true;
                 string execTextRunIt = "if('caches' in window) {";
                 execTextRunIt += "caches.delete('3DCompass-service').then(function(boolean) {";
                 execTextRunIt += "console.log('caches 3DCompass-service deleted');";
@@ -604,11 +604,11 @@ namespace SWX3DPartSupply {
             string curBrowserURLStr = mAddinManager.GetPanelBrowserURL();
             if (SW3DCompassPanelResourceManager_IsPreviewWidgetMode()) {
                 //only register opapi handles for partsupply preview widget mode
-                if (IsPartSupplyPreviewWidgetUrl(curBrowserURLStr) &&  SWAddinComponent.IsPartSupplyLoaded() == false && mIsJSReigstered) {
+                if (IsPartSupplyPreviewWidgetUrl(curBrowserURLStr) &&  SWAddinComponent.IsPartSupplyLoaded() == false && mIsJSRegistered) {
                     RegisterPartSupplyHandles(mAddinManager);
                 }
             }
-            else if (mIsJSReigstered) {
+            else if (mIsJSRegistered) {
                 RegisterPartSupplyHandles(mAddinManager);
             }
 
@@ -686,10 +686,10 @@ namespace SWX3DPartSupply {
         private string getUrlRegion(string iUrl) {
             string ret = "";
             string prefixInt = "https://";
-            string tenentStr = mAddinManager.GetTenant().ToLower();
-            string prefix = prefixInt + tenentStr + "-";
+            string tenantStr = mAddinManager.GetTenant().ToLower();
+            string prefix = prefixInt + tenantStr + "-";
             int startPos = prefixInt.Length;
-            if (tenentStr.Length > 0 && iUrl.IndexOf(prefix) == 0) {
+            if (tenantStr.Length > 0 && iUrl.IndexOf(prefix) == 0) {
                 startPos = prefix.Length;
             }
             else if (iUrl.IndexOf(prefixInt + "ds3dprint") == 0) {

@@ -106,7 +106,7 @@ namespace SWX3DPartSupply
         /// <summary>
         /// Guards against adding the handler twice or removing it when it was never added.
         /// </summary>
-        bool mIsJSReigstered = false;
+        bool mIsJSRegistered = false;
         SWX3DEPartSupplyDownloadJavaScriptObjectApi mJSApiObject;
         SWDSInternalLib.ISwCEFBrowser mCefBrowser;
         string mPendingCmd;
@@ -123,24 +123,24 @@ namespace SWX3DPartSupply
 
         public void UnregisterJavaScriptObject()
         {
-            if (mIsJSReigstered)
+            if (mIsJSRegistered)
             {
                 ISwCEFBrowser cefMiniBrowser = mAddinManager.GetPanelMiniBrowserControl();
                 // Removal passes the same name and object instance that registration used. Keep
                 // the two in step.
                 cefMiniBrowser.RemoveJSHandler("PartSupplyDownloadEventHandler", mJSApiObject);
 
-                mIsJSReigstered = false;
+                mIsJSRegistered = false;
             }
         }
 
         private void RegisterJavaScriptObject()
         {
-            if (mIsJSReigstered == false)
+            if (mIsJSRegistered == false)
             {
                 mAddinManager.AddJSHandlerToPanelMiniBrowser("PartSupplyDownloadEventHandler", mJSApiObject);
 
-                mIsJSReigstered = true;
+                mIsJSRegistered = true;
             }
         }
 
@@ -172,7 +172,7 @@ namespace SWX3DPartSupply
             {
                 // Clearing the flag first makes RegisterJavaScriptObject add the handler again on
                 // every such navigation, even if an earlier page already had it.
-                mIsJSReigstered = false;
+                mIsJSRegistered = false;
                 RegisterJavaScriptObject();
             }
         }
