@@ -76,7 +76,7 @@ namespace SelraLor
         static private string mMakeCacheURL = "";
         private System.Timers.Timer _loadEndDebounceTimer;
 
-        bool mIsJSReigstered = false;
+        bool mIsJSRegistered = false;
         private string mPendingCmd = "";
         string mMakeUrl = "";
         private string mPrintURL = "";
@@ -91,11 +91,11 @@ namespace SelraLor
         }
         public void UnregisterJavaScriptObject()
         {
-            if (mIsJSReigstered)
+            if (mIsJSRegistered)
             {
                 mCefBrowser.RemoveJSHandler("sw3DPrintConnector", mJSApiObject);
                 mCefBrowser.RemoveJSHandler("swAddinContainerHelper", mJSApiObject);
-                mIsJSReigstered = false;
+                mIsJSRegistered = false;
             }
         }
         private void RegisterJavaScriptObject()
@@ -103,7 +103,7 @@ namespace SelraLor
 
             mAddinManager.AddJSHandlerToPanelBrowser("sw3DPrintConnector", mJSApiObject);
             mAddinManager.AddJSHandlerToPanelBrowser("swAddinContainerHelper", mJSApiObject);
-            mIsJSReigstered = true;
+            mIsJSRegistered = true;
 
         }
         public static string getMakeTenant()
@@ -559,7 +559,7 @@ namespace SelraLor
             {
                 // Page events are subscribed only after the connector objects exist, because the
                 // subscriptions call sw3DPrintConnector.
-                if (mIsJSReigstered)
+                if (mIsJSRegistered)
                 {
                     RegisterImmersiveMakeEvents();
                 }
