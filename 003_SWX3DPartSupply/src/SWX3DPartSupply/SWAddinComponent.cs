@@ -152,7 +152,7 @@ namespace SWX3DPartSupply
             mDragDropHandler = new SWX3DEDragDropHandler(mAddinManager);
             mUiItemHandler = new SWX3DEUiItemHandler(mAddinManager);
             mAddinID = mAddinManager.GetAddinID();
-            SWXHTTPUtils.SWXHTTPService.setAddinMananger(mAddinManager);
+            SWXHTTPUtils.SWXHTTPService.setAddinManager(mAddinManager);
             // Callback handler for browser
             ISldWorksDSInternal swDSInternal = (ISldWorksDSInternal)mSwApp;
             // The token is requested with this pair of identifiers, and the same array is reused

@@ -40,7 +40,7 @@ namespace SWXHTTPUtils
         [return: MarshalAs(UnmanagedType.BStr)]
         extern static string SWHttpService_GetCASTGCClusterKey();
         //---------
-        static public void setAddinMananger(
+        static public void setAddinManager(
             SolidWorks.Interop.SW3DEAddinContainer.ISW3DEAddinManager addinManager)
         {
             // Must be set before initHttpCookieContainer runs, because that method dereferences it
@@ -168,10 +168,10 @@ namespace SWXHTTPUtils
         {
             if (hasProxy())
             {
-                var proxyAddress = httpReq.Proxy;
-                if (proxyAddress != null)
+                var proxy = httpReq.Proxy;
+                if (proxy != null)
                 {
-                    proxyAddress.Credentials = new NetworkCredential(GetProxyUsername(), GetProxyPassword());
+                    proxy.Credentials = new NetworkCredential(GetProxyUsername(), GetProxyPassword());
                 }
             }
         }
@@ -337,11 +337,11 @@ namespace SWXHTTPUtils
                 // Same text-scan fallback as GetUserID, keyed on "language":".
                 if (strAuth.Length > 0)
                 {
-                    string szReverseLanguageString = "\"language\":\"";
-                    int pos = strAuth.IndexOf(szReverseLanguageString);
+                    string szLANGUAGEKEY = "\"language\":\"";
+                    int pos = strAuth.IndexOf(szLANGUAGEKEY);
                     if (pos > 0)
                     {
-                        string szTemp = strAuth.Substring(pos + szReverseLanguageString.Length);
+                        string szTemp = strAuth.Substring(pos + szLANGUAGEKEY.Length);
                         var eopos = szTemp.IndexOf("\"");
                         szRetVal = szTemp.Substring(0, eopos);
                     }
@@ -368,8 +368,7 @@ namespace SWXHTTPUtils
                 
                 using var WebResponse = httpReq.GetResponse();
                 using var sr = new StreamReader(WebResponse.GetResponseStream());
-                var serializer = new JavaScriptSerializer();
-                string strAuth = sr.ReadToEnd();
+                sr.ReadToEnd();
             }
             catch
             {
@@ -393,7 +392,6 @@ namespace SWXHTTPUtils
             {
                 using var WebResponse = httpReq.GetResponse();
                 using var sr = new StreamReader(WebResponse.GetResponseStream());
-                var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
             }
             catch
@@ -418,7 +416,6 @@ namespace SWXHTTPUtils
             {
                 using var WebResponse = httpReq.GetResponse();
                 using var sr = new StreamReader(WebResponse.GetResponseStream());
-                var serializer = new JavaScriptSerializer();
                 strAuth = sr.ReadToEnd();
             }
             catch
