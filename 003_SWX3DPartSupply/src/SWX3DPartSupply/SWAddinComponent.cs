@@ -79,11 +79,8 @@ namespace SWX3DPartSupply
         {
             try
             {
-                string swAttrVal = "";
-                swAttrVal = swguid;
                 Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-                string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swAttrVal + "}";
+                string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swguid + "}";
                 using (Microsoft.Win32.RegistryKey addinkey = hklm.CreateSubKey(key))
                 {
                     // Passing null sets the key's default value, here to 0.
@@ -113,11 +110,8 @@ namespace SWX3DPartSupply
         {
             try
             {
-                string swAttrVal = "";
-                swAttrVal = swguid;
                 Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine;
-                Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
-                string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swAttrVal + "}";
+                string key = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swguid + "}";
                 hklm.DeleteSubKey(key);
             }
             catch (NullReferenceException nl)
@@ -174,7 +168,7 @@ namespace SWX3DPartSupply
 
             // The returned string is discarded; only the call itself is made at this point.
             GetPartSupplyLoadManagerHtmlFile();
-            ISwCEFBrowser miniBrowser = mAddinManager.GetPanelMiniBrowserControl();
+            mAddinManager.GetPanelMiniBrowserControl();
 
             SwEventPtr = (SldWorks)mSwApp;
             // The table is replaced on every connect, so any document entries from an earlier
@@ -206,9 +200,9 @@ namespace SWX3DPartSupply
 
             // Both references point at the same application object. Each is released and cleared
             // so that no COM reference held by this component outlives the disconnect.
-            Marshal.ReleaseComObject((SldWorks)SwEventPtr);
+            Marshal.ReleaseComObject(SwEventPtr);
             SwEventPtr = null;
-            Marshal.ReleaseComObject((ISldWorks)mSwApp);
+            Marshal.ReleaseComObject(mSwApp);
             mSwApp = null;
             mAddinManager = null;
             mCefHandler = null;
@@ -312,8 +306,7 @@ namespace SWX3DPartSupply
         {
             // The walk ends when GetNext returns null. If no document is open, GetFirstDocument
             // gives null and nothing is done.
-            ModelDoc2 modDoc = default(ModelDoc2);
-            modDoc = (ModelDoc2)mSwApp.GetFirstDocument();
+            ModelDoc2 modDoc = (ModelDoc2)mSwApp.GetFirstDocument();
             while (modDoc != null)
             {
                 if (!openDocs.Contains(modDoc))
@@ -378,11 +371,8 @@ namespace SWX3DPartSupply
         /// </summary>
         public bool DetachModelEventHandler(ModelDoc2 modDoc)
         {
-            DocumentEventHandler docHandler;
-            // The handler is read but not detached here; only the table entry is removed.
-            docHandler = (DocumentEventHandler)openDocs[modDoc];
+            // The handler is not detached here; only the table entry is removed.
             openDocs.Remove(modDoc);
-            modDoc = null;
             return true;
         }
 
