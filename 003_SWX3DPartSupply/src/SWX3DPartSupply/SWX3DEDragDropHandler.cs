@@ -164,7 +164,7 @@ namespace SWX3DPartSupply
                 ProcessPartsupplyDownLoadManagerDrop(
                     this.mProtocol,
                     this.mFilePath,
-                    iNotifySourceType != 0 ? true : false,
+                    iNotifySourceType != 0,
                     X,
                     Y,
                     validatedConfigName);
@@ -198,7 +198,7 @@ namespace SWX3DPartSupply
                     partSupplyApi.DropFile(
                         this.mSwApp,
                         filepath,
-                        iNotifySourceType != 0 ? true : false,
+                        iNotifySourceType != 0,
                         X,
                         Y,
                         validatedConfigName);
@@ -215,7 +215,7 @@ namespace SWX3DPartSupply
                     ProcessPartsupplyDownLoadManagerDrop(
                     "PartSupply",
                     dropDataFormat,
-                    iNotifySourceType != 0 ? true : false,
+                    iNotifySourceType != 0,
                     X,
                     Y,
                     validatedConfigName);
@@ -341,7 +341,7 @@ namespace SWX3DPartSupply
         /// </summary>
         public String ConvertDropDataFormat(string dataString)
         {
-            String epdmData = "";
+            String dropData = "";
             var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
 
             var dataObject = (dynamic)serializer.Deserialize<object>(dataString);
@@ -364,7 +364,7 @@ namespace SWX3DPartSupply
 
                 // GetValidatedConfigName is given the raw partNumber. This value is not checked
                 // for "n/a", unlike in getDropDataConfigName.
-                ret.configName = (string)DownloadManager.GetValidatedConfigName((String)((ret.attributes))["partNumber"]);
+                ret.configName = DownloadManager.GetValidatedConfigName((String)ret.attributes["partNumber"]);
 
                 ret.downloadUrl = (String)ret.attributes["downloadUrls"]["SOLIDWORKS"];
 
@@ -373,12 +373,12 @@ namespace SWX3DPartSupply
                 // exact text "format3D=SOLIDWORKS&". Otherwise the URL is left unchanged.
                 ret.downloadUrl = ret.downloadUrl.Replace("format3D=SOLIDWORKS&", "format3D=SOLIDWORKS,STEP,SOLIDWORKS_Drawing&");
 
-                epdmData = serializer.Serialize(ret); //serialize the drop data to a string
+                dropData = serializer.Serialize(ret); //serialize the drop data to a string
             }
             catch (Exception)
             {
             }
-            return epdmData;
+            return dropData;
         }
 
         /// <summary>
