@@ -64,9 +64,8 @@ namespace SWX3DPartSupply.Lang
                         msg = (passCulture) ? res.GetString(name, culture) : res.GetString(name);
                     }
                 }
-                catch (MissingManifestResourceException exp)
+                catch (MissingManifestResourceException)
                 {
-                    string exceptionMessage = exp.Message;
                 }
                 if (msg == null && defaultRes != null)
                 {
