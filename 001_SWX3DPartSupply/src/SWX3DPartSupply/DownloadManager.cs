@@ -66,16 +66,16 @@ namespace SWX3DPartSupply
         }
         private StringBuilder StringCookies = new StringBuilder();
         private CookieContainer BrowserCookies = new CookieContainer();
-        string fileName2 = "";
+        string attributeFileName = "";
         public DownloadManager(string url, string passUrl, string workingFolder, ref CommandMode operation) {
             string fileName = "";
 
-            dynamic s = null;
+            dynamic downloadData = null;
             try {
-                // The url argument is a JSON object, not a plain address. If parsing fails, s
-                // stays null and the lookups below throw.
-                s = new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(url);
-                this.mDownloadurl = s["downloadUrl"].ToString();
+                // The url argument is a JSON object, not a plain address. If parsing fails,
+                // downloadData stays null and the lookups below throw.
+                downloadData = new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(url);
+                this.mDownloadurl = downloadData["downloadUrl"].ToString();
             } catch (System.ArgumentNullException) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
@@ -95,7 +95,7 @@ namespace SWX3DPartSupply
             }
             // configName is optional and stays empty when absent.
             try {
-                this.mConfigName = s["configName"];
+                this.mConfigName = downloadData["configName"];
             } catch (Exception) { ; } // It is fine if it does not exist
 
             try {
@@ -103,15 +103,15 @@ namespace SWX3DPartSupply
                 // caller to a local operation through the ref argument.
                 if (mDownloadStatus == DownloadStatus.eError && mDownloadErrorInfo == DownloadErrorInfo.eBadDownloadFileUrl) {
                     mOperation = operation;
-                    mDownloadFile = s["label"].ToString();
+                    mDownloadFile = downloadData["label"].ToString();
                     mWorkingFolder = workingFolder;
                     operation = CommandMode.eLocalOperation;
                     return;
                 }
 
-                fileName = s["fileName"].ToString();
-                var attributes = s["attributes"];
-                this.fileName2 = attributes["fileName"];
+                fileName = downloadData["fileName"].ToString();
+                var attributes = downloadData["attributes"];
+                this.attributeFileName = attributes["fileName"];
             } catch (KeyNotFoundException) {
                 mDownloadStatus = DownloadStatus.eError;
                 mDownloadErrorInfo = DownloadErrorInfo.eBadDownloadUrl;
@@ -125,12 +125,12 @@ namespace SWX3DPartSupply
 
             // Invalid file name characters in both catalogue names become '_', so they can be used
             // as paths.
-            string str = new string(Path.GetInvalidFileNameChars());
-            for (int i = 0; i < str.Length; i++) {
-                char ch = str[i];
+            string invalidChars = new string(Path.GetInvalidFileNameChars());
+            for (int i = 0; i < invalidChars.Length; i++) {
+                char ch = invalidChars[i];
                 fileName = fileName.Replace(ch.ToString(), "_");
-                if (fileName2 != null) {
-                    fileName2 = fileName2.Replace(ch.ToString(), "_");
+                if (attributeFileName != null) {
+                    attributeFileName = attributeFileName.Replace(ch.ToString(), "_");
                 }
             }
             mWorkingFolder = workingFolder;
@@ -219,7 +219,7 @@ namespace SWX3DPartSupply
         /// Orders entries by the integer between the last '(' and the final character. Both names
         /// must end in "(digits)", otherwise int.Parse throws.
         /// </summary>
-        public static int CompareStrings(string s1, string s2) { int L = s1.LastIndexOf('(') + 1; int nChar = s1.Length - L - 1; var num1 = s1.Substring(L, nChar); int L2 = s2.LastIndexOf('(') + 1; int nChar2 = s2.Length - L2 - 1; var num2 = s2.Substring(L2, nChar2); int i1 = int.Parse(s1.Substring(L, nChar)); int i2 = int.Parse(s2.Substring(L2, nChar2)); if (i1 < i2) { return -1; } else { if (i1 > i2) { return 1; } } return 0; }
+        public static int CompareStrings(string s1, string s2) { int L = s1.LastIndexOf('(') + 1; int nChar = s1.Length - L - 1; int L2 = s2.LastIndexOf('(') + 1; int nChar2 = s2.Length - L2 - 1; int i1 = int.Parse(s1.Substring(L, nChar)); int i2 = int.Parse(s2.Substring(L2, nChar2)); if (i1 < i2) { return -1; } else { if (i1 > i2) { return 1; } } return 0; }
 
         /// <summary>
         /// Redirects are followed by hand so the cookies set by each hop are stored and sent to the
@@ -260,8 +260,8 @@ namespace SWX3DPartSupply
                 }
             }
         }
-        private HttpWebRequest GetNewRequestForManualRedirection(string uRL) {
-            HttpWebRequest newWebRequest = (HttpWebRequest)WebRequest.Create(uRL);
+        private HttpWebRequest GetNewRequestForManualRedirection(string url) {
+            HttpWebRequest newWebRequest = (HttpWebRequest)WebRequest.Create(url);
             newWebRequest.Method = "GET";
             newWebRequest.KeepAlive = true;
             newWebRequest.AllowAutoRedirect = false;
@@ -297,7 +297,7 @@ namespace SWX3DPartSupply
 
             string msg_cookie_fail = LangResourceManager.Instance.GetString("msgCookieError");
             try {
-                downloader.Headers.Add(HttpRequestHeader.Cookie, cookies.ToString());
+                downloader.Headers.Add(HttpRequestHeader.Cookie, cookies);
             } catch (ArgumentOutOfRangeException) {
                 MessageBox.Show(msg_cookie_fail);
                 mDownloadStatus = DownloadStatus.eError;
@@ -400,7 +400,7 @@ namespace SWX3DPartSupply
                         // "parts/bracket.sldprt" gives "bracket_part".
                         using (ZipArchive archive = ZipFile.OpenRead(mDownloadFileZip)) {
                             string postfix = "_part";
-                            string extension2 = System.IO.Path.GetExtension(archive.Entries[0].FullName);
+                            string mainFileExtension = System.IO.Path.GetExtension(archive.Entries[0].FullName);
                             try {
                                 postfix = (archive.Entries[0].FullName).Substring(0, archive.Entries[0].FullName.Length - 7) + postfix;
                                 postfix = System.IO.Path.GetFileName(postfix);
@@ -417,15 +417,15 @@ namespace SWX3DPartSupply
                             // folder is named "<name>_assembly" and it becomes the main file, so
                             // an assembly package opens as the assembly rather than as one of its
                             // parts.
-                            foreach (ZipArchiveEntry entry2 in archive.Entries) {
-                                if (entry2.FullName.EndsWith(".sldasm", StringComparison.CurrentCultureIgnoreCase)) {
-                                    postfix = (entry2.FullName).Substring(0, entry2.FullName.Length - 7) + "_assembly";
+                            foreach (ZipArchiveEntry entry in archive.Entries) {
+                                if (entry.FullName.EndsWith(".sldasm", StringComparison.CurrentCultureIgnoreCase)) {
+                                    postfix = (entry.FullName).Substring(0, entry.FullName.Length - 7) + "_assembly";
                                     postfix = System.IO.Path.GetFileName(postfix);
                                     postfix = getUniqueFname(mWorkingFolder, postfix);
                                     newDirName = mWorkingFolder + '\\' + postfix;
                                     dirName = newDirName;
-                                    mDownloadFile = newDirName + '\\' + System.IO.Path.GetFileName(entry2.FullName);
-                                    extension2 = System.IO.Path.GetExtension(entry2.FullName);
+                                    mDownloadFile = newDirName + '\\' + System.IO.Path.GetFileName(entry.FullName);
+                                    mainFileExtension = System.IO.Path.GetExtension(entry.FullName);
                                     break;
                                 }
                             }
@@ -447,7 +447,7 @@ namespace SWX3DPartSupply
                             {
                                 // The main file is renamed to the catalogue's attribute file name
                                 // while keeping the extension of the entry it came from.
-                                string filename = dirName + '\\' + fileName2 + extension2;
+                                string filename = dirName + '\\' + attributeFileName + mainFileExtension;
                                 System.IO.File.Move(mDownloadFile, filename);
                                 mDownloadFile = filename;
                             }
