@@ -76,12 +76,6 @@ namespace SWX3DPartSupply
             string sLanguage = PartSupplyEventHandler.GetPlatformCurrentLanguage();
 
             this.iLocalizedResMgr.Initialize(sLanguage);
-
-            string userPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
-            string appPath = PartSupplyEventHandler.GetAppLocation();
-
-            Uri iDlHtmlUrl = new Uri("resource:///htmlresources\\downloadmanagerui.html");
-
         }
 
         static public string GetAppLocation()
@@ -198,7 +192,7 @@ namespace SWX3DPartSupply
         /// </summary>
         folderAccess WriteAccessTest(string filename)
         {
-            folderAccess isListed = folderAccess.eDenied;
+            folderAccess access = folderAccess.eDenied;
 
             PermissionSet permSet = new PermissionSet(PermissionState.None);
             FileIOPermission writePermission = new FileIOPermission(FileIOPermissionAccess.Write, filename);
@@ -218,7 +212,7 @@ namespace SWX3DPartSupply
                             fs.Close();
                             File.Delete(filename);
 
-                            isListed = folderAccess.eOk;
+                            access = folderAccess.eOk;
                         }
 
                     }
@@ -230,7 +224,7 @@ namespace SWX3DPartSupply
 
             }
 
-            return isListed;
+            return access;
         }
 
         /// <summary>
@@ -277,11 +271,9 @@ namespace SWX3DPartSupply
             {
                 // Matches a rule only if it contains all bits of FileSystemRights.Write; a rule
                 // granting just part of them is ignored.
-                if ((((int)FileSystemRights.Write) & ((int)ace.FileSystemRights))
-                    ==
-                   (((int)FileSystemRights.Write)))
+                if ((FileSystemRights.Write & ace.FileSystemRights) == FileSystemRights.Write)
                 {
-                    if ((int)ace.AccessControlType == (int)AccessControlType.Allow)
+                    if (ace.AccessControlType == AccessControlType.Allow)
                     {
                         isListed = true;
                     }
@@ -411,13 +403,13 @@ namespace SWX3DPartSupply
                     }
                     else if (fAccess == folderAccess.eInvalid)
                     {
-                        var tarminateWindow = ManagedTaskDialog.ShowTaskDialog(IntPtr.Zero,
+                        var invalidFolderWindow = ManagedTaskDialog.ShowTaskDialog(IntPtr.Zero,
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCont"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathInstr"),
                             iLocalizedResMgr.GetString("msgInvalidDownloadPathCap"),
                             ManagedTaskDialog.TaskDialogButtons.OKCancel,
                             ManagedTaskDialog.TaskDialogIcon.Warning);
-                        if ((tarminateWindow == null) || (tarminateWindow.buttonClicked == ManagedTaskDialog.TaskDialogResponse.Cancel))
+                        if ((invalidFolderWindow == null) || (invalidFolderWindow.buttonClicked == ManagedTaskDialog.TaskDialogResponse.Cancel))
                         {
                             return (lastSelectedFolder);
                         }
@@ -643,14 +635,14 @@ namespace SWX3DPartSupply
                 sToolTip = this.getDownloadErrorInformation(e.ErrorInfo);
             }
 
-            string iId = "Failed";
+            string statusName = "Failed";
             if (status == DownloadStatus.eSuccess)
             {
-                iId = "Done";
+                statusName = "Done";
             }
             else if (status == DownloadStatus.eCancelled)
             {
-                iId = "Cancelled";
+                statusName = "Cancelled";
             }
 
             string dwFile = System.IO.Path.GetFileName(e.DownloadFile);
@@ -660,19 +652,19 @@ namespace SWX3DPartSupply
 
             if (status == DownloadStatus.eSuccess)
             {
-                string ext = "";
+                string fileType = "";
                 string iExt = System.IO.Path.GetExtension(dwFile);
                 // Only .sldprt and .sldasm get a type label; every other extension sends an empty
                 // string.
                 if (".sldprt" == iExt.ToLower())
                 {
-                    ext = "part";
+                    fileType = "part";
                 }
                 else if (".sldasm" == iExt.ToLower())
                 {
-                    ext = "assembly";
+                    fileType = "assembly";
                 }
-                buffer.AppendLine("updateDwnldBlock('" + iIndexNo + "','" + iId + "','" + escapeJsString(filePath) + "','" + escapeJsString(dwFile) + @"','" + ext + "','');");
+                buffer.AppendLine("updateDwnldBlock('" + iIndexNo + "','" + statusName + "','" + escapeJsString(filePath) + "','" + escapeJsString(dwFile) + @"','" + fileType + "','');");
 
                 //this runs within the file read ready event handler from the downloader.  Modifying the downloaded file while
                 //the download is not complete may cause issues
@@ -680,7 +672,7 @@ namespace SWX3DPartSupply
             }
             else
             {
-                buffer.AppendLine("updateDwnldBlock('" + iIndexNo + "','" + iId + "','" + escapeJsString(filePath) + "','" + escapeJsString(dwFile) + @"','','" + escapeJsString(sToolTip) + "');");
+                buffer.AppendLine("updateDwnldBlock('" + iIndexNo + "','" + statusName + "','" + escapeJsString(filePath) + "','" + escapeJsString(dwFile) + @"','','" + escapeJsString(sToolTip) + "');");
             }
 
             SWPartSupplyDownloadManager_EvalJavaScript(buffer.ToString());
@@ -729,8 +721,8 @@ namespace SWX3DPartSupply
                 return;
             }
 
-            String increment = "/select, \"" + winPath + "\"";
-            System.Diagnostics.Process.Start("explorer.exe", increment);
+            String arguments = "/select, \"" + winPath + "\"";
+            System.Diagnostics.Process.Start("explorer.exe", arguments);
         }
 
         /// <summary>
@@ -899,8 +891,7 @@ namespace SWX3DPartSupply
             if (defaultFolder != null)
             {
 
-                String appUrl = downloadUrl; 
-                DownloadManager dwnldmgr = new DownloadManager(appUrl, passUrl, defaultFolder, ref operation);
+                DownloadManager dwnldmgr = new DownloadManager(downloadUrl, passUrl, defaultFolder, ref operation);
 
                 switch (operation)
                 {
