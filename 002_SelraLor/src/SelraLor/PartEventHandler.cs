@@ -27,7 +27,7 @@ namespace SelraLor
         /// </summary>
         public int OnDestroy()
         {
-            SldWorksEventHandler.immersiveModleList.OnDestroyPart(this.doc);
+            SldWorksEventHandler.immersiveModelList.OnDestroyPart(this.doc);
             DetachEventHandlers();
             return 0;
         }
@@ -41,9 +41,9 @@ namespace SelraLor
 
             // The page is notified only when UpdatePart reports a change for the active
             // configuration.
-            if (SldWorksEventHandler.immersiveModleList.UpdatePart(modDoc, cfg.Name))
+            if (SldWorksEventHandler.immersiveModelList.UpdatePart(modDoc, cfg.Name))
             {
-                string partInfo = SldWorksEventHandler.immersiveModleList.SerializePart(modDoc, cfg.Name);
+                string partInfo = SldWorksEventHandler.immersiveModelList.SerializePart(modDoc, cfg.Name);
 
                 // Serializing the JSON text again turns it into a quoted JavaScript string literal
                 // with its quotes escaped, so JSON.parse receives it intact. For example, {"a":1}

@@ -223,9 +223,9 @@ namespace SelraLor
         SWX3DECEFBrowserHandler mCefHandler;
         //----------------------------------------------------------
         // This is the JavaScript Object.
-        public SWX3DEPrintJavaScriptObjectApi(object browsserHanderl)
+        public SWX3DEPrintJavaScriptObjectApi(object browserHandler)
         {
-            mCefHandler = (SWX3DECEFBrowserHandler)browsserHanderl;
+            mCefHandler = (SWX3DECEFBrowserHandler)browserHandler;
             mAddinManager = mCefHandler.mAddinManager;
             mSwApp = (SolidWorks.Interop.sldworks.ISldWorks)mAddinManager.GetSWApp();
         }

@@ -490,7 +490,7 @@ namespace SelraLor
             jsToExecute += "}, 1000);})();";
             mAddinManager.ExecuteJSOnBrowser(jsToExecute);
         }
-        private void ShowTradingExeriences()
+        private void ShowTradingExperiences()
         {
             string jsToExecute = "";
             // Each tab clicker polls every second until its element appears. A page-global flag
@@ -583,7 +583,7 @@ namespace SelraLor
                 _loadEndDebounceTimer.Elapsed += (s, e) => {
                     ShowWorldTab();
                     ShowBusinessModel();
-                    ShowTradingExeriences();
+                    ShowTradingExperiences();
                     };
             }
 

@@ -45,7 +45,7 @@ namespace SelraLor
           string strWebServices = null;
           private ISldWorks mSwApp = null;
 
-          private static SWAddinComponent mSWAddinComponen;
+          private static SWAddinComponent mSWAddinComponent;
           private static String mNewAddinVersion = "";
           private static String updateMPPath = "";
 
@@ -61,7 +61,7 @@ namespace SelraLor
 
           #region "upload APIs"
 
-          public bool uploadProducOptionDialog(ISldWorks iSWApp, ref string oType,System.Object iSupportedTypes = null)
+          public bool uploadProductOptionDialog(ISldWorks iSWApp, ref string oType,System.Object iSupportedTypes = null)
           {
                bool result = false;
                FileTypeDialogue formUpload = new FileTypeDialogue(iSWApp, iSupportedTypes);
@@ -589,21 +589,21 @@ namespace SelraLor
                     string id = initEvalsResp["id"];
 
                     // Get the 3DPassport base URL to build the workspace url
-                    String basUrl = "";
+                    String baseUrl = "";
                     for (int i = 0; i < ((System.Collections.ICollection)mPlatformServices).Count; i++)
                     {
                          if (mPlatformServices[i]["id"] == "mppresentation")
                          {
                               String mpPresentationURL = mPlatformServices[i]["url"];
                               Uri uriPath = new Uri(mpPresentationURL);
-                              basUrl = uriPath.Scheme + Uri.SchemeDelimiter + uriPath.Host;
+                              baseUrl = uriPath.Scheme + Uri.SchemeDelimiter + uriPath.Host;
                               break;
                          }
                     }
 
                     if (getMakeTestUrl().Length > 0)
-                         basUrl = getMakeTestUrl();
-                    returnValue = basUrl + "/quote/edit?documentId=" + id + "&documentName=" + name;
+                         baseUrl = getMakeTestUrl();
+                    returnValue = baseUrl + "/quote/edit?documentId=" + id + "&documentName=" + name;
                     if (IsImmersiveMake())
                          returnValue += "&source=solidworks&utm_medium=NATIVE_APP";
                     else
@@ -771,8 +771,8 @@ namespace SelraLor
                          {
 
                               // Used only when developer is using a urn to test
-                              string mMakeTestFileType = System.Environment.GetEnvironmentVariable("SWMarketplaceAddinUpdateMandatory");
-                              if (mMakeTestFileType == "1")
+                              string mMakeTestMandatory = System.Environment.GetEnvironmentVariable("SWMarketplaceAddinUpdateMandatory");
+                              if (mMakeTestMandatory == "1")
                                    mandatoryUpdate = true;
 
                               retdata = "updateRequired=True&mandatory=" + mandatoryUpdate.ToString() + "&newVersion=" + mNewAddinVersion;
@@ -891,14 +891,14 @@ namespace SelraLor
 
           public bool ConnectToAddin(object addinManager)
           {
-               mSWAddinComponen = new SWAddinComponent();
-               return mSWAddinComponen.ConnectToAddin(addinManager);
+               mSWAddinComponent = new SWAddinComponent();
+               return mSWAddinComponent.ConnectToAddin(addinManager);
           }
 
           public bool DisconnectFromAddin()
           {
-               bool disconnectResult = mSWAddinComponen.DisconnectFromAddin();
-               mSWAddinComponen = null;
+               bool disconnectResult = mSWAddinComponent.DisconnectFromAddin();
+               mSWAddinComponent = null;
                return disconnectResult;
           }
           

@@ -69,7 +69,7 @@ namespace SelraLor
                 {
                     if (lSel.GetAssemblyDoc() != null && ((SolidWorks.Interop.sldworks.ModelDoc2)lSel.GetAssemblyDoc()).GetPathName() == ((SolidWorks.Interop.sldworks.ModelDoc2)iAssemDoc).GetPathName())
                     {
-                        lSel.SetAssemblylDoc(null);
+                        lSel.SetAssemblyDoc(null);
                         lSel.SetComponent(null);
                         lSel.SetModelDoc(null);
                     }
@@ -466,7 +466,7 @@ namespace SelraLor
 
                 // The assembly is stored before the component lookup, so a failed lookup leaves
                 // the entry with an assembly but no component or model doc.
-                iMod.SetAssemblylDoc((SolidWorks.Interop.sldworks.AssemblyDoc)lAssemDoc);
+                iMod.SetAssemblyDoc((SolidWorks.Interop.sldworks.AssemblyDoc)lAssemDoc);
                 SolidWorks.Interop.sldworks.Component2 lComp = ((SolidWorks.Interop.sldworks.AssemblyDoc)lAssemDoc).GetComponentByName(iMod.GetComponentName());
                 if (lComp == null)
                     return lSuccess;
@@ -528,7 +528,7 @@ namespace SelraLor
             SWX3DPrintApi lApi = new SWX3DPrintApi();
             if (IsOldWorkFlow())
             {
-                if (!lApi.uploadProducOptionDialog(mSwApp, ref lExt, iSupportedTypes))
+                if (!lApi.uploadProductOptionDialog(mSwApp, ref lExt, iSupportedTypes))
                 {
                     return lDriveIds;
                 }

@@ -93,7 +93,7 @@ namespace SelraLor
         public SWXImmersiveMakeModel(AssemblyDoc iAssem, Component2 iComp)
         {
             mIsPart = false;
-            SetAssemblylDoc(iAssem);
+            SetAssemblyDoc(iAssem);
             mComponent = iComp;
             mComponentName = iComp.Name2;
             mFilePathName = mComponent.GetPathName();
@@ -107,11 +107,11 @@ namespace SelraLor
             unit = ConvertUnitToString(mLengthUnit);
             unit = "mm"; // always export as mm
             Body2 body = iComp.GetBody();
-            double p_Accuracy = mModel.GetUserPreferenceDoubleValue((int)swUserPreferenceDoubleValue_e.swMaterialPropertyDensity);
+            double p_Density = mModel.GetUserPreferenceDoubleValue((int)swUserPreferenceDoubleValue_e.swMaterialPropertyDensity);
             // Volume and surface stay 0 when the component returns no body.
             if (body != null)
             {
-                dynamic value = body.GetMassProperties(p_Accuracy);
+                dynamic value = body.GetMassProperties(p_Density);
                 double[] mp_rawvec = value;
                 if (mp_rawvec != null)
                 {
@@ -236,9 +236,9 @@ namespace SelraLor
         /// <summary>
         /// Every call attaches document events again for the given document.
         /// </summary>
-        public void SetModelDoc(ModelDoc2 iModeDoc)
+        public void SetModelDoc(ModelDoc2 iModelDoc)
         {
-            mModel = iModeDoc;
+            mModel = iModelDoc;
             SldWorksEventHandlerGlobal.mSWEventHandler.AttachEventsToDocument(mModel);
         }
         public Component2 GetComponent()
@@ -253,7 +253,7 @@ namespace SelraLor
         {
             return mAssembly;
         }
-        public void SetAssemblylDoc(AssemblyDoc iAssemDoc)
+        public void SetAssemblyDoc(AssemblyDoc iAssemDoc)
         {
             mAssembly = iAssemDoc;
             SldWorksEventHandlerGlobal.mSWEventHandler.AttachEventsToDocument((ModelDoc2)mAssembly);

@@ -20,17 +20,17 @@ namespace SelraLor
         /// One list shared by all document handlers. It is replaced on every attach and set to null
         /// on detach, so handlers must not keep their own reference.
         /// </summary>
-        public static SWXImmersiveMake immersiveModleList { get; set; }
+        public static SWXImmersiveMake immersiveModelList { get; set; }
         public static bool EnableImmersiveMake { get; set; }
 
         public static void OnDestroyPart(PartDoc iPartDoc)
         {
-            immersiveModleList.OnDestroyPart(iPartDoc);
+            immersiveModelList.OnDestroyPart(iPartDoc);
         }
 
         public static void OnDestroyAssembly(AssemblyDoc iAssemDoc)
         {
-            immersiveModleList.OnDestroyAssembly(iAssemDoc);
+            immersiveModelList.OnDestroyAssembly(iAssemDoc);
         }
 
         public void AttachSldWorksEvents(ISldWorks swApp)
@@ -38,7 +38,7 @@ namespace SelraLor
             mSwApp = swApp;
             // The list is created before any handler is attached, so document events never see it
             // null.
-            immersiveModleList = new SWXImmersiveMake(swApp);
+            immersiveModelList = new SWXImmersiveMake(swApp);
             SwEventPtr = (SldWorks)mSwApp;
             openDocs = new Hashtable();
             AttachEventHandlers();
@@ -55,7 +55,7 @@ namespace SelraLor
             SwEventPtr = null;
             Marshal.ReleaseComObject(mSwApp);
             mSwApp = null;
-            immersiveModleList = null;
+            immersiveModelList = null;
         }
 
         public ISldWorks SwApp

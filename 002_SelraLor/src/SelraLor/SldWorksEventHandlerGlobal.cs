@@ -11,7 +11,7 @@ namespace SelraLor
 {
     /// <summary>
     /// Static entry point for the page and the add-in manager. Every parts-list call forwards to
-    /// SldWorksEventHandler.immersiveModleList, which is null before AttachSldWorksEvents and after
+    /// SldWorksEventHandler.immersiveModelList, which is null before AttachSldWorksEvents and after
     /// DetachSldWorksEvents.
     /// </summary>
     public class SldWorksEventHandlerGlobal
@@ -66,27 +66,27 @@ namespace SelraLor
         /// </summary>
         public static string ImmersiveMakeUploadProducts(string iPassport, string iTenant, string iCASCookie, string iFileInfo)
         {
-            return SldWorksEventHandler.immersiveModleList.ImmersiveMakeUploadProducts(iPassport, iTenant, iCASCookie,iFileInfo);
+            return SldWorksEventHandler.immersiveModelList.ImmersiveMakeUploadProducts(iPassport, iTenant, iCASCookie,iFileInfo);
         }
         public static void ImmersiveMakeCancelUploadProducts()
         {
-            SldWorksEventHandler.immersiveModleList.ImmersiveMakeCancelUploadProducts();
+            SldWorksEventHandler.immersiveModelList.ImmersiveMakeCancelUploadProducts();
         }
         public static bool AddPart()
         {
-            return SldWorksEventHandler.immersiveModleList.AddPart();
+            return SldWorksEventHandler.immersiveModelList.AddPart();
         }
         public static void RemovePart(string iID)
         {
-            SldWorksEventHandler.immersiveModleList.RemovePart(iID);
+            SldWorksEventHandler.immersiveModelList.RemovePart(iID);
         }
         public static string SerializeSelections()
         {
-            return SldWorksEventHandler.immersiveModleList.SerializeSelections();
+            return SldWorksEventHandler.immersiveModelList.SerializeSelections();
         }
         public static void ClearImmersiveMake()
         {
-            SldWorksEventHandler.immersiveModleList.ClearSelections();
+            SldWorksEventHandler.immersiveModelList.ClearSelections();
         }
     }
 }

@@ -207,12 +207,12 @@ namespace SelraLor.Lang
                 string language3 = "eng";
                 // This is seeded with the Windows language name (CHS or CHT for Chinese cultures),
                 // so "en" or an unknown code still picks the Chinese variant from the OS.
-                string localLanugage = System.Globalization.CultureInfo.CurrentCulture.ThreeLetterWindowsLanguageName;
+                string localLanguage = System.Globalization.CultureInfo.CurrentCulture.ThreeLetterWindowsLanguageName;
                 // "en" defers to the operating system culture instead of forcing English.
                 if (language == "en")
                     language3 = System.Globalization.CultureInfo.CurrentCulture.ThreeLetterISOLanguageName;
                 else
-                    language3 = TwoLetterISOLanguageName(language, ref localLanugage);
+                    language3 = TwoLetterISOLanguageName(language, ref localLanguage);
 
                 if (language3 == "")
                     language3 = System.Globalization.CultureInfo.CurrentCulture.ThreeLetterISOLanguageName;
@@ -245,7 +245,7 @@ namespace SelraLor.Lang
                         culture = "ru-RU";
                         break;
                     case "zho":
-                        switch (localLanugage)
+                        switch (localLanguage)
                         {
                             case "CHS":
                                 culture = "zh-CN";
