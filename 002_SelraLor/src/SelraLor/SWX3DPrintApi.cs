@@ -177,7 +177,7 @@ namespace SelraLor
                ModelDoc2 mod = (ModelDoc2)mSwApp.ActiveDoc;
                ModelDoc2 swModel = (ModelDoc2)mSwApp.ActiveDoc;
                ModelDocExtension modExt = swModel.Extension;
-               if (swModel.GetType() == 3)
+               if (swModel.GetType() == (int)swDocumentTypes_e.swDocDRAWING)
                {
                     string instMessage = "";
                     if (IsImmersiveMake())
@@ -190,7 +190,7 @@ namespace SelraLor
                else
                {
                     // Check for Assembly File Open
-                    if (swModel.GetType() == 2)
+                    if (swModel.GetType() == (int)swDocumentTypes_e.swDocASSEMBLY)
                     {
                          string instMessage = LangResourceManager.Instance.GetString("AssemblyDocument");
                          System.Windows.Forms.MessageBox.Show(instMessage);
@@ -198,7 +198,7 @@ namespace SelraLor
                     }
 
                     // Operations involving file open (Part file)
-                    if (swModel.GetType() == 1)
+                    if (swModel.GetType() == (int)swDocumentTypes_e.swDocPART)
                     {
 
 
@@ -268,7 +268,7 @@ namespace SelraLor
                string mFilePath = swModel.GetPathName();
                ModelDocExtension modExt = swModel.Extension;
 
-               if (swModel.GetType() == 1)
+               if (swModel.GetType() == (int)swDocumentTypes_e.swDocPART)
                {
                     FileTypeDialogue formUpload = new FileTypeDialogue(mSwApp);
                     DialogResult fileType = formUpload.ShowDialog();
