@@ -89,7 +89,6 @@ namespace SelraLor
           {
                String returnValue = "";
                strWebServices = iMyAppsURLs;
-               string pathName = iModelDoc.GetPathName();
                ModelDocExtension modExt = iModelDoc.Extension;
                string mFilePath = iModelDoc.GetPathName();
                int errors = 0;
@@ -160,8 +159,7 @@ namespace SelraLor
                // Add use lang for any use message boxes.
                LangResourceManager resourceManager = LangResourceManager.Instance;
                mSwApp = (ISldWorks)iSWApp;
-               string lang = iLang;
-               resourceManager.Initialize(lang);
+               resourceManager.Initialize(iLang);
 
                if ((mSwApp == null) || (mSwApp.ActiveDoc == null))
                {
@@ -174,7 +172,6 @@ namespace SelraLor
                     System.Windows.Forms.MessageBox.Show(instMessage);
                     return returnValue;
                }
-               ModelDoc2 mod = (ModelDoc2)mSwApp.ActiveDoc;
                ModelDoc2 swModel = (ModelDoc2)mSwApp.ActiveDoc;
                ModelDocExtension modExt = swModel.Extension;
                if (swModel.GetType() == (int)swDocumentTypes_e.swDocDRAWING)
@@ -202,7 +199,7 @@ namespace SelraLor
                     {
 
 
-                         string mFilePath = mod.GetPathName();
+                         string mFilePath = swModel.GetPathName();
                          // Check for unsaved files
                          if (mFilePath.Length == 0)
                          {
@@ -264,7 +261,7 @@ namespace SelraLor
                // Operations involving file open
                // model is not an assembly
 
-               ModelDoc2 swModel = (ModelDoc2)mod;
+               ModelDoc2 swModel = mod;
                string mFilePath = swModel.GetPathName();
                ModelDocExtension modExt = swModel.Extension;
 
@@ -434,11 +431,11 @@ namespace SelraLor
                     string jsessionStr = myWResp1.Headers["Set-Cookie"];
                     int startIndex = jsessionStr.IndexOf("JSESSIONID");
                     int endIndex = jsessionStr.IndexOf(";", startIndex + 1);
-                    string jsessionIDName = jsessionStr.Substring(startIndex + 11, endIndex - startIndex - 11) as string;
+                    string jsessionIDName = jsessionStr.Substring(startIndex + 11, endIndex - startIndex - 11);
                     System.Net.Cookie noCidCookie = new Cookie("JSESSIONID", jsessionIDName);
                     startIndex = jsessionStr.IndexOf("SERVERID");
                     endIndex = jsessionStr.IndexOf(";", startIndex + 1);
-                    string serverIDName = jsessionStr.Substring(startIndex + 9, endIndex - startIndex - 9) as string;
+                    string serverIDName = jsessionStr.Substring(startIndex + 9, endIndex - startIndex - 9);
                     System.Net.Cookie serverIDCookie = new Cookie("SERVERID", serverIDName);
 
                     // do the JSON
@@ -492,11 +489,9 @@ namespace SelraLor
                     {
                          byte[] buffer = new byte[4096];
                          int bytesRead = 0;
-                         int count = 0;
                          while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                          {
                               requestStream.Write(buffer, 0, bytesRead);
-                              count++;
                          }
                     }
 
@@ -519,13 +514,11 @@ namespace SelraLor
                     requestStream.Write(boundarybytes, 0, boundarybytes.Length);
                     requestStream.Close();
 
-                    WebResponse mResponse = null;
-                    mResponse = request.GetResponse();
+                    WebResponse mResponse = request.GetResponse();
 
                     Stream responseStream = mResponse.GetResponseStream();
                     StreamReader responseStreamReader = new StreamReader(responseStream);
 
-                    XmlDocument mResultDoc = new XmlDocument();
                     string str = responseStreamReader.ReadToEnd();
                     mResponse.Close();
                     int istart = str.IndexOf("__fcs__jobReceipt");
@@ -575,8 +568,7 @@ namespace SelraLor
                          }
                     }
 
-                    WebResponse myWebResponse = null;
-                    myWebResponse = myConPost_URL.GetResponse();
+                    WebResponse myWebResponse = myConPost_URL.GetResponse();
 
                     Stream respStream = myWebResponse.GetResponseStream();
                     StreamReader readerRespStream = new StreamReader(respStream);
