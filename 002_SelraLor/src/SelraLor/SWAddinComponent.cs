@@ -52,23 +52,18 @@ namespace SelraLor
         {
             try
             {
-                // Get Registry Key
-                string sKeyname = "";
-                // This key name must stay equal to the class Guid attribute so the container finds
-                // this component under its CLSID.
-                sKeyname = swguid;
-
                 RegistryKey rk = Registry.LocalMachine;
-                RegistryKey rk2 = Registry.CurrentUser;
 
                 // Create a new subkey (folder)
-                using (RegistryKey addinkeyswcomp1 = rk.CreateSubKey(@"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + sKeyname + @"}"))
+                // Its name, swguid, must stay equal to the class Guid attribute so the container
+                // finds this component under its CLSID.
+                using (RegistryKey addinkey = rk.CreateSubKey(@"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swguid + @"}"))
                 {
                     // Setting the value name to null writes the key's default value.
-                    addinkeyswcomp1.SetValue(null, 0);
+                    addinkey.SetValue(null, 0);
 
-                    addinkeyswcomp1.SetValue("Description", "3DEXPERIENCE Make addin component");
-                    addinkeyswcomp1.SetValue("Title", "3DEXPERIENCE Make addin component");
+                    addinkey.SetValue("Description", "3DEXPERIENCE Make addin component");
+                    addinkey.SetValue("Title", "3DEXPERIENCE Make addin component");
                 }
             }
             catch (System.NullReferenceException nl)
@@ -91,16 +86,11 @@ namespace SelraLor
         {
             try
             {
-                string sKeyname = "";
-                string clsidKey = "";
-                clsidKey = swguid;
-
                 RegistryKey rk = Registry.LocalMachine;
-                RegistryKey rk2 = Registry.CurrentUser;
 
                 // This removes the key registration writes under SW3DEAddinComponents; DeleteSubKey
                 // throws if the key is missing, and the exception is shown in a message box.
-                sKeyname = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + clsidKey + @"}";
+                string sKeyname = @"SOFTWARE\SolidWorks\SW3DEAddinComponents\{" + swguid + @"}";
                 rk.DeleteSubKey(sKeyname);
             }
             catch (System.NullReferenceException nl)
@@ -169,7 +159,6 @@ namespace SelraLor
             string tempFolder = SWAddinComponent.GetInstallerFolder();
             if (Directory.Exists(tempFolder))
             {
-                DirectoryInfo di = new DirectoryInfo(tempFolder);
                 Directory.Delete(tempFolder, true);
             }
 
@@ -323,8 +312,7 @@ namespace SelraLor
 
         public static string getCASCookieFromPassport(string iPassport, string iTenant)
         {
-            string cookie_key_val = "";
-            cookie_key_val = SW3DEAddinManager_SW3DEGetPassportCASCookieFromCefBrowser(iPassport, iTenant);
+            string cookie_key_val = SW3DEAddinManager_SW3DEGetPassportCASCookieFromCefBrowser(iPassport, iTenant);
 
             // The native call returns the cookie as "name=value"; only the part after the first
             // '=' is kept, so "CASTGC=abc=1" yields "abc=1". Text without '=' is returned
