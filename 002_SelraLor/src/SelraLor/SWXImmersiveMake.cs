@@ -97,7 +97,7 @@ namespace SelraLor
             bool lMdocSaved = false;
             if (modelDoc != null)
                 lMdocSaved = modelDoc.GetSaveFlag();
-            DialogResult dlgResult = DialogResult.Retry; ;
+            DialogResult dlgResult = DialogResult.Retry;
             if (lMdocSaved == true)
             {
 
@@ -389,7 +389,7 @@ namespace SelraLor
             {
                 if (lMod.GetModelDoc() != null)
                 {
-                    if (lMod.GetModelDoc().GetPathName() == ((SolidWorks.Interop.sldworks.ModelDoc2)iModDoc).GetPathName() && lMod.configuration == configName)
+                    if (lMod.GetModelDoc().GetPathName() == iModDoc.GetPathName() && lMod.configuration == configName)
                     {
                         lReturn = lMod;
                         break;
@@ -430,8 +430,8 @@ namespace SelraLor
             if (lModel != null)
             {
                 
-                JavaScriptSerializer lSerializer1 = new JavaScriptSerializer();
-                lSerializedPart = lSerializer1.Serialize(lModel);
+                JavaScriptSerializer lSerializer = new JavaScriptSerializer();
+                lSerializedPart = lSerializer.Serialize(lModel);
             }
             return lSerializedPart;
         }

@@ -105,11 +105,10 @@ namespace SelraLor
             }
             else
             {
-                bool isConnected = false;
                 DocumentEventHandler handler = (DocumentEventHandler)openDocs[modDoc];
                 if (handler != null)
                 {
-                    isConnected = handler.ConnectModelViews();
+                    handler.ConnectModelViews();
                 }
             }
         }
@@ -162,10 +161,7 @@ namespace SelraLor
         /// </summary>
         public bool DetachModelEventHandler(ModelDoc2 modDoc)
         {
-            DocumentEventHandler docHandler = (DocumentEventHandler)openDocs[modDoc];
             openDocs.Remove(modDoc);
-            modDoc = null;
-            docHandler = null;
             return true;
         }
 
@@ -186,7 +182,6 @@ namespace SelraLor
             {
                 docHandler = (DocumentEventHandler)openDocs[key];
                 docHandler.DetachEventHandlers(); //This also removes the item from the hastable
-                docHandler = null;
             }
 
             return true;
@@ -196,8 +191,6 @@ namespace SelraLor
         {
             if (mSwApp.ActiveDoc == null)
                 return 0;
-
-            ModelDoc2 desDoc = (ModelDoc2)mSwApp.ActiveDoc;
 
             return 0;
         }

@@ -58,9 +58,8 @@ namespace SelraLor.Lang
 					if (rs != null)
 						result = passCulture ? rs.GetString(name, culture) : rs.GetString(name);
 				}
-				catch (MissingManifestResourceException ignore)
+				catch (MissingManifestResourceException)
 				{
-				    string dummy = ignore.Message;	// might be useful to see...
 				}
 
 				// The default resources are used only when the culture lookup gave nothing.
@@ -197,7 +196,7 @@ namespace SelraLor.Lang
                 {
                     // The generated ResourceManager property is internal, hence the NonPublic
                     // flag.
-                    PropertyInfo rmProp = typeof(SelraLor.Lang.en_US._3DPrintResources_en_US).GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic); ;
+                    PropertyInfo rmProp = typeof(SelraLor.Lang.en_US._3DPrintResources_en_US).GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                     if (rmProp != null)
                         defaultRes = rmProp.GetValue(null, null) as ResourceManager;
                 }
@@ -339,7 +338,7 @@ namespace SelraLor.Lang
                 Type resources = Type.GetType(typeName);
                 if (resources != null)
                 {
-                    PropertyInfo rmProp = resources.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic); ;
+                    PropertyInfo rmProp = resources.GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                     if (rmProp != null)
                         rm = (ResourceManager)rmProp.GetValue(null, null);
                 }
