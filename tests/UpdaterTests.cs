@@ -16,7 +16,7 @@ namespace Tests
         [Fact]
         public void IncompleteCommandLineShowsTheMissingLauncherMessageAndEnds()
         {
-            using (var updater = new ChildProgram("004_LorviNix/bin/" + ChildProgram.Build + "/net48/LorviNix.exe", "--AppName A1 --AppDisplay \"App One\""))
+            using (var updater = new ChildProgram("LorviNix/bin/" + ChildProgram.Build + "/net48/LorviNix.exe", "--AppName A1 --AppDisplay \"App One\""))
             {
                 string box = ChildProgram.WaitForWindow(LangResourceManager.Missing3DEXPERIENCELauncherTitle);
                 Assert.True(box != null, updater.Output);
