@@ -214,20 +214,19 @@ namespace SelraLor
                 var appServices = js.Deserialize<dynamic>(myAppServicesStr);
 
                 string myAppConfigStr = mAddinManager.GetMyAppPrivateServices();
-                JavaScriptSerializer js2 = new JavaScriptSerializer();
-                var appConfig = js2.Deserialize<dynamic>(myAppConfigStr);
+                var appConfig = js.Deserialize<dynamic>(myAppConfigStr);
                 
                 // If either service list lacks "platforms", no URL matches, the arrays stay null
                 // and the next call parses both lists again.
                 if(appServices.ContainsKey("platforms") && appConfig.ContainsKey("platforms") && appServices["platforms"] != null && appConfig["platforms"] != null)
                 {
                     int platformCount = ((System.Collections.ICollection)appServices["platforms"]).Count;
-                    int platformCount2 = ((System.Collections.ICollection)appConfig["platforms"]).Count;
+                    int privatePlatformCount = ((System.Collections.ICollection)appConfig["platforms"]).Count;
                     // Both arrays are sized for public plus private platforms; public entries take
                     // indexes 0..platformCount-1 and private ones follow. With 2 public and 1
                     // private platform, the private one sits at index 2.
-                    mMppresentationURLArray = new string[platformCount + platformCount2];
-                    mTenantArray = new string[platformCount + platformCount2];
+                    mMppresentationURLArray = new string[platformCount + privatePlatformCount];
+                    mTenantArray = new string[platformCount + privatePlatformCount];
 
                     for (int tenantId = 0; tenantId < platformCount; tenantId++)
                     {
@@ -244,15 +243,15 @@ namespace SelraLor
                             }
                         }
                     }
-                    for (int tenantId = 0; tenantId < platformCount2; tenantId++)
+                    for (int tenantId = 0; tenantId < privatePlatformCount; tenantId++)
                     {
-                        var serviceArray1 = appConfig["platforms"][tenantId]["services"];
+                        var privateServiceArray = appConfig["platforms"][tenantId]["services"];
                         mTenantArray[platformCount + tenantId] = appConfig["platforms"][tenantId]["id"];
-                        for (int i = 0; i < ((System.Collections.ICollection)serviceArray1).Count; i++)
+                        for (int i = 0; i < ((System.Collections.ICollection)privateServiceArray).Count; i++)
                         {
-                            if (serviceArray1[i]["id"] == "MPPresentation" || serviceArray1[i]["id"] == "mppresentation")
+                            if (privateServiceArray[i]["id"] == "MPPresentation" || privateServiceArray[i]["id"] == "mppresentation")
                             {
-                                string url = serviceArray1[i]["url"];
+                                string url = privateServiceArray[i]["url"];
                                 System.Uri myUri = new System.Uri(url);
                                 mMppresentationURLArray[platformCount + tenantId] = myUri.Scheme + Uri.SchemeDelimiter + myUri.Host;
                                 isMakeUrl = true;
