@@ -144,8 +144,8 @@ namespace SelraLor
           public static bool IsImmersiveMake()
           {
                bool bIsImmersiveMake = true;
-               string mURLType = System.Environment.GetEnvironmentVariable("SWAddinDisableImmsersiveMake");
-               if (mURLType != null && mURLType == "1")
+               string mDisableImmersiveMake = System.Environment.GetEnvironmentVariable("SWAddinDisableImmsersiveMake");
+               if (mDisableImmersiveMake != null && mDisableImmersiveMake == "1")
                     bIsImmersiveMake = false;
                return bIsImmersiveMake;                    
           }
@@ -419,16 +419,16 @@ namespace SelraLor
                mCASPost_URLStep.Headers.Add("Accept-Language", "en-US,en;q=0.8");
                mCASPost_URLStep.CookieContainer = mCasCookieContainer;
           
-               WebResponse myWResp1 = null;
+               WebResponse myWRespStep = null;
                try
                {
-                    myWResp1 = mCASPost_URLStep.GetResponse();
-                    Stream resStreamStep = myWResp1.GetResponseStream();
+                    myWRespStep = mCASPost_URLStep.GetResponse();
+                    Stream resStreamStep = myWRespStep.GetResponseStream();
 
-                    string token = myWResp1.Headers["X-DS-CSRFTOKEN"];
+                    string token = myWRespStep.Headers["X-DS-CSRFTOKEN"];
 
                     // noCidCookie
-                    string jsessionStr = myWResp1.Headers["Set-Cookie"];
+                    string jsessionStr = myWRespStep.Headers["Set-Cookie"];
                     int startIndex = jsessionStr.IndexOf("JSESSIONID");
                     int endIndex = jsessionStr.IndexOf(";", startIndex + 1);
                     string jsessionIDName = jsessionStr.Substring(startIndex + 11, endIndex - startIndex - 11);
@@ -604,17 +604,17 @@ namespace SelraLor
                }
                catch (Exception)
                {
-                    if (myWResp1 != null)
+                    if (myWRespStep != null)
                     {
-                         myWResp1.Close();
-                         myWResp1 = null;
+                         myWRespStep.Close();
+                         myWRespStep = null;
                     }
                }
                finally
                {
-                    if (myWResp1 != null)
-                         myWResp1.Close();
-                    myWResp1 = null;
+                    if (myWRespStep != null)
+                         myWRespStep.Close();
+                    myWRespStep = null;
                }
                return returnValue;
           }
@@ -735,25 +735,25 @@ namespace SelraLor
                          bool updateRequired = false;
                          if (getIgnoreUpdateVersion() != mNewAddinVersion)
                          {
-                              string[] arr = dllVersion.Split('.');
-                              string[] arr1 = mNewAddinVersion.Split('.');
+                              string[] arrDll = dllVersion.Split('.');
+                              string[] arrNew = mNewAddinVersion.Split('.');
 
                               // Check if the component is the same or higher
-                              if (Int32.Parse(arr[0]) >= Int32.Parse(arr1[0]) && Int32.Parse(arr[1]) > Int32.Parse(arr1[1]))
+                              if (Int32.Parse(arrDll[0]) >= Int32.Parse(arrNew[0]) && Int32.Parse(arrDll[1]) > Int32.Parse(arrNew[1]))
                               {
                                         
                               }
                               else
                               {
                                    // New Verision available
-                                   for (int i = 0; i < arr.Length && i < arr1.Length; i++)
+                                   for (int i = 0; i < arrDll.Length && i < arrNew.Length; i++)
                                    {
-                                        if (Int32.Parse(arr1[i]) > Int32.Parse(arr[i]))
+                                        if (Int32.Parse(arrNew[i]) > Int32.Parse(arrDll[i]))
                                         {
                                              updateRequired = true;
                                              break;
                                         }
-                                        else if (Int32.Parse(arr1[i]) < Int32.Parse(arr[i]))
+                                        else if (Int32.Parse(arrNew[i]) < Int32.Parse(arrDll[i]))
                                              break; // the installed version is newer at this component
                                    }
                               }
