@@ -37,10 +37,6 @@ public class SWXDesktopUpdateCASHelper {
 
         string host = new Uri(passportUrl).Host;
         bool multiTenant = IsMultiTenantPassport(passportUrl, "");
-        if (host.Contains("443")) {
-            host = host.Replace(":443", "");
-        }
-        host = host.Replace("https://", "");
         // Splits at the first dot only, so "a.b.c" gives "a" and "b.c". The second part is the
         // parent domain for the cluster cookie's URL.
         string[] hostParts = host.Split(new char[] { '.' }, 2);
