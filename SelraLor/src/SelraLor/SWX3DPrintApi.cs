@@ -604,11 +604,6 @@ namespace SelraLor
                }
                catch (Exception)
                {
-                    if (myWRespStep != null)
-                    {
-                         myWRespStep.Close();
-                         myWRespStep = null;
-                    }
                }
                finally
                {
