@@ -589,15 +589,14 @@ namespace SelraLor
                     int lType = 0;
                     mSwApp.ActivateDoc2(lOldDoc.GetTitle(), true, ref lType);
                 }
-
-                JavaScriptSerializer lSerializer = new JavaScriptSerializer();
-                lDriveIds = lSerializer.Serialize(lUpload);
             }
             catch
             {
-                // The ids of uploads that already finished are kept.
-                lDriveIds = new JavaScriptSerializer().Serialize(lUpload);
+                // An exception keeps the ids of the uploads that finished before it.
             }
+
+            JavaScriptSerializer lSerializer = new JavaScriptSerializer();
+            lDriveIds = lSerializer.Serialize(lUpload);
 
             System.Windows.Forms.Cursor.Current = lCurCursor;
 
