@@ -150,7 +150,7 @@ namespace SWX3DPartSupply
             // chosen. The empty file made under the same lock takes the name, so a parallel download
             // picks the next one; the download overwrites it.
             lock (uniqueFnameLock) {
-                fileName = getUniqueFname(workingFolder, fileName);
+                fileName = getUniqueFnameW(workingFolder, fileName);
                 try {
                     if (fileName != null && mDownloadStatus != DownloadStatus.eError)
                         File.Create(Path.Combine(workingFolder, fileName)).Close();
